@@ -1,0 +1,13 @@
+namespace FrameworkAssayDesign
+{
+	#region using statements
+		using System;
+	#endregion
+
+	#region delegats
+		/// <summary>
+		/// Handler signature used to report changes to a project.
+		/// </summary>
+		public delegate void ProjectHandler(CProject project, System.EventArgs e);
+	#endregion
+}
