@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Telvonix.SequenceFramework.Exceptions;
 using Telvonix.SequenceFramework.Sequence;
-using Telvonix.SequenceFramework.Utils;
 using System.Threading;
 using System.Collections;
 
@@ -1369,7 +1368,7 @@ namespace Telvonix.SequenceFramework.Analysis
 					AnalysisStepResult result = pcrMPA.Analyze(primer, t, autoPosition, alignOffset);
 					if(autoPosition && primer is SequencingPrimer)
 					{
-						((SequencingPrimer)primer).CalculateSequenceToAnalyze(true);
+						((SequencingPrimer)(Primer)primer).CalculateSequenceToAnalyze(true);
 					}
 					primer.AddAnalysisResult(result);
 				}

@@ -181,7 +181,7 @@ namespace Telvonix.SequenceFramework.Analysis
             // non-allelic substrings.
             if (primer.PrimingSites.Count == 0)
             {
-                Primer.PrimerPosition position = primer.PrimingPosition;
+                PrimingPosition position = primer.PrimingPosition;
                 Subsequence targetSubsequence = position.Target;
                 ArrayList substrings = new ArrayList();
 

@@ -2,17 +2,6 @@ namespace Telvonix.SequenceFramework.Analysis
 {
 	using Telvonix.SequenceFramework.Exceptions;
 
-	public interface IPenaltyFunction
-	{
-		/// <summary>
-		/// Parameters must satisfy minimum &lt;= optimum &lt;= maximum, or an exception is thrown.
-		/// The four-argument overloads use a penalty range of 0 to 100.
-		/// </summary>
-		double CalculatePenalty (double val, double minimum, double maximum, double optimum);
-		double CalculatePenalty (double val, double minimum, double maximum, double optimum, double minPenalty, double maxPenalty);
-		double Plateau { get; set; }
-	}
-
 	/// <summary>
 	/// The penalty falls linearly from the minimum to the plateau, is zero on the plateau around
 	/// the optimum, and rises again toward the maximum.

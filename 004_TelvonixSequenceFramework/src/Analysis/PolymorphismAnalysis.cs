@@ -12,7 +12,7 @@ namespace Telvonix.SequenceFramework.Analysis
 		{
 		}
         
-        public AnalysisStepResult Analyze (SequencingPrimer sp, Sequence.Sequence targetRegion)
+        public AnalysisStepResult Analyze (SequencingPrimer sp, Telvonix.SequenceFramework.Sequence.Sequence targetRegion)
 		{
 			try
 			{

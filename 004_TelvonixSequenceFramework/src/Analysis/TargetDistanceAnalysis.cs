@@ -4,7 +4,6 @@ using System.Xml;
 
 using Telvonix.SequenceFramework.Sequence;
 using Telvonix.SequenceFramework.Exceptions;
-using Telvonix.SequenceFramework.Controller;
 
 namespace Telvonix.SequenceFramework.Analysis
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.IO;
 using System.Xml;
-using Telvonix.SequenceFramework.Util;
 using Telvonix.SequenceFramework.Interfaces;
 using Telvonix.SequenceFramework.Exceptions;
 using Telvonix.SequenceFramework.Analysis;

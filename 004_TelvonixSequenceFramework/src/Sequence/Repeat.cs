@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
-using Telvonix.SequenceFramework.Util;
 using Telvonix.SequenceFramework.Exceptions;
-using Telvonix.SequenceFramework.Scaffolding.Logging;
 
 namespace Telvonix.SequenceFramework.Sequence
 {
