@@ -8,11 +8,6 @@ namespace FrameworkAssayDesign
 	#region delegate declarations
 		
 		/// <summary>
-		/// Delegate that represents that an Assay has changed
-		/// </summary>
-		public delegate void AssayHandler(CAssay assay, System.EventArgs e);
-		
-		/// <summary>
 		/// Delegate that represents that an exception has occured
 		/// </summary>
 		public delegate void AnalysisFailureHandler(CAssay assay, NorlaroExceptionArgs args);

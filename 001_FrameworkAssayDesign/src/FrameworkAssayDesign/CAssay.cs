@@ -79,7 +79,7 @@ namespace FrameworkAssayDesign
         private bool analyzing = false;
         private int sortOrder = 0;
         private bool filter = false;
-		private PrimerType biotinylatedPrimer = PrimerType.UnknownPrimer;
+		private PrimerType biotinylatedPrimer = PrimerType.None;
 		private string latestForwardPCRPrimer = "";
 		private string latestReversePCRPrimer = "";
 		private string latestSequencePrimer = "";
@@ -399,18 +399,18 @@ namespace FrameworkAssayDesign
                     Template t = Sequence.TemplateSequence;
                     if (Sequence.TargetRegion != null)
                     {
-                        // The start is mapped with IncludeAdjacent.Downstream and the end with
-                        // IncludeAdjacent.Upstream. The target region, given in curly-bracket
+                        // The start is mapped with IncludeAdjacent.Right and the end with
+                        // IncludeAdjacent.Left. The target region, given in curly-bracket
                         // notation, is converted to expanded polymorphic positions this way before
                         // its length is taken as end minus start.
-                        expandedTargetRegion.Start = t.AlleleSpecificPositionMapper(Sequence.TargetRegion.Start, SequenceOutputNotation.CurlyBracket, SequenceOutputNotation.ExpandedPolymorphic, IncludeAdjacent.Downstream);
-                        expandedTargetRegion.Length = t.AlleleSpecificPositionMapper(Sequence.TargetRegion.End, SequenceOutputNotation.CurlyBracket, SequenceOutputNotation.ExpandedPolymorphic, IncludeAdjacent.Upstream) - expandedTargetRegion.Start;
+                        expandedTargetRegion.Start = t.AlleleSpecificPositionMapper(Sequence.TargetRegion.Start, SequenceOutputNotation.PreferredAllele, SequenceOutputNotation.Expanded, IncludeAdjacent.Right);
+                        expandedTargetRegion.Length = t.AlleleSpecificPositionMapper(Sequence.TargetRegion.End, SequenceOutputNotation.PreferredAllele, SequenceOutputNotation.Expanded, IncludeAdjacent.Left) - expandedTargetRegion.Start;
                     }
                     // These convert the expanded target bounds back to polymorphic notation, so
                     // they can index Representation. A target outside the representation makes
                     // Substring throw ArgumentOutOfRangeException.
-                    int start = t.PositionMapper(expandedTargetRegion.Start, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.Polymorphic);
-                    int end = t.PositionMapper(expandedTargetRegion.End, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.Polymorphic);
+                    int start = t.PositionMapper(expandedTargetRegion.Start, SequenceOutputNotation.Expanded, SequenceOutputNotation.AsTyped);
+                    int end = t.PositionMapper(expandedTargetRegion.End, SequenceOutputNotation.Expanded, SequenceOutputNotation.AsTyped);
                     // The cut-out target sequence is built here with the expanded start as its
                     // offset. GeneratePrimerSets builds its subtemplate with the polymorphic start
                     // instead.
@@ -696,8 +696,8 @@ namespace FrameworkAssayDesign
                 Region expandedTargetRegion = new Region();
                 if (Sequence.TargetRegion != null)
                 {
-                    expandedTargetRegion.Start = template.AlleleSpecificPositionMapper(Sequence.TargetRegion.Start, SequenceOutputNotation.CurlyBracket, SequenceOutputNotation.ExpandedPolymorphic, IncludeAdjacent.Downstream);
-                    expandedTargetRegion.Length = template.AlleleSpecificPositionMapper(Sequence.TargetRegion.End, SequenceOutputNotation.CurlyBracket, SequenceOutputNotation.ExpandedPolymorphic, IncludeAdjacent.Upstream) - expandedTargetRegion.Start;
+                    expandedTargetRegion.Start = template.AlleleSpecificPositionMapper(Sequence.TargetRegion.Start, SequenceOutputNotation.PreferredAllele, SequenceOutputNotation.Expanded, IncludeAdjacent.Right);
+                    expandedTargetRegion.Length = template.AlleleSpecificPositionMapper(Sequence.TargetRegion.End, SequenceOutputNotation.PreferredAllele, SequenceOutputNotation.Expanded, IncludeAdjacent.Left) - expandedTargetRegion.Start;
                     
                     // Keep the minimum sequencing primer distance around the target region
                     seqRegionStart = System.Math.Max(0, expandedTargetRegion.Start - sequencingPrimerDesign.MinDistance);
@@ -825,11 +825,11 @@ namespace FrameworkAssayDesign
                 // design settings decide.
                 switch(this.biotinylatedPrimer)
                 {
-                    case PrimerType.ForwardPrimer:
+                    case PrimerType.ForwardPCRPrimer:
                         generateForwardPrimers = false;
 			            generateReversePrimers = true;
 			            break;
-		 	        case PrimerType.ReversePrimer:
+		 	        case PrimerType.ReversePCRPrimer:
 			            generateForwardPrimers = true;
 			            generateReversePrimers = false;
 			            break;
@@ -860,8 +860,8 @@ namespace FrameworkAssayDesign
                 else
                 {
                     // Get target region sequence needed for calculations
-                    int start = template.PositionMapper(expandedTargetRegion.Start, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.Polymorphic);
-                    int end = template.PositionMapper(expandedTargetRegion.End, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.Polymorphic);
+                    int start = template.PositionMapper(expandedTargetRegion.Start, SequenceOutputNotation.Expanded, SequenceOutputNotation.AsTyped);
+                    int end = template.PositionMapper(expandedTargetRegion.End, SequenceOutputNotation.Expanded, SequenceOutputNotation.AsTyped);
                     Template subtemplate = new Template(template.Representation.Substring(start, end - start), start);
 
                     XmlDocument doc = AllSettings();
@@ -2106,7 +2106,7 @@ namespace FrameworkAssayDesign
 			{
 				// Only the forward primer, the reverse primer or none can be biotinylated. A
 				// sequencing primer type is rejected with an exception.
-				if (value!= PrimerType.ForwardPrimer && value != PrimerType.ReversePrimer && value != PrimerType.UnknownPrimer)
+				if (value!= PrimerType.ForwardPCRPrimer && value != PrimerType.ReversePCRPrimer && value != PrimerType.None)
 				{
 					throw new NorlaroException("Only forward or reverse pcr primer can be biotinylated");
 				}
@@ -2839,7 +2839,7 @@ namespace FrameworkAssayDesign
                 // Once no primer is active, the biotinylation choice is reset.
                 if (this.activeFwdPCRPrimer == null && this.activeRevPCRPrimer == null)
                 {
-                    this.BiotinylatedPrimer = PrimerType.UnknownPrimer;
+                    this.BiotinylatedPrimer = PrimerType.None;
                 }
                 // ActiveSeqPrimerLocked also raises its locked changed event.
                 this.ActiveSeqPrimerLocked = false;
@@ -2912,7 +2912,7 @@ namespace FrameworkAssayDesign
             {
                 if (this.activeRevPCRPrimer == null && this.activeSequencingPrimer == null)
                 {
-                    this.BiotinylatedPrimer = PrimerType.UnknownPrimer;
+                    this.BiotinylatedPrimer = PrimerType.None;
                 }
                 this.ActiveFwdPrimerLocked = false;
                 this.activePrimerSet = null;
@@ -2980,7 +2980,7 @@ namespace FrameworkAssayDesign
             {
                 if (this.activeFwdPCRPrimer == null && this.activeSequencingPrimer == null)
                 {
-                    this.BiotinylatedPrimer = PrimerType.UnknownPrimer;
+                    this.BiotinylatedPrimer = PrimerType.None;
                 }
                 this.ActiveRevPrimerLocked = false;
                 this.activePrimerSet = null;
@@ -3008,7 +3008,7 @@ namespace FrameworkAssayDesign
             {
                 // Clearing the set resets biotinylation and all locks, then deactivates each
                 // primer. Each nested setter raises its own event before the final set event.
-                this.BiotinylatedPrimer = PrimerType.UnknownPrimer;
+                this.BiotinylatedPrimer = PrimerType.None;
                 this.ActiveFwdPrimerLocked = false;
                 this.ActiveRevPrimerLocked = false;
                 this.ActiveSeqPrimerLocked = false;
@@ -3448,9 +3448,9 @@ namespace FrameworkAssayDesign
 			// are mapped back from expanded to curly-bracket positions, and the region is changed
 			// in place.
 			int end = forwardPCRPrimerRegion.End;
-			int start = t.AlleleSpecificPositionMapper(forwardPCRPrimerRegion.Start, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream);
+			int start = t.AlleleSpecificPositionMapper(forwardPCRPrimerRegion.Start, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left);
 			forwardPCRPrimerRegion.Start = start;
-			forwardPCRPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream) - start;
+			forwardPCRPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left) - start;
 		}
 	
 		
@@ -3463,9 +3463,9 @@ namespace FrameworkAssayDesign
 		{
 			// As for the forward region, End is read before Start is overwritten.
 			int end = reversePCRPrimerRegion.End;
-			int start = t.AlleleSpecificPositionMapper(reversePCRPrimerRegion.Start, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream);
+			int start = t.AlleleSpecificPositionMapper(reversePCRPrimerRegion.Start, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left);
 			reversePCRPrimerRegion.Start = start;
-			reversePCRPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream) - start;
+			reversePCRPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left) - start;
 		}
 
 		/// <summary>
@@ -3477,9 +3477,9 @@ namespace FrameworkAssayDesign
 		{
 			// The end is kept before mapping, since updating Start first would shift End.
 			int end = forwardSequencingPrimerRegion.End;
-			int start = t.AlleleSpecificPositionMapper(forwardSequencingPrimerRegion.Start, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream);
+			int start = t.AlleleSpecificPositionMapper(forwardSequencingPrimerRegion.Start, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left);
 			forwardSequencingPrimerRegion.Start = start;
-			forwardSequencingPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream) - start;
+			forwardSequencingPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left) - start;
 		}
 	
 		
@@ -3492,9 +3492,9 @@ namespace FrameworkAssayDesign
 		{
 			// The same in-place mapping is applied to the reverse sequencing window.
 			int end = reverseSequencingPrimerRegion.End;
-			int start = t.AlleleSpecificPositionMapper(reverseSequencingPrimerRegion.Start, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream);
+			int start = t.AlleleSpecificPositionMapper(reverseSequencingPrimerRegion.Start, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left);
 			reverseSequencingPrimerRegion.Start = start;
-			reverseSequencingPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.ExpandedPolymorphic, SequenceOutputNotation.CurlyBracket, IncludeAdjacent.Upstream) - start;				
+			reverseSequencingPrimerRegion.Length = t.AlleleSpecificPositionMapper(end, SequenceOutputNotation.Expanded, SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left) - start;				
 		}
 
         #endregion

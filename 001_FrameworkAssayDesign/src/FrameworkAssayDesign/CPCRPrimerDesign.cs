@@ -133,20 +133,20 @@ namespace FrameworkAssayDesign
             }
             set
             {
-                // An unrecognised name falls back to SantaLucia1998 instead of throwing, so the
+                // An unrecognised name falls back to NearestNeighbor instead of throwing, so the
                 // stored text is always one of the three names.
-                MeltingTemperatureMethod method = MeltingTemperatureMethod.SantaLucia1998;
-                if (value.Equals(MeltingTemperatureMethod.SantaLucia1998.ToString()))
+                MeltingTemperatureMethod method = MeltingTemperatureMethod.NearestNeighbor;
+                if (value.Equals(MeltingTemperatureMethod.NearestNeighbor.ToString()))
                 {
-                    method = MeltingTemperatureMethod.SantaLucia1998;
+                    method = MeltingTemperatureMethod.NearestNeighbor;
                 }
-                else if (value.Equals(MeltingTemperatureMethod.Breslauer1998.ToString()))
+                else if (value.Equals(MeltingTemperatureMethod.GCContent.ToString()))
                 {
-                    method = MeltingTemperatureMethod.Breslauer1998;
+                    method = MeltingTemperatureMethod.GCContent;
                 }
-                else if (value.Equals(MeltingTemperatureMethod.SantaLucia2004.ToString()))
+                else if (value.Equals(MeltingTemperatureMethod.ATx2_GCx4.ToString()))
                 {
-                    method = MeltingTemperatureMethod.SantaLucia2004;
+                    method = MeltingTemperatureMethod.ATx2_GCx4;
                 }
 
                 primerCandidateGenerator.SelectSingleNode("MeltingTemperatureAnalysis/MethodParameters/Algorithm/Selected").InnerText = method.ToString();

@@ -4,10 +4,7 @@ using System.Collections;
 using System.IO;
 using Xceed.Compression;
 using System.Xml.Serialization;
-using Telvonix.SequenceFramework.Logging;
 using Telvonix.SequenceFramework.Exceptions;
-using Telvonix.SequenceFramework.Assay;
-using Telvonix.SequenceFramework.Primer;
 using Telvonix.SequenceFramework.Sequence;
 
 namespace FrameworkAssayDesign

@@ -149,7 +149,7 @@ namespace FrameworkAssayDesign
 				// the Start offsets of earlier ones.
 				ted = edits[i];
 				try {
-					template.InsertSubsequence(ted.Representation, ted.Start, ted.Length, SequenceOutputNotation.Representation);
+					template.InsertSubsequence(ted.Representation, ted.Start, ted.Length, SequenceOutputNotation.AsTyped);
 				} catch (Exception exc) {
 					throw new NorlaroException("Failed to insert " + ted.Representation +
 						"Error: " + exc.Message);
@@ -206,7 +206,7 @@ namespace FrameworkAssayDesign
 
 
 			//Insert the new polymorphism into the template
-			ArrayList inserted = this.template.InsertSubsequence(poly, position, 0, SequenceOutputNotation.Position);
+			ArrayList inserted = this.template.InsertSubsequence(poly, position, 0, SequenceOutputNotation.PreferredAllele);
 		
 			foreach (Subsequence sub in inserted) 
 			{
@@ -242,7 +242,7 @@ namespace FrameworkAssayDesign
 		{
 			//Remove the polymorphism by inserting "empty" subsequence at position
 			template.InsertSubsequence(string.Empty, 
-				poly.PosInRepresentation, poly.Representation.Length, SequenceOutputNotation.Representation);
+				poly.PosInRepresentation, poly.Representation.Length, SequenceOutputNotation.AsTyped);
 
 			AdjustRegions(poly.Position, poly.PreferredAllele.Length, string.Empty);
 

@@ -3,7 +3,6 @@ using System.Xml;
 using Telvonix.SequenceFramework.Sequence;
 using Telvonix.SequenceFramework.Analysis;
 using Telvonix.SequenceFramework.Exceptions;
-using Telvonix.SequenceFramework.Options;
 using System.Globalization;
 
 namespace FrameworkAssayDesign 

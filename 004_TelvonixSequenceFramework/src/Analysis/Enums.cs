@@ -30,6 +30,12 @@ namespace Telvonix.SequenceFramework.Analysis
 		/// <summary>
 		/// Sequencing Quality Assessment Assays
 		/// </summary>
-		SQA
+		SQA,
+		Unknown,
+		PCRAssay,
+		ImmunoassayAssay,
+		ExtensionAssay,
+		QUARERA_SNP_ANALYSIS,
+		QUARERA_METHYLATION_ANALYSIS
 	};
 }

@@ -7,7 +7,7 @@ namespace Telvonix.SequenceFramework.Sequence
 	/// <summary>
 	/// Represents a type of subsequence.
 	/// </summary>
-	public enum SubsequenceType { Conserved, SNP, InDel, Repeat, Unknown }
+	public enum SubsequenceType { Conserved, SNP, InDel, Repeat, Unknown, Immunopolymorphism }
 	/// <summary>
 	/// Type of the primer, I.e. forward or revere pcr primer, sequencing primer or none.
 	/// </summary>
