@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.ComponentModel;
-using Telvonix.GUIAssayDesignBase;
 using System.Windows.Forms;
 using System.Xml;
 using System.Globalization;

@@ -8,19 +8,11 @@ using System.Threading;
 using System.Windows.Forms;
 using Telvonix.SequenceFramework.Sequence;
 using Telvonix.SequenceFramework.Analysis;
-using Telvonix.SequenceFramework.Record;
-using Telvonix.SequenceFramework.Primers.PCRPrimers;
-using Telvonix.Gui.DesignComponents;
-using Telvonix.Gui.Dialogs;
 using Telvonix.Gui.Controls ;
-using Telvonix.Gui.ExternalWindows;
-using QUARERA_Assay_Design_Singleton;
 using Telvonix.SequenceFramework.Exceptions;
 
 namespace GUIAssayDesign
 {
-	public enum TextMode{Edit,Parsed};
-
 	public partial class AssayWindow : System.Windows.Forms.Form
 	{
 		private void tbDescription_Leave(object sender, System.EventArgs e)
@@ -493,7 +485,7 @@ namespace GUIAssayDesign
 					sbpErrorText.Text=string.Empty;
 
 					assay.RunComplete();
-					assay.SortPrimerSetResults(assay.SortOrder,assay.Filter);
+					assay.SortPrimerSetResults((SortOrder)assay.SortOrder,assay.Filter);
 			
 					EnableControls();		
 					sbpErrorText.Text=string.Empty;
@@ -603,7 +595,7 @@ namespace GUIAssayDesign
 				mnViewPCRRegions.Enabled=false;
 			}
 
-			if (mode==TextMode.Edit)
+			if (mode==Mode.Edit)
 			{
 				mnRevert.Enabled=false;
 				mnPCRRegionsTextEdit.Enabled	= true;
@@ -621,7 +613,7 @@ namespace GUIAssayDesign
 			{
 				mnCut.Enabled=true;
 				mnCopy.Enabled=true;
-				if (mode==TextMode.Edit)
+				if (mode==Mode.Edit)
 				{
 					// The end is exclusive, start plus length. With a forward region ending at
 					// 100, a selection starting at 100 may become the target and one starting at
@@ -655,9 +647,9 @@ namespace GUIAssayDesign
 				}
 			}
 
-			if(this.textPrimerViewSelectionChanged != null)
+			if(this.SetTextEditOptionsChanged != null)
 			{
-				this.textPrimerViewSelectionChanged(this, EventArgs.Empty);
+				this.SetTextEditOptionsChanged(this, EventArgs.Empty);
 			}
 		}
 
@@ -842,9 +834,9 @@ namespace GUIAssayDesign
 
 				// Raised only when there is a selection. Clearing a selection does not notify
 				// listeners.
-				if(this.primerViewSelectionChanged != null)
+				if(this.SetPrimerViewOptionsChanged != null)
 				{
-					primerViewSelectionChanged(this, EventArgs.Empty);
+					SetPrimerViewOptionsChanged(this, EventArgs.Empty);
 				}
 			}
 		}

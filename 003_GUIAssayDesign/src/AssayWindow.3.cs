@@ -14,7 +14,6 @@ using System.Drawing.Printing;
 using System.Diagnostics.CodeAnalysis;
 using mshtml;
  
-using Telvonix.Gui.Controls.PrimerView;
 using System.Xml;
 using System.Xml.Xsl;
 using FrameworkAssayDesign;
@@ -234,16 +233,16 @@ namespace GUIAssayDesign
 
         #region - Method : primerView_GotFocus - 
         /// <summary>
-        /// The l and m handlers are raised only when subscribed. Any failure from them or from the
+        /// The focus events are raised only when subscribed. Any failure from them or from the
         /// menu update is swallowed.
         /// </summary>
         private void primerView_GotFocus(object sender, System.EventArgs e)
         {
             try
             {
-                if (this.l != null)
+                if (this.PrimerViewGotFocus != null)
                 {
-                    l(this, EventArgs.Empty);
+                    PrimerViewGotFocus(this, EventArgs.Empty);
                 }
                 UpdatePrimerViewMenu();
             }
@@ -256,9 +255,9 @@ namespace GUIAssayDesign
         {
             try
             {
-                if (this.m != null)
+                if (this.PrimerViewLostFocus != null)
                 {
-                    m(this, EventArgs.Empty);
+                    PrimerViewLostFocus(this, EventArgs.Empty);
                 }
                 UpdateTextEditMenu();
             }

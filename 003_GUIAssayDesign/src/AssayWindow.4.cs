@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime;
 using FrameworkAssayDesign;
-using PrimerView;
 using AxSHDocVw;
 using Telvonix.SequenceFramework.Exceptions;
 using Telvonix.SequenceFramework.Sequence;
@@ -78,7 +77,7 @@ namespace GUIAssayDesign
                     {
                         primerRepresentation = Telvonix.SequenceFramework.Analysis.PrimerCandidateGenerator.ConvertSNPToBase(assay.Sequence.TemplateSequence.ForwardPrimerSequence(startClick, clickLength, ref priming_position));
                         //Don't set the PCR primer if none is returned from the preselected region.
-                        Region preferred_seq = assay.Sequence.Preferred;
+                        string preferred_seq = assay.Sequence.Preferred;
                         // The primer is stored and locked only if the sequence came back non-empty
                         // and the preferred sequence has content. The biotin settings below are
                         // applied even when no primer is stored.
@@ -121,7 +120,7 @@ namespace GUIAssayDesign
                         // forward primer is read from its start (startClick).
                         polymorphismTypeRepresentation = Telvonix.SequenceFramework.Analysis.PrimerCandidateGenerator.ConvertSNPToBase(assay.Sequence.TemplateSequence.ReversePrimerSequence(endClick, clickLength, ref priming_position));
                         //Don't set the PCR primer if none is returned from the preselected region.
-                        Region preferred_seq = assay.Sequence.Preferred;
+                        string preferred_seq = assay.Sequence.Preferred;
                         if ((polymorphismTypeRepresentation.Length > 0) && (preferred_seq.Length > 0))
                         {
                             changedPCRPrimer = new PCRPrimer(polymorphismTypeRepresentation, assay.Sequence.TemplateSequence, true);
@@ -374,7 +373,7 @@ namespace GUIAssayDesign
             // view draws no template.
             parsedSequence = sequence.Preferred;
             representationSequence = sequence.Representation;
-            if (mode == SequenceMode.ParsingMode)
+            if (mode == Mode.Parse)
             {
                 this.setParseAppearance();
             }
@@ -810,7 +809,7 @@ namespace GUIAssayDesign
             // mirrored into the text editor.
             if (o is ExtendedRichTextBox)
             {
-                if (mode == SequenceMode.ParsingMode)
+                if (mode == Mode.Parse)
                 {
                     this.AdjustTextEditSelection();
                 }

@@ -733,19 +733,6 @@ namespace GUIAssayDesign
 				}
 			}
 		}
-
-		private enum Mode
-		{
-			Parse = 0,
-			Edit = 1
-		}
-
-		private enum SequenceRegion
-		{
-			ForwardPCRRegion = 0,
-			ReversePCRRegion = 1,
-			Target = 2
-		}
 		#endregion
 	}
 }

@@ -7,24 +7,10 @@ using System.Resources;
 using System.Windows.Forms;
 using System.Xml.XPath;
 
-using AssayDesign;
-using AssayDesignDialog=AssayDesign.AssayDesignDialog;
 using FrameworkAssayDesign;
-using Config = Telvonix.Utilities.Config;
-using LogWriter = Telvonix.Utilities.LogWriter;
-using Primer = Telvonix.Algorithms.Primer;
-using Samples;
 
-using Telvonix.SequenceFramework.Sequence.Operation;
 using Telvonix.SequenceFramework.Sequence;
-using Telvonix.Utilities;
-using Telvonix.Utilities.Editor;
-using Telvonix.Gui.Dialogs;
-using Telvonix.SequenceFramework.SequenceRun;
-using Telvonix.SequenceFramework.Alignment;
 using Telvonix.SequenceFramework.Analysis;
-using Telvonix.SequenceFramework.Parser.Import;
-using Telvonix.Agents.Interfaces;
 using Telvonix.Gui.Controls;
 
 namespace GUIAssayDesign

@@ -597,9 +597,9 @@ namespace GUIAssayDesign
 						this.activeAssay.ReAnalyzeActivePrimerSet( ); // Reanalyze the activePrimerSet 
 					}
 				} 
-				catch(NorlaroException e) 
+				catch(NorlaroException ex) 
 				{
-					MessageBox.Show(this, "Could not set target region.\n" + e.Message, POPUPCAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					MessageBox.Show(this, "Could not set target region.\n" + ex.Message, POPUPCAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 
 			}

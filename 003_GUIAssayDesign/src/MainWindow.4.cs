@@ -11,14 +11,11 @@ using System.Text.RegularExpressions;
 using System.Security;
 using System.Security.Cryptography;
 
-using Telvonix.SequenceFramework.Homology;
 using Telvonix.SequenceFramework.Analysis;
 using Telvonix.SequenceFramework.Sequence;
-using Telvonix.SequenceFramework.Batch;
 using Telvonix.SequenceFramework.Exceptions;
 using Telvonix.Gui.Controls;
 
-using PrimerView;
 
 using FrameworkAssayDesign;
 

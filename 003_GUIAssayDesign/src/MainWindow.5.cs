@@ -5,14 +5,10 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using AxSHDocVw;
 using System.Xml.Serialization;
-using Telvonix.Primerview;
-using Telvonix.SequenceFramework.GUI;
-using Telvonix.SequenceFramework.Utilities;
 using Telvonix.SequenceFramework.Sequence;
 using Telvonix.SequenceFramework.Analysis;
 using FrameworkAssayDesign;
 
-using Microsoft.mshtml;
 using SHDocVw;
 
 namespace GUIAssayDesign

@@ -6,15 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 using Telvonix.SequenceFramework.Sequence;
 using Telvonix.SequenceFramework.Exceptions;
-using Telvonix.SequenceFramework.Settings;
-using Telvonix.SequenceFramework.Graph;
-using Telvonix.SequenceFramework.Graphics;
 using Telvonix.SequenceFramework.Analysis;
-using Telvonix.SequenceFramework.Genbank;
-using Telvonix.SequenceFramework.Utilities;
-using Telvonix.SequenceFramework.ThermodynamicNN;
-using Telvonix.SequenceFramework.Hybridization;
-using Telvonix.SequenceFramework.Results;
 using Telvonix.Gui.Controls;
 using FrameworkAssayDesign;
 

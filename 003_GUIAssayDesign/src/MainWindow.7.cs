@@ -3,12 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Threading;
 using Telvonix.SequenceFramework.Sequence;
-using Telvonix.PrimerView;
-using Telvonix.PrimerView.Heuristics;
-using Telvonix.PrimerView.Menus;
-using PSQWeb;
 using Telvonix;
-using Telvonix.Windows;
 using FrameworkAssayDesign;
 using Telvonix.Gui.Controls;
 

@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using Telvonix.SequenceFramework.Sequence;
-using GUIAssayDesign.Properties;
 
 namespace GUIAssayDesign
 {
