@@ -161,7 +161,7 @@ namespace GUIAssayDesign
                         // text, including a renamed item, falls through to SNPQuantification.
                         if (assayType == "Genotyping")
                         {
-                            assay.ApplicationType = AssayType.SNPGenotyping;
+                            assay.ApplicationType = AssayType.Genotyping;
                             label4.Visible = true;
                             lblS2A.Visible = true;
 
@@ -169,13 +169,13 @@ namespace GUIAssayDesign
                         else if (assayType == "Sequence analysis (SQA)")
                         {
 
-                            assay.ApplicationType = AssayType.SequenceAnalysis;
+                            assay.ApplicationType = AssayType.SQA;
                             label4.Visible = false;
                             lblS2A.Visible = false;
                         }
                         else
                         {
-                            assay.ApplicationType = AssayType.SNPQuantification;
+                            assay.ApplicationType = AssayType.AQ;
                             label4.Visible = true;
                             lblS2A.Visible = true;
                         }
@@ -223,10 +223,10 @@ namespace GUIAssayDesign
 			lblS2A.Visible = true;
 			switch (assay.ApplicationType)
 			{
-				case AssayType.SNPGenotyping :
+				case AssayType.Genotyping :
 					cbAssayType.SelectedIndex = 0;
 					break;
-				case AssayType.SequenceAnalysis :
+				case AssayType.SQA :
 					cbAssayType.SelectedIndex = 2;
 					label4.Visible = false;
 					lblS2A.Visible = false;
@@ -485,7 +485,7 @@ namespace GUIAssayDesign
 					sbpErrorText.Text=string.Empty;
 
 					assay.RunComplete();
-					assay.SortPrimerSetResults((SortOrder)assay.SortOrder,assay.Filter);
+					assay.SortPrimerSetResults((Telvonix.SequenceFramework.Analysis.SortOrder)assay.SortOrder,assay.Filter);
 			
 					EnableControls();		
 					sbpErrorText.Text=string.Empty;
@@ -706,7 +706,7 @@ namespace GUIAssayDesign
 			mnNoBiotinPCRPrimer.Enabled = false;
 			mnSetPrimer.Enabled = false;
 			mnSetSequencingPrimer.Enabled = false;
-			PrimerType primerType=PrimerType.Sequencing;
+			PrimerType primerType=PrimerType.SequencingPrimer;
 			
 			if (primerView.SelectionLength>0)
 			{
@@ -718,11 +718,11 @@ namespace GUIAssayDesign
 				// region's type. Anything else stays Sequencing, and no primer item is enabled.
 				if (IsUpstream(selEnd))
 				{
-					primerType=PrimerType.ForwardPCR;
+					primerType=PrimerType.ForwardPCRPrimer;
 				}
 				else if (IsDownstream(selStart))
 				{
-					primerType=PrimerType.ReversePCR;
+					primerType=PrimerType.ReversePCRPrimer;
 				}
 					
 				//constraints target region
@@ -730,16 +730,16 @@ namespace GUIAssayDesign
 				{
 					if ((selStart >= assay.Sequence.ForwardPCRPrimerRegion.Start) && (selEnd <= assay.Sequence.ForwardPCRPrimerRegion.End))
 					{//Upstream PCR-primer
-						primerType=PrimerType.ForwardPCR;
+						primerType=PrimerType.ForwardPCRPrimer;
 					}
 					else if ((selStart >= assay.Sequence.ReversePCRPrimerRegion.Start) && (selEnd <= assay.Sequence.ReversePCRPrimerRegion.End))
 					{//Downstream PCR-primer
-						primerType=PrimerType.ReversePCR;
+						primerType=PrimerType.ReversePCRPrimer;
 					}
 				}
 				switch(primerType)
 				{
-					case PrimerType.ForwardPCR : 
+					case PrimerType.ForwardPCRPrimer : 
 					{
 						mnSetPrimer.Enabled = true;
 						
@@ -759,12 +759,12 @@ namespace GUIAssayDesign
 						// unbiotinylated and a sequencing primer may be placed on this strand. If
 						// this strand carries it, only the biotinylated choice is offered. With no
 						// biotin set, all three choices are offered.
-						if (this.assay.BiotinylatedPrimer == PrimerType.ReversePCR)
+						if (this.assay.BiotinylatedPrimer == PrimerType.ReversePCRPrimer)
 						{
 							mnNoBiotinPCRPrimer.Enabled = true;
 							mnSetSequencingPrimer.Enabled = true;
 						}
-						else if (this.assay.BiotinylatedPrimer == PrimerType.ForwardPCR)
+						else if (this.assay.BiotinylatedPrimer == PrimerType.ForwardPCRPrimer)
 						{
 							mnBiotinPCRPrimer.Enabled = true;
 						}
@@ -787,7 +787,7 @@ namespace GUIAssayDesign
 						}
 						break;
 					}
-					case PrimerType.ReversePCR : 
+					case PrimerType.ReversePCRPrimer : 
 					{
 						mnSetPrimer.Enabled = true;
 
@@ -801,12 +801,12 @@ namespace GUIAssayDesign
 							}
 						}
 
-						if (this.assay.BiotinylatedPrimer == PrimerType.ForwardPCR)
+						if (this.assay.BiotinylatedPrimer == PrimerType.ForwardPCRPrimer)
 						{
 							mnNoBiotinPCRPrimer.Enabled = true;
 							mnSetSequencingPrimer.Enabled = true;
 						}
-						else if (this.assay.BiotinylatedPrimer == PrimerType.ReversePCR)
+						else if (this.assay.BiotinylatedPrimer == PrimerType.ReversePCRPrimer)
 						{
 							mnBiotinPCRPrimer.Enabled = true;
 						}
@@ -920,7 +920,7 @@ namespace GUIAssayDesign
 				{
 					this.supressSelEvent = true ;
 					SetRegions(SequenceRegion.ForwardPCRRegion);
-					this.primerView.PrimerRegionState = PrimerRegionState.NoPrimerSelected ;
+					this.primerView.PrimerRegionState = PrimerRegionState.Visible ;
 					// Setting either PCR region marks the regions as checked and resets the primer
 					// view to no selected primer before the active primers are re-analyzed.
 					assay.PCRRegionsChecked = true ;
@@ -944,7 +944,7 @@ namespace GUIAssayDesign
 				if (ClearAnalysisResults("Assay results will be lost if region is changed  \nDo you want to proceed?"))
 				{
 					SetRegions(SequenceRegion.ForwardPCRRegion);
-					this.primerView.PrimerRegionState = PrimerRegionState.NoPrimerSelected ;
+					this.primerView.PrimerRegionState = PrimerRegionState.Visible ;
 					assay.PCRRegionsChecked = true ;
 					UpdateTextEditMenu();
 					assay.RemoveAnalysisResultFromActivePrimers(false);
@@ -965,7 +965,7 @@ namespace GUIAssayDesign
 				if (ClearAnalysisResults("Assay results will be lost if region is changed  \nDo you want to proceed?"))
 				{
 					SetRegions(SequenceRegion.ReversePCRRegion);
-					this.primerView.PrimerRegionState = PrimerRegionState.NoPrimerSelected ;
+					this.primerView.PrimerRegionState = PrimerRegionState.Visible ;
 					assay.PCRRegionsChecked = true ;
 					UpdateTextEditMenu();
 					assay.RemoveAnalysisResultFromActivePrimers(false);

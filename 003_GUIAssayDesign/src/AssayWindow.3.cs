@@ -60,7 +60,7 @@ namespace GUIAssayDesign
                     // changes, then re-enabled before the primers are reanalysed.
                     supressSelEvent = true;
                     SetRegions(SequenceRegion.ReversePCRRegion);
-                    primerView.PrimerRegionState = Telvonix.Gui.Controls.PrimerRegionState.ForwardAndReversePCR;
+                    primerView.PrimerRegionState = Telvonix.Gui.Controls.PrimerRegionState.ForcedVisible;
                     assay.PCRRegionsChecked = true;
                     UpdatePrimerViewMenu();
                     supressSelEvent = false;
@@ -526,10 +526,10 @@ namespace GUIAssayDesign
                     // The end is mapped separately and the length is recomputed from it, because
                     // one Preferred token can span several Representation characters. The two
                     // notations can therefore differ in length.
-                    start = assay.Sequence.TemplateSequence.PositionMapper(tmpStart, SequenceOutputNotation.Preferred, SequenceOutputNotation.Representation);
-                    length = assay.Sequence.TemplateSequence.PositionMapper(tmpStart + tmpLength, SequenceOutputNotation.Preferred, SequenceOutputNotation.Representation) - start;
+                    start = assay.Sequence.TemplateSequence.PositionMapper(tmpStart, SequenceOutputNotation.PreferredAllele, SequenceOutputNotation.AsTyped);
+                    length = assay.Sequence.TemplateSequence.PositionMapper(tmpStart + tmpLength, SequenceOutputNotation.PreferredAllele, SequenceOutputNotation.AsTyped) - start;
                 }
-                sequenceEditor.SequenceEdit.Notation = SequenceOutputNotation.Representation;
+                sequenceEditor.SequenceEdit.Notation = SequenceOutputNotation.AsTyped;
 	 
 				sequenceEditor.SequenceEdit.Text = representationSequence;
                
@@ -567,10 +567,10 @@ namespace GUIAssayDesign
                     {
                         int tmpStart = start;
                         int tmpLength = length;
-                        start = assay.Sequence.TemplateSequence.PositionMapper(tmpStart, SequenceOutputNotation.Representation, SequenceOutputNotation.Preferred);
-                        length = assay.Sequence.TemplateSequence.PositionMapper(tmpStart + tmpLength, SequenceOutputNotation.Representation,SequenceOutputNotation.Preferred) - start;
+                        start = assay.Sequence.TemplateSequence.PositionMapper(tmpStart, SequenceOutputNotation.AsTyped, SequenceOutputNotation.PreferredAllele);
+                        length = assay.Sequence.TemplateSequence.PositionMapper(tmpStart + tmpLength, SequenceOutputNotation.AsTyped,SequenceOutputNotation.PreferredAllele) - start;
                     }
-                    this.sequenceEditor.SequenceEdit.Notation = SequenceOutputNotation.Preferred;
+                    this.sequenceEditor.SequenceEdit.Notation = SequenceOutputNotation.PreferredAllele;
                     this.sequenceEditor.SequenceEdit.Text = this.parsedSequence;
 
                     // Unlike Edit mode, negative start or length are not guarded here. Any

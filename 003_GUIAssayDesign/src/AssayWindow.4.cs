@@ -36,7 +36,7 @@ namespace GUIAssayDesign
             }
 
             //Also get information on whether the primer selects from down- or upstream
-            PrimerType direction = PrimerType.PrimerNotChosen;
+            PrimerType direction = PrimerType.None;
             if (IsUpstream(endClick))
             {
                 direction = PrimerType.ForwardPCRPrimer;
@@ -101,7 +101,7 @@ namespace GUIAssayDesign
                             //This option also changes it if it was first set and should be back out again
                         else if (!biotin && (assay.BiotinylatedPrimer == PrimerType.ForwardPCRPrimer))
                         {
-                            assay.BiotinylatedPrimer = PrimerType.PrimerNotChosen;
+                            assay.BiotinylatedPrimer = PrimerType.None;
                             assay.SequencingPrimerDesign.GenerateForwardPrimers = true;
                             assay.SequencingPrimerDesign.GenerateReversePrimers = true;
                         }
@@ -140,7 +140,7 @@ namespace GUIAssayDesign
                             //This option also changes it if it was first set and should be back out again
                         else if (!biotin && (assay.BiotinylatedPrimer == PrimerType.ReversePCRPrimer))
                         {
-                            assay.BiotinylatedPrimer = PrimerType.PrimerNotChosen;
+                            assay.BiotinylatedPrimer = PrimerType.None;
                             assay.SequencingPrimerDesign.GenerateForwardPrimers = true;
                             assay.SequencingPrimerDesign.GenerateReversePrimers = true;
                         }
@@ -548,11 +548,11 @@ namespace GUIAssayDesign
                 // automatic regions.
                 if (this.mnViewPCRRegions.Checked)
                 {
-                    primerView.PrimerRegionState = PrimerRegionState.UserDefined;
+                    primerView.PrimerRegionState = PrimerRegionState.Visible;
                 }
                 else
                 {
-                    primerView.PrimerRegionState = PrimerRegionState.Automatic;
+                    primerView.PrimerRegionState = PrimerRegionState.Hidden;
                 }
             }
             catch { }

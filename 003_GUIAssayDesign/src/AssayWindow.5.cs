@@ -121,15 +121,15 @@ namespace GUIAssayDesign
 								ttPoly.InitialDelay = EMSIZE;
 								// Insertions show a placeholder instead of bases and report their
 								// length; other types show their representation.
-								if(pol.Polymorphism.Type == SubsequenceType.Insertion)
+								if(pol.Polymorphism.Type == SubsequenceType.Repeat)
 								{
 									// MapPosition converts to user-interface notation, and +1
 									// turns the 0-based index into the 1-based position users see.
-									oi = pol.Name + ": NNN..NN\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.UserInterface) + 1).ToString() + "\nLength: " + pol.Polymorphism.Length.ToString();
+									oi = pol.Name + ": NNN..NN\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.PreferredAllele) + 1).ToString() + "\nLength: " + pol.Polymorphism.Length.ToString();
 								}
 								else
 								{
-									oi = pol.Name + ": " + pol.Representation.ToString() + "\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.UserInterface) + 1).ToString();
+									oi = pol.Name + ": " + pol.Representation.ToString() + "\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.PreferredAllele) + 1).ToString();
 								}
 								ttPoly.SetToolTip(this.sequenceEditor.SequenceEdit, oi);
 							}
@@ -169,8 +169,8 @@ namespace GUIAssayDesign
 				{
 					// In Edit mode the raw text may hold characters that are not bases, so both
 					// ends are mapped to sequence positions and the length is taken between them.
-					start = sequenceEditor.SequenceEdit.MapPosition(sequenceEditor.SequenceEdit.SelectionStart, SequenceOutputNotation.UserInterface);
-					stop = sequenceEditor.SequenceEdit.MapPosition((sequenceEditor.SequenceEdit.SelectionLength) + sequenceEditor.SequenceEdit.SelectionStart, SequenceOutputNotation.UserInterface);
+					start = sequenceEditor.SequenceEdit.MapPosition(sequenceEditor.SequenceEdit.SelectionStart, SequenceOutputNotation.PreferredAllele);
+					stop = sequenceEditor.SequenceEdit.MapPosition((sequenceEditor.SequenceEdit.SelectionLength) + sequenceEditor.SequenceEdit.SelectionStart, SequenceOutputNotation.PreferredAllele);
 					len = stop - start;
 				}
 				// A negative mapped start means the caret is not on a base, so the status bar

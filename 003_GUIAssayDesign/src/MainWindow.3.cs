@@ -541,7 +541,7 @@ namespace GUIAssayDesign
 				if(activeAssayWindow != null)
 				{
 					activeAssayWindow.SetRegions("reverse");	
-					activeAssayWindow.PrimerView.PrimerRegionState = PrimerRegionState.Off;
+					activeAssayWindow.PrimerView.PrimerRegionState = PrimerRegionState.Hidden;
 					this.activeAssay.PCRRegionsChecked = true;
 				}
 			}
@@ -557,7 +557,7 @@ namespace GUIAssayDesign
 				if(activeAssayWindow != null)
 				{
 					activeAssayWindow.SetRegions("forward");
-					activeAssayWindow.PrimerView.PrimerRegionState = PrimerRegionState.Off;
+					activeAssayWindow.PrimerView.PrimerRegionState = PrimerRegionState.Hidden;
 					this.activeAssay.PCRRegionsChecked = true;				
 				}
 			}
@@ -826,7 +826,7 @@ namespace GUIAssayDesign
 
 				// The sequencing-primer box is disabled when the biotinylated primer is the
 				// sequencing primer.
-				if(activeAssay.BiotinylatedPrimer == PrimerType.Sequencing)
+				if(activeAssay.BiotinylatedPrimer == PrimerType.SequencingPrimer)
 					CompleteSequencePrimerTextBox.Enabled = false;
 				else
 					CompleteSequencePrimerTextBox.Enabled = true;
@@ -905,7 +905,7 @@ namespace GUIAssayDesign
 					activeAssay.SetActivePrimerSet(null);
 				}
 
-				this.activeAssay.BiotinylatedPrimer = PrimerType.Sequencing;
+				this.activeAssay.BiotinylatedPrimer = PrimerType.SequencingPrimer;
 				this.activeAssay.SequencingPrimerDesign.GenerateForwardPrimers = true;
 				this.activeAssay.SequencingPrimerDesign.GenerateReversePrimers = true;
 
@@ -937,12 +937,12 @@ namespace GUIAssayDesign
 						// sequencing, No means reverse PCR/sequencing, and OK means PCR. Yes
 						// changes nothing.
 						case DialogResult.Ignore: // Sequencing Primer
-							this.activeAssay.BiotinylatedPrimer = PrimerType.Sequencing;
+							this.activeAssay.BiotinylatedPrimer = PrimerType.SequencingPrimer;
 							this.reverseSeqPCRPrimer = false;
 							this.SetEnabledTextFields();
 							break;
 						case DialogResult.No: // Reverse PCR/Sequencing Primer
-							this.activeAssay.BiotinylatedPrimer = PrimerType.ReverseSequencingPrimer;
+							this.activeAssay.BiotinylatedPrimer = PrimerType.ForwardPCRPrimer;
 							this.reverseSeqPCRPrimer = true;
 							this.SetEnabledTextFields();
 							break;

@@ -294,11 +294,11 @@ namespace GUIAssayDesign
 
 		private Telvonix.SequenceFramework.Analysis.SortOrder ConvertSortOrder(string sortOrder)
 		{
-			if(sortOrder == "PCR score") return Telvonix.SequenceFramework.Analysis.SortOrder.PCRScore;
-			if(sortOrder == "Seq score") return Telvonix.SequenceFramework.Analysis.SortOrder.SeqScore;
-			if(sortOrder == "Seq position") return Telvonix.SequenceFramework.Analysis.SortOrder.SeqPosition;
-			if(sortOrder == "Id") return Telvonix.SequenceFramework.Analysis.SortOrder.Id;
-			return Telvonix.SequenceFramework.Analysis.SortOrder.Auto;
+			if(sortOrder == "PCR score") return Telvonix.SequenceFramework.Analysis.SortOrder.PCRPairScore;
+			if(sortOrder == "Seq score") return Telvonix.SequenceFramework.Analysis.SortOrder.SequencingPrimerScore;
+			if(sortOrder == "Seq position") return Telvonix.SequenceFramework.Analysis.SortOrder.SequencingPrimerPosition;
+			if(sortOrder == "Id") return Telvonix.SequenceFramework.Analysis.SortOrder.PrimerSetId;
+			return Telvonix.SequenceFramework.Analysis.SortOrder.PrimerSetScore;
 		}
 
 		// this fills the objects - returns an error string - called when designing the assay, not when saving

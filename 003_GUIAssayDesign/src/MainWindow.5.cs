@@ -954,12 +954,12 @@ namespace GUIAssayDesign
 		{
 			switch (activeAssay.BiotinylatedPrimer)
 			{
-				case PrimerType.FORWARD:
+				case PrimerType.ForwardPCRPrimer:
 					pbCompleteForwardPCRPrimer.Image = imlLargePCRArrows.Images[2];
 					pbCompleteReversePCRPrimer.Image = imlLargePCRArrows.Images[1];
 					pbCompleteSequencePrimer.Image = imlLargeSequenceArrows.Images[0];
 					break;
-				case PrimerType.REVERSE:
+				case PrimerType.ReversePCRPrimer:
 					pbCompleteForwardPCRPrimer.Image = imlLargePCRArrows.Images[0];
 					pbCompleteReversePCRPrimer.Image = imlLargePCRArrows.Images[3];
 					pbCompleteSequencePrimer.Image = imlLargeSequenceArrows.Images[1];

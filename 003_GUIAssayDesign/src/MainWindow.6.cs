@@ -250,14 +250,14 @@ namespace GUIAssayDesign
 						// Assay library contains sequences and their reverse counterparts, if sequence is reverse then
 						// in order to find the sequence region the reverse sequences must be considered. Currently this 
 						// lib selection is based on assay.BiotinylatedPrimer and this information is reflected in the Sequence Tab 
-						activeAssay.BiotinylatedPrimer = PrimerType.Reverse;
+						activeAssay.BiotinylatedPrimer = PrimerType.ForwardPCRPrimer;
 					}
 					else	
 					{
 						pbCompleteForwardPCRPrimer.Image = imlLargePCRArrows.Images[0];
 						pbCompleteReversePCRPrimer.Image = imlLargePCRArrows.Images[3];
 						pbCompleteSequencePrimer.Image = imlLargeSequenceArrows.Images[1];
-						activeAssay.BiotinylatedPrimer = PrimerType.Forward;
+						activeAssay.BiotinylatedPrimer = PrimerType.ReversePCRPrimer;
 					}
 
 					lblCompleteIndex.Text = activeAssay.ActivePrimerSet.Id.ToString();					

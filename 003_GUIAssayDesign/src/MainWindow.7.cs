@@ -274,11 +274,11 @@ namespace GUIAssayDesign
             // The three checks are exclusive; when neither forward nor reverse primers are
             // generated, the biotinylated primer setting stays as it was.
             if ((activeAssay.SequencingPrimerDesign.GenerateForwardPrimers) && (activeAssay.SequencingPrimerDesign.GenerateReversePrimers))
-                activeAssay.BiotinylatedPrimer = PrimerType.BothBiotinylatedPrimers;
+                activeAssay.BiotinylatedPrimer = PrimerType.None;
             if (activeAssay.SequencingPrimerDesign.GenerateForwardPrimers && !(activeAssay.SequencingPrimerDesign.GenerateReversePrimers))
-                activeAssay.BiotinylatedPrimer = PrimerType.ForwardBiotinylatedPrimer;
+                activeAssay.BiotinylatedPrimer = PrimerType.ReversePCRPrimer;
             if (!(activeAssay.SequencingPrimerDesign.GenerateForwardPrimers) && activeAssay.SequencingPrimerDesign.GenerateReversePrimers)
-                activeAssay.BiotinylatedPrimer = PrimerType.ReverseBiotinylatedPrimer;
+                activeAssay.BiotinylatedPrimer = PrimerType.ForwardPCRPrimer;
             SetEnabledTextFields();
         }
 
