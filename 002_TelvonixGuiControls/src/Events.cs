@@ -24,9 +24,9 @@ namespace Telvonix.Gui.Controls
 		ReversePCRAreaLeft,
 		ReversePCRAreaRight,
 		TargetArea,
-		GraphArea
+		GraphArea,
+		None = 0
 	}
-	public delegate void CenterSequenceHandler(int position);
 	public delegate void CustomScrollEventHandler(RichTextBox r, CustomScrollEventEventArgs args);
 	/// <summary>
 	/// ForcedVisible is a third state distinct from plain Visible.

@@ -380,7 +380,7 @@ namespace Telvonix.Gui.Controls
 					if(pos < firstPolyIdx)
 						return pos;
 					if(template != null)
-						idx = template.PositionMapper(pos-offset, SequenceOutputNotation.AsTyped, SequenceOutputNotation.Preferred);
+						idx = template.PositionMapper(pos-offset, SequenceOutputNotation.AsTyped, SequenceOutputNotation.PreferredAllele);
 					break;
 				default:
 					idx = pos - offset;
@@ -404,8 +404,8 @@ namespace Telvonix.Gui.Controls
 			// edited subsequences.
 			foreach(TextEdit te in editedRegions)
 			{
-				newTemplate.SubsequenceAtPosition(te.EditStart, SequenceOutputNotation.AsTyped, IncludeAdjacent.Before, out newStartIdx);
-				newTemplate.SubsequenceAtPosition(te.EditEnd, SequenceOutputNotation.AsTyped, IncludeAdjacent.After, out newEndIdx);
+				newTemplate.SubsequenceAtPosition(te.EditStart, SequenceOutputNotation.AsTyped, IncludeAdjacent.Left, out newStartIdx);
+				newTemplate.SubsequenceAtPosition(te.EditEnd, SequenceOutputNotation.AsTyped, IncludeAdjacent.Right, out newEndIdx);
 				SubsequencesAtPosition(template, te.Representation, te.Start, te.End, out oldStartIdx, out oldEndIdx, out betweenBlocks);
 				// When the edit start falls between subsequences, the old stretch is extended by
 				// one so that the preceding block is included.
@@ -471,33 +471,33 @@ namespace Telvonix.Gui.Controls
 					case '3': case '4': case '5': 
 					case '6': case '7': case '8': 
 					case '9': 
-						dirStart = IncludeAdjacent.After;
+						dirStart = IncludeAdjacent.Right;
 						break;
 					default:
-						dirStart = IncludeAdjacent.None;
+						dirStart = IncludeAdjacent.No;
 						break;
 				}
 				switch(bases[bases.Length-1])
 				{
 					case ')': case ',': case '/': case '[':
-						dirEnd = IncludeAdjacent.Before;
+						dirEnd = IncludeAdjacent.Left;
 						break;
 					default:
-						dirEnd = IncludeAdjacent.None;
+						dirEnd = IncludeAdjacent.No;
 						break;
 				}
 			}
 			else
 			{
-				dirStart = IncludeAdjacent.None;
-				dirEnd = IncludeAdjacent.None;
+				dirStart = IncludeAdjacent.No;
+				dirEnd = IncludeAdjacent.No;
 				// allow for insertion at start or end of alleles
 				if(endInRepr < seq.Representation.Length
 					&& seq.Representation[endInRepr] == '/')
-					dirStart = IncludeAdjacent.After;
+					dirStart = IncludeAdjacent.Right;
 				else if(startInRepr > 0
 					&& seq.Representation[startInRepr-1] == '/')
-					dirEnd = IncludeAdjacent.Before;
+					dirEnd = IncludeAdjacent.Left;
 			}
 
 			// A null result means the start position lies between blocks, and the caller adjusts
@@ -772,7 +772,7 @@ namespace Telvonix.Gui.Controls
 			base.SelectionBullet = false;
 			switch (notation)
 			{
-				case SequenceOutputNotation.Preferred:
+				case SequenceOutputNotation.PreferredAllele:
 					// ignoreSelection suppresses the scrolling and caret-tracking logic in
 					// OnSelectionChanged while the Rtf is replaced.
 					ignoreSelection = true;
@@ -815,7 +815,7 @@ namespace Telvonix.Gui.Controls
 			int maxChars = GetMaxLength();
 			switch(notation)
 			{
-				case SequenceOutputNotation.Preferred:
+				case SequenceOutputNotation.PreferredAllele:
 					// Preferred layout example, with maxChars 60 and SPACING 10: buffer position
 					// 125 is on line 2, so it gains 2*6 = 12 separators, then (125 % 60 - 1)/10 =
 					// 0 in-line spaces, giving 137. The iP value is floored at 0 so that the first
@@ -846,7 +846,7 @@ namespace Telvonix.Gui.Controls
 			int maxChars = GetMaxLength();
 			switch(notation)
 			{
-				case SequenceOutputNotation.Preferred:
+				case SequenceOutputNotation.PreferredAllele:
                     // Preferred display is taken to put one separator after every 10 bases, so
                     // every 11 displayed characters hold 10 buffer positions. This ignores
                     // maxChars, unlike BufferPosToDisplayedPos, so the two conversions only agree
@@ -944,7 +944,7 @@ namespace Telvonix.Gui.Controls
 
 			if (buf != null)
 			{
-				FindRegions(buf.Length, SequenceOutputNotation.Preferred);
+				FindRegions(buf.Length, SequenceOutputNotation.PreferredAllele);
 				// reset tables..
 				displayIndex = 0;
 				
@@ -1035,7 +1035,7 @@ namespace Telvonix.Gui.Controls
                 {
 					switch(notation)
 					{
-						case SequenceOutputNotation.Preferred:
+						case SequenceOutputNotation.PreferredAllele:
 							// Bold tags are only added for polymorphisms that end at or before
 							// stopPos and are not empty. Preferred notation uses Position and
 							// ToString, while AsTyped uses PosInRepresentation and Representation.
@@ -1059,19 +1059,19 @@ namespace Telvonix.Gui.Controls
                 }
             }
 			if(forwardPCRPrimerRegion != null && forwardPCRPrimerRegion.Length > 0)
-				if(this.notation == SequenceOutputNotation.Preferred)
+				if(this.notation == SequenceOutputNotation.PreferredAllele)
 				{
 					RTFTags.Add(new RTFTag(forwardPCRPrimerRegion.Start, "\\cf" + FWDCOLORIDX + " "));
 					RTFTags.Add(new RTFTag(forwardPCRPrimerRegion.End, "\\cf0 "));
 				}
 			if(targetRegion != null && targetRegion.Length > 0)
-				if(this.notation == SequenceOutputNotation.Preferred)
+				if(this.notation == SequenceOutputNotation.PreferredAllele)
 				{
 					RTFTags.Add(new RTFTag(targetRegion.Start, "\\highlight" + TARGETCOLORIDX + " "));
 					RTFTags.Add(new RTFTag(targetRegion.End, "\\highlight0 "));
 				}
 			if(reversePCRPrimerRegion != null && reversePCRPrimerRegion.Length > 0)
-				if(this.notation == SequenceOutputNotation.Preferred)
+				if(this.notation == SequenceOutputNotation.PreferredAllele)
 				{
 					RTFTags.Add(new RTFTag(reversePCRPrimerRegion.Start, "\\cf" + REVCOLORIDX + " "));
 					RTFTags.Add(new RTFTag(reversePCRPrimerRegion.End, "\\cf0 "));
@@ -1176,7 +1176,7 @@ namespace Telvonix.Gui.Controls
 			if(template != null)
 			{
 				Text = template.ToString();
-				notation = SequenceOutputNotation.Preferred;
+				notation = SequenceOutputNotation.PreferredAllele;
 			}
 		}
 

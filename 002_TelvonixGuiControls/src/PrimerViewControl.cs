@@ -21,6 +21,28 @@ namespace Telvonix.Gui.Controls
 		public delegate void PrimerClickDelegate(MouseTarget p, System.EventArgs args);
 		public delegate void RightMouseButtonUpOnPrimer(MouseTarget t, Primer p);
 
+		public PrimerViewControl()
+		{
+			// This call is required by the Windows.Forms Designer.
+			InitializeComponent();
+			stringWidth = MeasureCharacterWidth();
+			// OnPaint draws every pixel from one off-screen bitmap.
+			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
+
+			highlightBackgroundColor = new SolidBrush(Color.FromArgb(49,106,197));
+			freeEnergyGraphColor = new Pen(Color.Blue);
+			rulerColor = new SolidBrush(Color.Gray);
+			sequenceColor = new SolidBrush(Color.Black);
+			ampliconColor = new SolidBrush(Color.FromArgb(240,238,225));
+			polymorphismColor = new SolidBrush(Color.Red);
+			deltaG = new ArrayList();
+			meltingTemperatures = new ArrayList();
+			deltaGRects = new ArrayList();
+			tmRects = new ArrayList();
+			polymorhicPositions = new ArrayList();
+			warnings = new ArrayList();
+		}
+
 		#region CalcValues
 
 		private void CalcDeltaValues()
@@ -167,6 +189,14 @@ namespace Telvonix.Gui.Controls
 			this.Refresh();
 			if(VisibleRegionChanged!=null)
 				VisibleRegionChanged(this, System.EventArgs.Empty);
+		}
+
+		protected override void OnFontChanged(EventArgs e)
+		{
+			// The character width is measured again for the new font (zoom in and out), before
+			// OnResize uses it.
+			stringWidth = MeasureCharacterWidth();
+			base.OnFontChanged(e);
 		}
 
 		[Description("Hide or show the PCR regions")]
@@ -760,6 +790,299 @@ namespace Telvonix.Gui.Controls
 			catch {}
 		}
 
+		private void PrimerView_MouseDown(object o, MouseEventArgs args)
+		{
+			try
+			{
+				this.Focus();
+				CalcLayout();
+				// Y is kept in content coordinates, as PrimerView_MouseUp compares it.
+				mouseDownLocation = new PointF(args.X, args.Y-base.AutoScrollPosition.Y);
+				mouseTarget = HitTest(mouseDownLocation.X, mouseDownLocation.Y);
+				editedPrimer = false;
+				if(args.Button == MouseButtons.Right)
+				{
+					// The handler picks the context menu before it opens on the button release.
+					if(RightMouseButtonUp != null)
+						RightMouseButtonUp(MainTarget(mouseTarget), PrimerOf(mouseTarget));
+					mouseTarget = MouseTarget.None;
+					return;
+				}
+				if(args.Button != MouseButtons.Left)
+					return;
+
+				MouseTarget focus = MainTarget(mouseTarget);
+				if(focus != focusedControl)
+				{
+					focusedControl = focus;
+					// The Tm profile follows the length of a focused PCR primer.
+					if(showMeltingTemperature)
+						CalcMeltingTemperatures();
+				}
+				Primer p = PrimerOf(mouseTarget);
+				Region r = RegionOf(mouseTarget);
+				if(p != null)
+					mouseDownOffsetX = args.X-XOf(p.GlobalPrimingPosition);
+				else if(r != null)
+				{
+					originalRegion = new Region(r.Start, r.Length);
+					mouseDownOffsetX = args.X-XOf(r.Start);
+				}
+				else if(mouseTarget == MouseTarget.Sequence || mouseTarget == MouseTarget.ComplementarySequence)
+				{
+					int n = IndexAt(args.X);
+					if(n >= 0 && n < TemplateSequence.Length)
+					{
+						selectionStart = n;
+						selectionEnd = n+1;
+					}
+				}
+				Refresh();
+			}
+			catch {}
+		}
+
+		private void PrimerView_MouseMove(object o, MouseEventArgs args)
+		{
+			try
+			{
+				CalcLayout();
+				if(args.Button == MouseButtons.Left)
+				{
+					DragTo(args.X);
+					return;
+				}
+				// Without a button the cursor and the tooltip tell what is under the mouse.
+				float y = args.Y-base.AutoScrollPosition.Y;
+				MouseTarget t = HitTest(args.X, y);
+				if(t != MainTarget(t) && MainTarget(t) != MouseTarget.None && !locked)
+					Cursor = Cursors.SizeWE;
+				else if(PrimerOf(t) != null || RegionOf(t) != null)
+					Cursor = Cursors.Hand;
+				else
+					Cursor = Cursors.Default;
+				string tip = ToolTipText(args.X, y);
+				if(toolTip1.GetToolTip(this) != tip)
+					toolTip1.SetToolTip(this, tip);
+			}
+			catch {}
+		}
+
+		/// <summary>
+		/// Extends the selection, or, unless locked, moves the primer or region under the mouse
+		/// (its body) or one of its ends. A primer is rebuilt from the template at its new place;
+		/// the template refuses primers over InDels, and the primer then stays where it was.
+		/// </summary>
+		private void DragTo(float x)
+		{
+			if(mouseTarget == MouseTarget.Sequence || mouseTarget == MouseTarget.ComplementarySequence)
+			{
+				int n = Math.Max(0, Math.Min(IndexAt(x), TemplateSequence.Length-1));
+				selectionEnd = (n >= selectionStart) ? n+1 : n;
+				Refresh();
+				return;
+			}
+			Primer p = PrimerOf(mouseTarget);
+			Region r = RegionOf(mouseTarget);
+			if(locked || (p == null && r == null))
+				return;
+			int start = (p != null) ? p.GlobalPrimingPosition : r.Start;
+			int end = (p != null) ? start+p.Length : r.End;
+			int newStart = start, newEnd = end;
+			MouseTarget main = MainTarget(mouseTarget);
+			if(mouseTarget == main)
+			{
+				newStart = Boundary(x-mouseDownOffsetX);
+				newEnd = newStart+end-start;
+			}
+			else if(mouseTarget == main+1)
+				newStart = Math.Min(Boundary(x), end-1);
+			else
+				newEnd = Math.Max(Boundary(x), start+1);
+			if(newStart < 0 || newEnd > TemplateSequence.Length || (newStart == start && newEnd == end))
+				return;
+
+			if(main == MouseTarget.ForwardPCRArea)
+				forwardPCRPrimerRegion = new Region(newStart, newEnd-newStart);
+			else if(main == MouseTarget.ReversePCRArea)
+				reversePCRPrimerRegion = new Region(newStart, newEnd-newStart);
+			else
+			{
+				Primer moved = MovedPrimer(p, newStart, newEnd-newStart);
+				if(main == MouseTarget.ForwardPCRPrimer)
+					forwardPCRPrimer = (PCRPrimer)moved;
+				else if(main == MouseTarget.ReversePCRPrimer)
+					reversePCRPrimer = (PCRPrimer)moved;
+				else
+					sequencingPrimer = (SequencingPrimer)moved;
+				editedPrimer = true;
+				if(showMeltingTemperature && newEnd-newStart != end-start)
+					CalcMeltingTemperatures();
+			}
+			Refresh();
+		}
+
+		private Primer MovedPrimer(Primer p, int start, int length)
+		{
+			PrimingPosition pos = new PrimingPosition();
+			string seq;
+			if(p.Reverse)
+				seq = template.ReversePrimerSequence(start+length, length, ref pos);
+			else
+				seq = template.ForwardPrimerSequence(start, length, ref pos);
+			seq = PrimerCandidateGenerator.ConvertSNPToBase(seq);
+			Primer moved;
+			if(p is SequencingPrimer)
+				moved = new SequencingPrimer(seq, template, p.Reverse);
+			else
+				moved = new PCRPrimer(seq, template, p.Reverse);
+			moved.PrimingPosition = pos;
+			return moved;
+		}
+
+		private string ToolTipText(float x, float y)
+		{
+			foreach(RectangleF r in warnings)
+				if(r.Contains(x, y))
+					return "The primer anneals over a polymorphism that is not a SNP.";
+			int n = IndexAt(x);
+			foreach(RectangleF r in deltaGRects)
+				if(r.Contains(x, y) && n >= 0 && n < deltaG.Count)
+					return "Free energy: "+((double)deltaG[n]+maxDG).ToString("0")+" kcal/mol";
+			foreach(RectangleF r in tmRects)
+				if(r.Contains(x, y) && n >= 0 && n < meltingTemperatures.Count)
+					return "Tm: "+((double)meltingTemperatures[n]+minTm).ToString("0.0")+" C";
+			return "";
+		}
+
+		#region Hit test
+
+		// Column of base n; the first visible base, hScrollBar.Value-1, sits right after the left bar.
+		private float XOf(int n)
+		{
+			return (SEQUENCE_INSET+n-hScrollBar.Value)*stringWidth;
+		}
+
+		// The base under x.
+		private int IndexAt(float x)
+		{
+			return (int)Math.Floor(x/stringWidth)-SEQUENCE_INSET+hScrollBar.Value;
+		}
+
+		// The boundary between two bases nearest to x; boundary n lies before base n.
+		private int Boundary(float x)
+		{
+			return (int)Math.Round(x/stringWidth)-SEQUENCE_INSET+hScrollBar.Value;
+		}
+
+		private static bool InRow(float y, PointF location, SizeF size)
+		{
+			return y >= location.Y && y < location.Y+size.Height;
+		}
+
+		/// <summary>
+		/// What lies at x, y (content coordinates, as laid out by CalcLayout).
+		/// </summary>
+		private MouseTarget HitTest(float x, float y)
+		{
+			if(stringWidth <= 0 || x < TEMPLATE_LOCATION.X)
+				return MouseTarget.None;
+			if(InRow(y, FORWARD_PRIMER_LOCATION, FORWARD_PRIMER_SIZE))
+				return PartAt(forwardPCRPrimer, null, x, MouseTarget.ForwardPCRPrimer);
+			if(InRow(y, REVERSE_PRIMER_LOCATION, REVERSE_PRIMER_SIZE))
+				return PartAt(reversePCRPrimer, null, x, MouseTarget.ReversePCRPrimer);
+			if(InRow(y, SEQUENCING_PRIMER_LOCATION, SEQUENCING_PRIMER_SIZE))
+				return PartAt(sequencingPrimer, null, x, MouseTarget.SequencingPrimer);
+			if(primerRegionState != PrimerRegionState.Hidden && InRow(y, FORWARD_PCR_AREA_LOCATION, FORWARD_PCR_AREA_SIZE))
+				return PartAt(null, forwardPCRPrimerRegion, x, MouseTarget.ForwardPCRArea);
+			if(primerRegionState != PrimerRegionState.Hidden && InRow(y, REVERSE_PCR_AREA_LOCATION, REVERSE_PCR_AREA_SIZE))
+				return PartAt(null, reversePCRPrimerRegion, x, MouseTarget.ReversePCRArea);
+			if(InRow(y, TEMPLATE_LOCATION, TEMPLATE_SIZE))
+				return MouseTarget.Sequence;
+			if(InRow(y, REVERSE_TEMPLATE_LOCATION, REVERSE_TEMPLATE_SIZE))
+				return MouseTarget.ComplementarySequence;
+			if(GRAPH_HEIGHT > 0 && y >= REVERSE_PCR_AREA_LOCATION.Y+REVERSE_PCR_AREA_SIZE.Height)
+				return MouseTarget.GraphArea;
+			return MouseTarget.None;
+		}
+
+		// The body of a primer or region is target, its left end target+1 and its right end
+		// target+2, as MouseTarget lists them.
+		private MouseTarget PartAt(Primer p, Region r, float x, MouseTarget target)
+		{
+			int start = 0, length = 0;
+			if(p != null)
+			{
+				start = p.GlobalPrimingPosition;
+				length = p.Length;
+			}
+			else if(r != null)
+			{
+				start = r.Start;
+				length = r.Length;
+			}
+			float x0 = XOf(start), x1 = XOf(start+length);
+			if(length <= 0 || x < x0 || x >= x1)
+				return MouseTarget.None;
+			if(x < x0+stringWidth/3)
+				return target+1;
+			if(x >= x1-stringWidth/3)
+				return target+2;
+			return target;
+		}
+
+		// The primer or region a target belongs to; areas and other targets give None.
+		private MouseTarget MainTarget(MouseTarget t)
+		{
+			switch(t)
+			{
+				case MouseTarget.ForwardPCRPrimer:
+				case MouseTarget.ForwardPCRPrimerLeft:
+				case MouseTarget.ForwardPCRPrimerRight:
+					return MouseTarget.ForwardPCRPrimer;
+				case MouseTarget.ReversePCRPrimer:
+				case MouseTarget.ReversePCRPrimerLeft:
+				case MouseTarget.ReversePCRPrimerRight:
+					return MouseTarget.ReversePCRPrimer;
+				case MouseTarget.SequencingPrimer:
+				case MouseTarget.SequencingPrimerLeft:
+				case MouseTarget.SequencingPrimerRight:
+					return MouseTarget.SequencingPrimer;
+				case MouseTarget.ForwardPCRArea:
+				case MouseTarget.ForwardPCRAreaLeft:
+				case MouseTarget.ForwardPCRAreaRight:
+					return MouseTarget.ForwardPCRArea;
+				case MouseTarget.ReversePCRArea:
+				case MouseTarget.ReversePCRAreaLeft:
+				case MouseTarget.ReversePCRAreaRight:
+					return MouseTarget.ReversePCRArea;
+			}
+			return MouseTarget.None;
+		}
+
+		private Primer PrimerOf(MouseTarget t)
+		{
+			switch(MainTarget(t))
+			{
+				case MouseTarget.ForwardPCRPrimer: return forwardPCRPrimer;
+				case MouseTarget.ReversePCRPrimer: return reversePCRPrimer;
+				case MouseTarget.SequencingPrimer: return sequencingPrimer;
+			}
+			return null;
+		}
+
+		private Region RegionOf(MouseTarget t)
+		{
+			switch(MainTarget(t))
+			{
+				case MouseTarget.ForwardPCRArea: return forwardPCRPrimerRegion;
+				case MouseTarget.ReversePCRArea: return reversePCRPrimerRegion;
+			}
+			return null;
+		}
+
+		#endregion Hit test
+
 		private void hScrollBar_ValueChanged(object sender, EventArgs args)
 		{
 			try
@@ -802,9 +1125,9 @@ namespace Telvonix.Gui.Controls
 		{
 			int firstPartner, lastPartner;
 			Subsequence ss = template.SubsequenceAtPosition(start, 
-				SequenceOutputNotation.SequencePosition, IncludeAdjacent.Before, out firstPartner);
+				SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left, out firstPartner);
 			Subsequence es = template.SubsequenceAtPosition(end, 
-				SequenceOutputNotation.SequencePosition, IncludeAdjacent.Before, out lastPartner);
+				SequenceOutputNotation.PreferredAllele, IncludeAdjacent.Left, out lastPartner);
 
 			// Should be NO NON_SNP between start and end
 			for(int n = firstPartner-1; n < lastPartner; n++)
@@ -836,7 +1159,7 @@ namespace Telvonix.Gui.Controls
 			{
 				foreach(Subsequence ss in Template.Subsequences)
 				{
-					if (ss.Type != SubsequenceType.Complementary)
+					if (ss.Type != SubsequenceType.Conserved)
 					{
 						if (reverse)
 							targetPosition = ss.Position + ss.Length;
@@ -924,6 +1247,304 @@ namespace Telvonix.Gui.Controls
 
 		#region Drawing
 
+		/// <summary>
+		/// Measures the character width and lays out the rows, top to bottom: ruler, forward PCR
+		/// region, forward primer, a forward sequencing primer, template, complementary template, a
+		/// reverse sequencing primer, reverse primer, reverse PCR region and the graphs, which share
+		/// the height that is left. Content taller than the control scrolls vertically.
+		/// </summary>
+		private void CalcLayout()
+		{
+			if(stringWidth == 0)
+				stringWidth = MeasureCharacterWidth();
+			float h = Font.Height;
+			float left = (SEQUENCE_INSET-1)*stringWidth;
+			float w = Math.Max(Width-left, 0);
+			bool reverseSequencing = sequencingPrimer != null && sequencingPrimer.Reverse;
+
+			RULER_HEIGHT = h+4;
+			float y = RULER_HEIGHT;
+			FORWARD_PCR_AREA_LOCATION = new PointF(left, y);
+			FORWARD_PCR_AREA_SIZE = new SizeF(w, h/2+2);
+			y += FORWARD_PCR_AREA_SIZE.Height;
+			FORWARD_PRIMER_LOCATION = new PointF(left, y);
+			FORWARD_PRIMER_SIZE = new SizeF(w, h+2);
+			y += FORWARD_PRIMER_SIZE.Height;
+			SEQUENCING_PRIMER_SIZE = new SizeF(w, h+2);
+			if(!reverseSequencing)
+			{
+				SEQUENCING_PRIMER_LOCATION = new PointF(left, y);
+				y += SEQUENCING_PRIMER_SIZE.Height;
+			}
+			TEMPLATE_LOCATION = new PointF(left, y);
+			TEMPLATE_SIZE = new SizeF(w, h);
+			y += TEMPLATE_SIZE.Height;
+			REVERSE_TEMPLATE_LOCATION = new PointF(left, y);
+			REVERSE_TEMPLATE_SIZE = new SizeF(w, h);
+			y += REVERSE_TEMPLATE_SIZE.Height;
+			if(reverseSequencing)
+			{
+				SEQUENCING_PRIMER_LOCATION = new PointF(left, y);
+				y += SEQUENCING_PRIMER_SIZE.Height;
+			}
+			REVERSE_PRIMER_LOCATION = new PointF(left, y);
+			REVERSE_PRIMER_SIZE = new SizeF(w, h+2);
+			y += REVERSE_PRIMER_SIZE.Height;
+			REVERSE_PCR_AREA_LOCATION = new PointF(left, y);
+			REVERSE_PCR_AREA_SIZE = new SizeF(w, h/2+2);
+			y += REVERSE_PCR_AREA_SIZE.Height;
+
+			int graphs = (FreeEnergyGraph ? 1 : 0)+(MeltingTemperatureGraph ? 1 : 0);
+			GRAPH_HEIGHT = 0;
+			if(graphs > 0)
+				GRAPH_HEIGHT = Math.Max(3*h, (Height-hScrollBar.Height-y)/graphs);
+			int contentHeight = (int)Math.Ceiling(y+graphs*GRAPH_HEIGHT+hScrollBar.Height);
+			if(AutoScrollMinSize.Height != contentHeight)
+				AutoScrollMinSize = new Size(0, contentHeight);
+		}
+
+		// The advance of one character, without the padding MeasureString adds around a string.
+		private float MeasureCharacterWidth()
+		{
+			Bitmap bmp = new Bitmap(1, 1);
+			Graphics g = Graphics.FromImage(bmp);
+			float w = (float)Math.Ceiling(g.MeasureString("GGGGGGGGGG", this.Font, PointF.Empty, StringFormat.GenericTypographic).Width/10);
+			g.Dispose();
+			bmp.Dispose();
+			return w;
+		}
+
+		protected override void OnPaint(PaintEventArgs args)
+		{
+			try
+			{
+				CalcLayout();
+				// The scroll bar stays at the bottom of the visible part when the rows scroll
+				// vertically.
+				if(hScrollBar.Top != ClientSize.Height-hScrollBar.Height)
+					hScrollBar.Top = ClientSize.Height-hScrollBar.Height;
+				float cw = stringWidth;
+				float left = TEMPLATE_LOCATION.X;
+				Bitmap bmp = new Bitmap(Math.Max(Width, 1), Math.Max(Math.Max(Height, AutoScrollMinSize.Height), 1));
+				Graphics g = Graphics.FromImage(bmp);
+				StringFormat center = new StringFormat();
+				center.Alignment = StringAlignment.Center;
+				g.Clear(BackColor);
+
+				string s = TemplateSequence;
+				string c = (complTemplSequence == null) ? "" : complTemplSequence;
+				int first = Math.Max(hScrollBar.Value-1, 0);
+				int last = Math.Min(s.Length, hScrollBar.Value+VISIBLE_CHARS);
+				float rows = REVERSE_TEMPLATE_LOCATION.Y+REVERSE_TEMPLATE_SIZE.Height-TEMPLATE_LOCATION.Y;
+
+				// Backgrounds: the amplicon between the PCR primers, the PCR regions, the target and
+				// the selection.
+				if(forwardPCRPrimer != null && reversePCRPrimer != null)
+					FillColumns(g, ampliconColor, forwardPCRPrimer.GlobalPrimingPosition, reversePCRPrimer.GlobalPrimingPosition+reversePCRPrimer.Length,
+						FORWARD_PRIMER_LOCATION.Y, REVERSE_PRIMER_LOCATION.Y+REVERSE_PRIMER_SIZE.Height-FORWARD_PRIMER_LOCATION.Y);
+				if(primerRegionState != PrimerRegionState.Hidden)
+				{
+					DrawRegion(g, forwardPCRPrimerRegion, FORWARD_PCR_AREA_LOCATION, FORWARD_PCR_AREA_SIZE, focusedControl == MouseTarget.ForwardPCRArea);
+					DrawRegion(g, reversePCRPrimerRegion, REVERSE_PCR_AREA_LOCATION, REVERSE_PCR_AREA_SIZE, focusedControl == MouseTarget.ReversePCRArea);
+				}
+				if(targetRegion != null && targetRegion.Length > 0)
+					FillColumns(g, new SolidBrush(Color.FromArgb(255,215,215)), targetRegion.Start, targetRegion.End, TEMPLATE_LOCATION.Y, rows);
+				bool selection = selectionStart >= 0 && selectionEnd >= 0;
+				if(selection)
+					FillColumns(g, highlightBackgroundColor, SelectionStart, SelectionStart+SelectionLength, TEMPLATE_LOCATION.Y, rows);
+
+				// Polymorphisms are kept with their place, for clicks on them (PrimerView_MouseUp).
+				polymorhicPositions = new ArrayList();
+				BitArray polymorphic = new BitArray(s.Length+1);
+				if(template != null)
+				{
+					foreach(Subsequence ss in template.Subsequences)
+					{
+						if(!(ss is Polymorphism))
+							continue;
+						int length = ss.ToString().Length;
+						for(int n = ss.Position; n < ss.Position+length && n < s.Length; n++)
+							polymorphic[n] = true;
+						float x = XOf(ss.Position);
+						float width = Math.Max(length*cw, 2);
+						if(x+width < left || x > Width)
+							continue;
+						polymorhicPositions.Add(new PolymorphicPosition(x, width, (Polymorphism)ss));
+						// An allele with no bases (a deletion) is marked by a bar between the bases.
+						if(length == 0)
+							g.FillRectangle(polymorphismColor, x-1, TEMPLATE_LOCATION.Y, 2, rows);
+					}
+				}
+
+				// Ruler (1-based, with the offset), template and complementary template.
+				for(int n = first; n < last; n++)
+				{
+					float x = XOf(n);
+					int number = n+1+sequenceOffset;
+					if(number%10 == 0)
+					{
+						g.DrawString(number.ToString(), Font, rulerColor, x+cw/2, 0, center);
+						g.DrawLine(Pens.Gray, x+cw/2, RULER_HEIGHT-4, x+cw/2, RULER_HEIGHT);
+					}
+					else if(number%5 == 0)
+						g.DrawLine(Pens.LightGray, x+cw/2, RULER_HEIGHT-2, x+cw/2, RULER_HEIGHT);
+					bool selected = selection && n >= SelectionStart && n < SelectionStart+SelectionLength;
+					Brush b = selected ? Brushes.White : (polymorphic[n] ? (Brush)polymorphismColor : sequenceColor);
+					g.DrawString(s[n].ToString(), Font, b, x+cw/2, TEMPLATE_LOCATION.Y, center);
+					if(n < c.Length)
+						g.DrawString(c[n].ToString(), Font, selected ? Brushes.White : rulerColor, x+cw/2, REVERSE_TEMPLATE_LOCATION.Y, center);
+				}
+
+				// Primers
+				warnings = new ArrayList();
+				Brush pcr = new SolidBrush(Color.FromArgb(40,60,150));
+				DrawPrimer(g, forwardPCRPrimer, FORWARD_PRIMER_LOCATION, FORWARD_PRIMER_SIZE, pcr, showForwardPrimer,
+					focusedControl == MouseTarget.ForwardPCRPrimer, biotinylatedPrimer == PrimerType.ForwardPCRPrimer);
+				DrawPrimer(g, reversePCRPrimer, REVERSE_PRIMER_LOCATION, REVERSE_PRIMER_SIZE, pcr, showReversePrimer,
+					focusedControl == MouseTarget.ReversePCRPrimer, biotinylatedPrimer == PrimerType.ReversePCRPrimer);
+				DrawPrimer(g, sequencingPrimer, SEQUENCING_PRIMER_LOCATION, SEQUENCING_PRIMER_SIZE, new SolidBrush(Color.FromArgb(30,130,60)), showSequencingPrimer,
+					focusedControl == MouseTarget.SequencingPrimer, false);
+
+				// Graphs
+				float graphTop = REVERSE_PCR_AREA_LOCATION.Y+REVERSE_PCR_AREA_SIZE.Height;
+				deltaGRects = new ArrayList();
+				tmRects = new ArrayList();
+				if(FreeEnergyGraph)
+				{
+					DrawGraph(g, deltaG, maxDG-minDG, true, graphTop, freeEnergyGraphColor, deltaGRects, first, last);
+					graphTop += GRAPH_HEIGHT;
+				}
+				if(MeltingTemperatureGraph)
+					DrawGraph(g, meltingTemperatures, maxTm-minTm, false, graphTop, Pens.Red, tmRects, first, last);
+
+				// The left bar, over anything drawn into it.
+				g.FillRectangle(SystemBrushes.Control, 0, 0, left, bmp.Height);
+				DrawLeftBar(g, fwdImage, null, FORWARD_PRIMER_LOCATION, FORWARD_PRIMER_SIZE);
+				DrawLeftBar(g, revImage, null, REVERSE_PRIMER_LOCATION, REVERSE_PRIMER_SIZE);
+				DrawLeftBar(g, spImage, null, SEQUENCING_PRIMER_LOCATION, SEQUENCING_PRIMER_SIZE);
+				DrawLeftBar(g, null, "5'", TEMPLATE_LOCATION, TEMPLATE_SIZE);
+				DrawLeftBar(g, null, "3'", REVERSE_TEMPLATE_LOCATION, REVERSE_TEMPLATE_SIZE);
+				graphTop = REVERSE_PCR_AREA_LOCATION.Y+REVERSE_PCR_AREA_SIZE.Height;
+				if(FreeEnergyGraph)
+				{
+					DrawLeftBar(g, null, "dG", new PointF(0, graphTop), new SizeF(left, GRAPH_HEIGHT));
+					graphTop += GRAPH_HEIGHT;
+				}
+				if(MeltingTemperatureGraph)
+					DrawLeftBar(g, null, "Tm", new PointF(0, graphTop), new SizeF(left, GRAPH_HEIGHT));
+
+				g.Dispose();
+				args.Graphics.DrawImage(bmp, 0, base.AutoScrollPosition.Y);
+				bmp.Dispose();
+			}
+			catch(Exception e)
+			{
+				System.Diagnostics.Debug.WriteLine(e);
+				args.Graphics.Clear(BackColor);
+			}
+		}
+
+		// Fills the columns of bases start to end (exclusive) from y down height pixels.
+		private void FillColumns(Graphics g, Brush brush, int start, int end, float y, float height)
+		{
+			if(end > start)
+				g.FillRectangle(brush, XOf(start), y, (end-start)*stringWidth, height);
+		}
+
+		private void DrawRegion(Graphics g, Region r, PointF location, SizeF size, bool focused)
+		{
+			if(r == null || r.Length <= 0)
+				return;
+			RectangleF rect = new RectangleF(XOf(r.Start), location.Y+1, r.Length*stringWidth, size.Height-2);
+			g.FillRectangle(new SolidBrush(Color.FromArgb(200,220,255)), rect);
+			g.DrawRectangle(new Pen(Color.RoyalBlue, focused ? 2 : 1), rect.X, rect.Y, rect.Width, rect.Height);
+		}
+
+		/// <summary>
+		/// Draws a primer as an arrow over its bases, the head at the 3' end (right for forward
+		/// primers, left for reverse ones), with the biotin on the 5' end and a warning mark when
+		/// it anneals over a polymorphism that is not a SNP.
+		/// </summary>
+		private void DrawPrimer(Graphics g, Primer p, PointF location, SizeF size, Brush brush, bool showBases, bool focused, bool biotin)
+		{
+			if(p == null || p.Length == 0)
+				return;
+			int start = p.GlobalPrimingPosition;
+			float x0 = XOf(start), x1 = XOf(start+p.Length);
+			float y0 = location.Y+2, y1 = location.Y+size.Height-2, ym = (y0+y1)/2;
+			float head = Math.Min(stringWidth, (x1-x0)/2);
+			PointF[] arrow;
+			if(p.Reverse)
+				arrow = new PointF[] {new PointF(x1, y0), new PointF(x0+head, y0), new PointF(x0, ym), new PointF(x0+head, y1), new PointF(x1, y1)};
+			else
+				arrow = new PointF[] {new PointF(x0, y0), new PointF(x1-head, y0), new PointF(x1, ym), new PointF(x1-head, y1), new PointF(x0, y1)};
+			g.FillPolygon(brush, arrow);
+			if(focused)
+				g.DrawPolygon(new Pen(Color.Orange, 2), arrow);
+			StringFormat center = new StringFormat();
+			center.Alignment = StringAlignment.Center;
+			if(showBases)
+			{
+				// Written over the strand it anneals to, so a reverse primer reads 3' to 5'.
+				string bases = p.ToString();
+				for(int n = 0; n < bases.Length; n++)
+				{
+					char b = p.Reverse ? bases[bases.Length-1-n] : bases[n];
+					g.DrawString(b.ToString(), Font, Brushes.White, x0+(n+0.5f)*stringWidth, location.Y+1, center);
+				}
+			}
+			if(biotin)
+			{
+				float d = y1-y0;
+				float bx = p.Reverse ? x1+1 : x0-d-1;
+				if(biotinImage != null)
+					g.DrawImage(biotinImage, bx, y0, d, d);
+				else
+				{
+					g.FillEllipse(Brushes.Gold, bx, y0, d, d);
+					g.DrawEllipse(Pens.Black, bx, y0, d, d);
+				}
+			}
+			if(template != null && !isAcceptedPriming(start+1, start+p.Length))
+			{
+				RectangleF r = new RectangleF(p.Reverse ? x0-size.Height : x1, location.Y, size.Height, size.Height);
+				warnings.Add(r);
+				if(warningImage != null)
+					g.DrawImage(warningImage, r);
+				else
+					g.DrawString("!", Font, Brushes.Red, r.X+r.Width/2, r.Y, center);
+			}
+		}
+
+		/// <summary>
+		/// Draws one value per window start as a line: free energies (0 at the top, as
+		/// CalcDeltaValues shifts them) downwards, melting temperatures upwards. Each visible
+		/// column is kept in rects for the tooltip.
+		/// </summary>
+		private void DrawGraph(Graphics g, ArrayList values, double range, bool downwards, float top, Pen pen, ArrayList rects, int first, int last)
+		{
+			g.DrawLine(Pens.LightGray, TEMPLATE_LOCATION.X, top, Width, top);
+			PointF previous = PointF.Empty;
+			for(int n = first; n < last && n < values.Count; n++)
+			{
+				float f = (range > 0) ? (float)(Math.Abs((double)values[n])/range) : 0;
+				float y = downwards ? top+2+f*(GRAPH_HEIGHT-4) : top+GRAPH_HEIGHT-2-f*(GRAPH_HEIGHT-4);
+				PointF point = new PointF(XOf(n)+stringWidth/2, y);
+				if(n > first)
+					g.DrawLine(pen, previous, point);
+				previous = point;
+				rects.Add(new RectangleF(XOf(n), top, stringWidth, GRAPH_HEIGHT));
+			}
+		}
+
+		private void DrawLeftBar(Graphics g, Image image, string label, PointF location, SizeF size)
+		{
+			if(image != null)
+				g.DrawImage(image, 2, location.Y, size.Height, size.Height);
+			else if(label != null)
+				g.DrawString(label, Font, Brushes.Black, 2, location.Y+(size.Height-Font.Height)/2);
+		}
+
 		#region Drawing Constants
 
 		const int SEQUENCE_INSET = 7;
@@ -966,13 +1587,13 @@ namespace Telvonix.Gui.Controls
 
 		private bool showForwardPrimer = false, showReversePrimer = false, showSequencingPrimer = false;
 
-		PrimerRegionState primerRegionState = PrimerRegionState.Both;
+		PrimerRegionState primerRegionState = PrimerRegionState.ForcedVisible;
 
 		// Images
 		Image warningImage = null;
 		Image spImage = null, fwdImage = null, revImage=null;
 		Image biotinImage = null;
-		PrimerType biotinylatedPrimer = PrimerType.Reverse;
+		PrimerType biotinylatedPrimer = PrimerType.ReversePCRPrimer;
 		
 		string templateSequence;
 		string complTemplSequence;
@@ -996,7 +1617,7 @@ namespace Telvonix.Gui.Controls
 		bool showMeltingTemperature;
 		int meltingTemperaturePrimerLength = 20;
 		ArrayList tmRects;
-		MeltingTemperatureMethod meltingTemperatureMethod = MeltingTemperatureMethod.Wallace;
+		MeltingTemperatureMethod meltingTemperatureMethod = MeltingTemperatureMethod.ATx2_GCx4;
 		
 		int regionOfInterestStart;
 		int regionOfInterestLength;

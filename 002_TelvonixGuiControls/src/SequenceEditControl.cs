@@ -105,7 +105,7 @@ namespace Telvonix.Gui.Controls
 			this.tbSequence.Location = new System.Drawing.Point(56, 0);
 			this.tbSequence.MaxLength = 10000;
 			this.tbSequence.Name = "tbSequence";
-			this.tbSequence.Notation = Telvonix.SequenceFramework.Sequence.SequenceOutputNotation.FULL;
+			this.tbSequence.Notation = Telvonix.SequenceFramework.Sequence.SequenceOutputNotation.AsTyped;
 			this.tbSequence.ScrollBars = RichTextBoxScrollBars.None;
 			this.tbSequence.SequenceOffset = 0;
 			this.tbSequence.Size = new System.Drawing.Size(200, 712);

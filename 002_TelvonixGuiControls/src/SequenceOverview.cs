@@ -151,10 +151,10 @@ namespace Telvonix.Gui.Controls {
                                 case SubsequenceType.SNP:
                                     melting = ((SNP)p3).ToIUPAC();
                                     break;
-                                case SubsequenceType.Deletion:
+                                case SubsequenceType.InDel:
                                     melting = "[]";
                                     break;
-                                case SubsequenceType.Insertion:
+                                case SubsequenceType.Repeat:
                                     melting = "()";
                                     break;
                                 case SubsequenceType.Unknown:
