@@ -2294,6 +2294,10 @@ namespace FrameworkAssayDesign
                     {
                         application = AssayType.ExtensionAssay;
                     }
+                    else if (Enum.IsDefined(typeof(AssayType), applicationType))
+                    {
+                        application = (AssayType)Enum.Parse(typeof(AssayType), applicationType);
+                    }
                 }
                 catch (Exception e)
                 {
