@@ -10,6 +10,11 @@ namespace AssayDesign.Tests
 	/// </summary>
 	public class AppWindowTests
 	{
+		static AppWindowTests()
+		{
+			TestData.EnsureXmlBesideHost();
+		}
+
 		const string Seq = "GCTAAAGACAATTACATAACATACACGTCAGCACGAAACTTGTTGGCCCAGTGTGAATCGCTTAAGGG" +
 			"TTAAGTAAGTGTGATGCATACGCCTTTACTTGC/TTGTGTCCACCCCATCGGACTGGCATTTTTATTACACTCAGAAAC";
 

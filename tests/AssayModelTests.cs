@@ -16,18 +16,9 @@ namespace AssayDesign.Tests
 	/// </summary>
 	public class AssayModelTests
 	{
-		/// <summary>
-		/// CAssay reads XML\ beside the running exe; under dotnet test that is the SDK's test host
-		/// folder, so the data files copied to the test output are put there too.
-		/// </summary>
 		static AssayModelTests()
 		{
-			string target = Path.Combine(System.Windows.Forms.Application.StartupPath, "XML");
-			Directory.CreateDirectory(target);
-			foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XML")))
-			{
-				File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
-			}
+			TestData.EnsureXmlBesideHost();
 		}
 
 		const string Record = ">rs42 test locus\n" +
