@@ -62,7 +62,7 @@ namespace Telvonix.Gui.Controls {
        
         protected override void OnPaint(PaintEventArgs args) {
             //Try to set font size to 8
-            try { this.Font = new Font(this.Font.FontFamily, 8.0F); }
+            try { if (this.Font.Size != 8.0F) this.Font = new Font(this.Font.FontFamily, 8.0F); }
             catch {}
             try {
                 Bitmap       bmp       = new Bitmap(base.Width,base.Height);
