@@ -226,11 +226,12 @@ namespace GUIAssayDesign
 					{
 						mnSaveAssay.Enabled = false;
 						mnSaveAssayAs.Enabled = false;
-						// The return value of SaveAssayAs is ignored, so the title and name are
-						// refreshed even when the dialog was cancelled.
-						SaveAssayAs(activeAssay);
-						activeAssayWindow.AssayObject.AssayName = activeAssayWindow.AssayObject.PathToName();
-						this.Text = "Assay Design - " + activeAssayWindow.AssayObject.PathToName();
+						// The title and name follow the path only when the assay was saved.
+						if(SaveAssayAs(activeAssay))
+						{
+							activeAssayWindow.AssayObject.AssayName = activeAssayWindow.AssayObject.PathToName();
+							this.Text = "Assay Design - " + activeAssayWindow.AssayObject.PathToName();
+						}
 						mnSaveAssay.Enabled = true;
 						mnSaveAssayAs.Enabled = true;
 					}

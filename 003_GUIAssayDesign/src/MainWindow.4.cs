@@ -637,24 +637,24 @@ namespace GUIAssayDesign
 						testLine = sr.ReadLine();
 						if(testLine != null)
 						{
-							if(testLine.Substring(0,1).Equals(">"))
+							if(testLine.StartsWith(">", StringComparison.Ordinal))
 							{
 								ImportMultipleFasta(fileName);
 							}
-							else if (testLine.Substring(0,2).Equals("ID"))
+							else if (testLine.StartsWith("ID", StringComparison.Ordinal))
 							{
 								CAssay newAssay = freeAssays.AddNewAssay();
 								newWindow = new AssayWindow(newAssay, freeAssays);
 								importedSequence = newAssay.ImportEMBL(fileName);
-								newWindow.SetInitialSequence(importedSequence);
 								if(importedSequence.Length >= 10000)
 									throw new NorlaroException("Could not import sequence: \r\nSequence too long; more than 10000 tokens.");
+								newWindow.SetInitialSequence(importedSequence);
 
 								newWindow.MdiParent = this;
 								newWindow.Show();
 								this.AssayEnabled = true;
 							}	
-							else if (testLine.Substring(0,5).Equals("LOCUS"))
+							else if (testLine.StartsWith("LOCUS", StringComparison.Ordinal))
 							{
 								CAssay newAssay = freeAssays.AddNewAssay();
 								newWindow = new AssayWindow(newAssay, freeAssays);

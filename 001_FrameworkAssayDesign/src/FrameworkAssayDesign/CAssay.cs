@@ -1487,9 +1487,9 @@ namespace FrameworkAssayDesign
 			string name = null;
 			if (this.path != null)
 			{
-				// Only a backslash is treated as a directory separator, and the name ends at the
-				// first dot. For example, "C:\x\assay.v2.xml" gives "assay".
-				string[] dirs = this.path.Split('\\');
+				// A backslash or a slash ends a directory, and the name ends at the first dot. For
+				// example, "C:\x\assay.v2.xml" gives "assay".
+				string[] dirs = this.path.Split('\\', '/');
 				string file = dirs[dirs.Length - 1];
 				string[] fields = file.Split('.');
 				name = fields[0];
