@@ -58,6 +58,7 @@ internal sealed class SingletonEventManager
       {
          ((AssayWindow)window).Enter += new System.EventHandler(OnAssayWindowActivated);
          ((AssayWindow)window).Closed+=new System.EventHandler(OnAssayWindowClose);
+         ((AssayWindow)window).Disposed+=new System.EventHandler(OnMdiChildActivate);
          ((AssayWindow)window).PrimerView.GotFocus+= new System.EventHandler(OnObjectGotFocus);
          RegisterControls((AssayWindow)window);
       }
@@ -65,12 +66,14 @@ internal sealed class SingletonEventManager
       {
          ((ProjectWindow)window).Enter += new System.EventHandler(OnProjectWindowActivated);
          ((ProjectWindow)window).Closed += new System.EventHandler(OnProjectWindowClose);
+         ((ProjectWindow)window).Disposed += new System.EventHandler(OnMdiChildActivate);
          ((ProjectWindow)window).ProjectObject.ActiveAssayChanged+= new AssayHandler(OnAssayChanged);
       }
       else if (window is MainWindow)
       {
          mainWindowInstance = (MainWindow)window;
          RegisterControls((MainWindow)window);
+         ((MainWindow)window).MdiChildActivate += new System.EventHandler(OnMdiChildActivate);
       }
       else
       {
@@ -157,6 +160,22 @@ internal sealed class SingletonEventManager
       {
          throw (new Exception("Wrong indata to event OnAssayWindowActivated"));
       }	
+   }
+
+   /// <summary>
+   /// Mono raises no Enter on an MDI child that becomes active, and nothing at all for the one
+   /// it activates when a child closes; the parent's MdiChildActivate and each child's Disposed
+   /// pass the active child on to the same handler its Enter has.
+   /// </summary>
+   private void OnMdiChildActivate(object sender, EventArgs e)
+   {
+      if (mainWindowInstance==null)
+         return;
+      System.Windows.Forms.Form child=mainWindowInstance.ActiveMdiChild;
+      if (child is AssayWindow)
+         OnAssayWindowActivated(child, e);
+      else if (child is ProjectWindow)
+         OnProjectWindowActivated(child, e);
    }
 
    private void OnAssayWindowClose(object sender, EventArgs e)
