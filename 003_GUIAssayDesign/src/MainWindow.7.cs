@@ -446,12 +446,13 @@ namespace GUIAssayDesign
 					if (c.ContainsFocus)
 					{
 						// Help is chosen from the focused child control, by its name, of the
-						// active assay window. An empty sequence always shows topic 10.
+						// active assay window; the sequence tabs sit in the panel that holds
+						// tcSequence. An empty sequence always shows topic 10.
 						if (c.Name == "pnlWizard")
 						{
 							new NorlaroHelp(30, this);
 						}
-						else if (c.Name == "tcSequence")
+						else if (c.Controls.ContainsKey("tcSequence"))
 						{
 							//check if there are any sequence in design tab
 							if (activeAssay.Sequence.Representation.ToString() == "")
@@ -460,7 +461,7 @@ namespace GUIAssayDesign
 							}
 							else
 							{
-								TabControl seqTab = (TabControl)c;
+								TabControl seqTab = (TabControl)c.Controls["tcSequence"];
 								// The topic follows the selected sequence tab (0, 1 or 2); any
 								// other tab shows no help.
 								switch (seqTab.SelectedIndex)

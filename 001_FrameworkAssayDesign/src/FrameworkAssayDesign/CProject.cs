@@ -295,9 +295,9 @@ namespace FrameworkAssayDesign
             string name;
             if (this.path != null)
             {
-                // Splits on backslash only, so a forward-slash path keeps its folders; the name is
-                // the text before the first dot, so "a.b.xml" gives "a".
-                string[] splitPath = this.path.Split("\\".ToCharArray());
+                // A backslash or a slash ends a folder; the name is the text before the first
+                // dot, so "a.b.xml" gives "a".
+                string[] splitPath = this.path.Split('\\', '/');
                 string fileName = splitPath[splitPath.Length - 1];
 
                 name = ((string[])(fileName.Split(".".ToCharArray())))[0];
