@@ -42,10 +42,11 @@ namespace GUIAssayDesign
 			//
 			InitializeComponent();
 			// Hooked here rather than in the designer code. The overload below calls this() first,
-			// so its Checked assignments already raise these handlers.
-			this.cb1.CheckStateChanged += new System.EventHandler(this.cb1_CheckStateChanged);
-			this.cb2.CheckStateChanged += new System.EventHandler(this.cb2_CheckStateChanged);
-			this.cb3.CheckStateChanged += new System.EventHandler(this.cb3_CheckStateChanged);
+			// so its Checked assignments already raise these handlers. CheckedChanged, because
+			// Mono raises no CheckStateChanged when Checked is set.
+			this.cb1.CheckedChanged += new System.EventHandler(this.cb1_CheckStateChanged);
+			this.cb2.CheckedChanged += new System.EventHandler(this.cb2_CheckStateChanged);
+			this.cb3.CheckedChanged += new System.EventHandler(this.cb3_CheckStateChanged);
 			// The arrow labels sit on top of the button-style boxes (lbl1x at x=8 inside cb1's
 			// 0..32 strip). MouseDown on a label toggles the box beneath it, so a click on an
 			// arrow still counts for that set.
