@@ -459,6 +459,7 @@ namespace GUIAssayDesign
 
 		public void Error(string error, bool showbox)
 		{
+			if (SingletonEventManager.PostToOwnThread(this, new Action<string, bool>(Error), error, showbox)) return;
 			assay.SignalDesignFailed(error);
 			if (showbox)
 			{
@@ -470,31 +471,37 @@ namespace GUIAssayDesign
 		/// <summary>
 		/// Runs on the analysis thread. Waiting on analysis_mutex queues designs so that only one
 		/// holder runs RunComplete at a time, and the status bar shows the queued state until the
-		/// mutex is acquired.
+		/// mutex is acquired. Controls are touched only on the window's own thread (under Mono this
+		/// thread breaks them), so what is shown is posted there.
 		/// </summary>
 		private void RunCompleteDesign(bool showErrorMessage)
 		{
+			bool holdsMutex = false;
 			try
 			{
 				try
 				{
+					BeginInvoke(new MethodInvoker(delegate
+					{
 					pbAnalys.Value = 0;
 					DisableControls();
 					sbpErrorText.Text="Analysis queued, waiting for my turn";
+					}));
 					analysis_mutex.WaitOne();
-					sbpErrorText.Text=string.Empty;
+					holdsMutex = true;
+					BeginInvoke(new MethodInvoker(delegate { sbpErrorText.Text=string.Empty; }));
 
 					assay.RunComplete();
 					assay.SortPrimerSetResults((Telvonix.SequenceFramework.Analysis.SortOrder)assay.SortOrder,assay.Filter);
 			
-					EnableControls();		
-					sbpErrorText.Text=string.Empty;
-				
+					BeginInvoke(new MethodInvoker(EnableControls));
 				}
 				catch (Exception e)
 				{
 					// EnableControls always enables Report, so it is set again here. It stays
 					// enabled only when at least one combination result survived the failure.
+					BeginInvoke(new MethodInvoker(delegate
+					{
 					EnableControls();
 					if (assay.Results.CombinationResults != null && assay.Results.CombinationResults.Count > 0)
 					{
@@ -504,6 +511,7 @@ namespace GUIAssayDesign
 					{
 						imgBtnReport.Enabled = false;
 					}
+					}));
 					// Stop, a restarted design and closing the window all abort the thread. The
 					// resulting ThreadAbortException is recorded without a message box because the
 					// user caused it.
@@ -516,13 +524,16 @@ namespace GUIAssayDesign
 						Error(e.Message,true); 
 					}
 				}
-				// Placed after the inner try/catch so the mutex is released both after a
-				// successful run and after a handled failure.
-				analysis_mutex.ReleaseMutex();
 			}
 			catch
 			{
 				Error("",false);
+			}
+			finally
+			{
+				// Released after a run, a failure and a Stop alike: an aborted thread runs this too.
+				if (holdsMutex)
+					analysis_mutex.ReleaseMutex();
 			}
 		}
 

@@ -1076,6 +1076,7 @@ namespace GUIAssayDesign
         /// </summary>
         private void OnAnalysisProgress(CAssay assay,  ProgressObject ac, string currentAnalysis, EventArgs e)
         {
+            if (SingletonEventManager.PostToOwnThread(this, new CAssay.AnalysisProgress_(OnAnalysisProgress), assay, ac, currentAnalysis, e)) return;
             if (assay == this.assay)
             {
                 this.pbAnalys.Maximum = ac.Count;

@@ -627,6 +627,7 @@ namespace GUIAssayDesign
 
         private void OnFinalPrimerSetChanged(CResults res, EventArgs e)
         {
+            if (SingletonEventManager.PostToOwnThread(this, new ResultHandler(OnFinalPrimerSetChanged), res, e)) return;
             //Only change if the results object is the same as our assay.
             if (res == assay.Results)
             {
@@ -745,6 +746,7 @@ namespace GUIAssayDesign
 
         public void OnSelectedPrimerSetChanged(CAssay a, EventArgs e)
         {
+            if (SingletonEventManager.PostToOwnThread(this, new AssayHandler(OnSelectedPrimerSetChanged), a, e)) return;
             if (a == assay)
             {
                 PrimerSet p = assay.ActivePrimerSet;

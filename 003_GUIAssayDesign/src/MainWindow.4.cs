@@ -876,16 +876,19 @@ namespace GUIAssayDesign
 
 		private void OnDesignStarted(CAssay assay, EventArgs e)
 		{
+			if (SingletonEventManager.PostToOwnThread(this, new AssayHandler(OnDesignStarted), assay, e)) return;
 			OperationsEnabled(false);
 		}
 	
 		private void OnDesignComplete(CAssay assay, EventArgs e)
 		{
+			if (SingletonEventManager.PostToOwnThread(this, new AssayHandler(OnDesignComplete), assay, e)) return;
 			OperationsEnabled(true);
 		}
 
 		private void OnDesignFailed(CAssay assay, NorlaroExceptionArgs e)
 		{
+			if (SingletonEventManager.PostToOwnThread(this, new AnalysisFailureHandler(OnDesignFailed), assay, e)) return;
 			OperationsEnabled(true);
 			try
 			{

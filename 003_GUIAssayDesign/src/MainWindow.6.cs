@@ -184,6 +184,7 @@ namespace GUIAssayDesign
 		/// <param name="e">Arguments associated with the event</param>
 		private void OnActivePrimerSetChanged(CAssay a, EventArgs e)
 		{
+			if (SingletonEventManager.PostToOwnThread(this, new AssayHandler(OnActivePrimerSetChanged), a, e)) return;
 			try
 			{
 				// Bug 18260.
@@ -695,6 +696,7 @@ namespace GUIAssayDesign
 		/// <param name="args">Arguments associated with the event</param>
 		private void OnPrimerSetChanged(CAssay assay, EventArgs args)
 		{
+			if (SingletonEventManager.PostToOwnThread(this, new AssayHandler(OnPrimerSetChanged), assay, args)) return;
 			if (assay.ActivePrimerSet != null)
 			{
 				UpdatePCRPrimerPair(assay.ActivePrimerSet.PCRPrimers.ForwardPrimer, assay.ActivePrimerSet.PCRPrimers.ReversePrimer);
@@ -757,13 +759,12 @@ namespace GUIAssayDesign
 		/// <param name="e">A CancelEventArgs that indicates if the window has been cancelled</param>
 		protected override void OnClosing(CancelEventArgs e)
 		{
-			// Application.Exit runs only when closing has not been cancelled, so a cancel keeps
-			// the application open.
+			// Closing this form ends Application.Run, so a cancel keeps the application open.
+			// Application.Exit is not called here: under Mono it raises Closing again on this form
+			// (without end) and on every assay window, asking again whether to save.
 			if (!e.Cancel)
 			{
 				base.OnClosing(e);
-
-	            Application.Exit();
 			}
 		}
 		#endregion

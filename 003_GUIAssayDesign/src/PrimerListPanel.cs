@@ -45,7 +45,8 @@ namespace GUIAssayDesign
 			vScroll.Left      = this.Width - vScroll.Width;
 			vScroll.Height    = this.Height;
 			vScroll.Top       = 0;
-			vScroll.Anchor    = AnchorStyles.Right | AnchorStyles.Top | AnchorStyles.Bottom;
+			// Docked rather than anchored: Mono's anchoring leaves the bar where it was first put.
+			vScroll.Dock      = DockStyle.Right;
 			vScroll.ValueChanged += new EventHandler(vScroll_ValueChanged);
 			m_3dBorderStyle = System.Windows.Forms.BorderStyle.None;
 			// Arrow keys pressed while the scroll bar has focus still move the selection instead

@@ -178,6 +178,19 @@ internal sealed class SingletonEventManager
          OnProjectWindowActivated(child, e);
    }
 
+   /// <summary>
+   /// Under Mono a control touched from the analysis or batch thread breaks its window, so an
+   /// assay event raised there is posted to the thread of control c instead. True when it was
+   /// posted: the handler then returns and runs again on that thread.
+   /// </summary>
+   public static bool PostToOwnThread(System.Windows.Forms.Control c, Delegate handler, params object[] args)
+   {
+      if (!c.InvokeRequired)
+         return false;
+      c.BeginInvoke(handler, args);
+      return true;
+   }
+
    private void OnAssayWindowClose(object sender, EventArgs e)
    {
       if (sender is AssayWindow)
