@@ -71,14 +71,22 @@ namespace AssayDesign.Tests
 		}
 
 		[Fact]
-		public void AboutShowsTheVersionAndClosesOnOk()
+		public void AboutShowsTheVersionAndItsOkGivesTheMainWindowBack()
 		{
-			About about = new About();
-			about.Show();
-			string version = typeof(About).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
-			Assert.Equal("Assay Design Software: " + version, about.Controls["lblVersion"].Text);
-			((Button)about.Controls["cmdOK"]).PerformClick();
-			Assert.True(about.IsDisposed);
+			using (Form main = new Form())
+			using (About about = new About())
+			{
+				string version = typeof(About).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+				Assert.Equal("Assay Design Software: " + version, about.Controls["lblVersion"].Text);
+				main.Show();
+				Timer ok = new Timer();
+				ok.Interval = 200;
+				ok.Tick += (s, e) => { ok.Stop(); ((Button)about.Controls["cmdOK"]).PerformClick(); };
+				ok.Start();
+				about.ShowDialog(main);
+				Assert.False(about.Visible);
+				Assert.True(main.Enabled);
+			}
 		}
 
 		[Fact]

@@ -257,8 +257,9 @@ namespace GUIAssayDesign
 				if(bCtrl == false)
 				{
 					// Closing is refused while Ctrl is held, because Ctrl plus a drag is how the
-					// button gets moved onto the splash image.
-					Dispose();
+					// button gets moved onto the splash image. Closed, not disposed, so the modal
+					// loop ends and gives the main window back (Mono leaves it disabled otherwise).
+					Close();
 				}
 			}
 			catch
