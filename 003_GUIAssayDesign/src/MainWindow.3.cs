@@ -839,6 +839,8 @@ namespace GUIAssayDesign
 					this.tbVariation.Enabled = false;
 					this.cbAlleles.Enabled = false;
 					this.lblTarget.Enabled = false;
+					this.lblSaveToList.Enabled = false;
+					this.lblRemove.Enabled = false;
 				}
 				else
 				{
@@ -847,6 +849,8 @@ namespace GUIAssayDesign
 					this.tbVariation.Enabled = true;
 					this.cbAlleles.Enabled = true;
 					this.lblTarget.Enabled = true;
+					this.lblSaveToList.Visible = this.lblSaveToList.Enabled = true;
+					this.lblRemove.Visible = this.lblRemove.Enabled = true;
 				}
 
 			} 

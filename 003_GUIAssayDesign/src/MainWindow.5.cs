@@ -339,6 +339,17 @@ namespace GUIAssayDesign
 			bool shouldSave = false;
 			try
 			{
+				// While an existing polymorphism is shown, a click empties and unlocks the boxes
+				// for a new one, which the next click saves.
+				if (tbPosition.ReadOnly)
+				{
+					tbPosition.Focus();
+					bNewPolymorphism = true;
+					tbPosition.ReadOnly = false;
+					tbVariation.ReadOnly = false;
+					ShowPolymorphism(0);
+					return;
+				}
 				if (CheckInvalidCharsInPolymorphism())
 				{
 					if (activeAssay.Results == null)
@@ -738,6 +749,8 @@ namespace GUIAssayDesign
 				{
 					CPolymorphism polymorphism = (CPolymorphism) currentPolymorphisms[index - 1];
 
+					tbPosition.ReadOnly = true;
+					tbVariation.ReadOnly = true;
 					tbPolyName.Text = polymorphism.Name;
 					// Internal positions are 0-based and relative to the alignment; the display is
 					// 1-based plus AlignOffset. For example, Position 9 with offset 100 shows 110.

@@ -349,7 +349,6 @@ namespace GUIAssayDesign
 				activeAssay.ActiveSeqPrimerLockedChanged += new AssayHandler(OnActiveSeqPrimerLockedChanged);						
 
 				activeAssay.BiotinylatedPrimerChanged += new AssayHandler(OnBiotinylatedPrimerChanged);						
-				activeAssay.Sequence.SequenceChanged += new SequenceHandler(OnSequenceChanged);
 				activeAssay.Sequence.PreferredAllelesChanged += new SequenceHandler(OnPreferredAllelesChanged);
 				activeAssay.Sequence.TemplateLengthChanged += new SequenceHandler(OnTemplateLengthChanged);
 				activeAssay.ActivePrimerSetNameChanged += new AssayHandler(OnActivePrimerSetNameChanged);
