@@ -52,6 +52,9 @@ namespace GUIAssayDesign
             btClose.Enabled = true;
             btSaveLog.Enabled = false;
             batchStatus = Status.RUNNING;
+            // The handle is made here, on the window thread, so that the batch thread can hand
+            // its changes to the controls over to that thread from the start.
+            CreateHandle();
 		}
 
 		/// <summary>
@@ -215,11 +218,13 @@ namespace GUIAssayDesign
             // A fixed en-US culture keeps log timestamps in one format whatever the user's locale.
             DateTimeFormatInfo dtfi = new CultureInfo("en-US",false).DateTimeFormat;
 
+            OnWindowThread(delegate {
             txtStatus.AppendText("Batch design started " + DateTime.Now.ToString("F",dtfi) + ".\r\n\r\n");
 
             this.prgAnalysis.Minimum = 0;
             // Maximum is the count at the start, and one step is added per pass of the loop.
             this.prgAnalysis.Maximum = this.assaylist.Count;
+            });
 
             // The stop flag is read only before each assay, so a stop request lets the current
             // design finish and its result be saved.
@@ -237,7 +242,7 @@ namespace GUIAssayDesign
                     try
                     {
 
-                        this.txtStatus.AppendText("\r\nDesign of '" + assay.AssayName + "' started.\r\n");
+                        OnWindowThread(delegate { this.txtStatus.AppendText("\r\nDesign of '" + assay.AssayName + "' started.\r\n"); });
 
                         PrepareToRunBatchAssay(assay); 
                         assay.RunComplete();
@@ -246,21 +251,21 @@ namespace GUIAssayDesign
                         string newName = UniqueXMLName(this.BatchDirectory + "\\" + assay.AssayName);
                         assay.SaveAssayAs(newName + ".xml");
 
-                        this.txtStatus.AppendText("Assay saved to " + newName + ".xml\r\n\r\n");
+                        OnWindowThread(delegate { this.txtStatus.AppendText("Assay saved to " + newName + ".xml\r\n\r\n"); });
 
                         // Sets scoring below 40 stay open for the user, and the index moves past
                         // them.
                         if (assay.ActivePrimerSet.Score >= 40.0)
                         {
-                            // n is not advanced after a good design. Moving on relies on
-                            // CloseAssayWindow taking the assay out of assaylist so that the next
-                            // one slides into index n; otherwise the same assay would be designed
-                            // again.
-                            _mainWindow.CloseAssayWindow(assay);
+                            // Closing the window takes the assay out of assaylist, so the next one
+                            // slides into index n. Under Mono no window closes while this one is
+                            // modal; the assay then stays in the list and n moves past it.
+                            OnWindowThread(delegate { _mainWindow.CloseAssayWindow(assay); });
+                            if (this.assaylist.Contains(assay)) n++;
                         }
                         else
                         {
-                            this.txtStatus.AppendText(("(Assay left open due to discard quality)\r\n\r\n"));
+                            OnWindowThread(delegate { this.txtStatus.AppendText(("(Assay left open due to discard quality)\r\n\r\n")); });
                             n++;
                         }
                     }
@@ -272,7 +277,7 @@ namespace GUIAssayDesign
                 }
                 else
                 {
-                    this.txtStatus.AppendText("\r\nSkipped empty or unintelligible assay '" + assay.AssayName + "'.\r\n");
+                    OnWindowThread(delegate { this.txtStatus.AppendText("\r\nSkipped empty or unintelligible assay '" + assay.AssayName + "'.\r\n"); });
                     n++;
                 }
                 // Removing a freshly created delegate works because delegates compare equal by
@@ -280,11 +285,14 @@ namespace GUIAssayDesign
                 assay.PrimerDesignComplete -= new AssayHandler(this.OnDesignComplete);
                 assay.PrimerDesignFailed -= new AnalysisFailureHandler(this.OnDesignFailed);
 
+                OnWindowThread(delegate {
                 this.prgAnalysis.Increment(1);
 
                 this.txtStatus.SelectionStart = this.txtStatus.Text.Length;
                 this.txtStatus.ScrollToCaret();
+                });
             }
+            OnWindowThread(delegate {
             if (batchStatus == Status.STOPPING)
             {
                 this.txtStatus.AppendText("==== Batch stopped " + DateTime.Now.ToString("F", dtfi) + ", all above results saved ====\r\n\r\n");
@@ -304,15 +312,29 @@ namespace GUIAssayDesign
             this.btSaveLog.Enabled = true;
             SaveLog();
             this.Refresh();
+            });
+        }
+
+        /// <summary>
+        /// Runs a change to the controls on the window thread, and waits for it. The batch runs on
+        /// its own thread, and under Mono a control changed from there hangs or breaks. The two
+        /// handlers below pass themselves over the same way, so the log reads each design as it
+        /// ends.
+        /// </summary>
+        private void OnWindowThread(MethodInvoker change)
+        {
+            if (InvokeRequired) Invoke(change); else change();
         }
 
         public void OnDesignFailed(CAssay assay, NorlaroExceptionArgs e)
         {
+            if (InvokeRequired) { Invoke(new AnalysisFailureHandler(OnDesignFailed), assay, e); return; }
             this.txtStatus.AppendText("'" + assay.AssayName + "':  " + e.errorMessage + "\r\n");
         }
 
         public void OnDesignComplete(CAssay assay, EventArgs e)
         {
+            if (InvokeRequired) { Invoke(new AssayHandler(OnDesignComplete), assay, e); return; }
             string s = "\r\n'" + assay.AssayName + "' done.\r\n";
             if (null != assay.Results.FinalPrimerSet)
             {

@@ -323,8 +323,6 @@ namespace GUIAssayDesign
             Thread runBatchThread=new Thread(new ThreadStart(RunBatch));
             runBatchThread.Name="batchThread";
             runBatchThread.Priority = ThreadPriority.Normal;
-            // The batch ends by showing a save dialog for its log, which needs an STA thread.
-            runBatchThread.SetApartmentState(ApartmentState.STA);
             runBatchThread.Start();
             // The Closed handler is attached after the thread has started but before ShowDialog,
             // so it is in place by the time the window can close.
