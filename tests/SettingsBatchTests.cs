@@ -73,8 +73,21 @@ namespace AssayDesign.Tests
 			dialog.ValidateChildren();
 		}
 
-		/// <summary>Runs act and presses the named button of the message box it shows; returns the box's text.</summary>
-		static string Answer(string button, Action act)
+		static Control Find(Control root, Predicate<Control> match)
+		{
+			foreach (Control c in root.Controls)
+			{
+				Control found = match(c) ? c : Find(c, match);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Runs act and presses the named button of the message box or file dialog it shows, a file
+		/// dialog given fileName first; returns the message box's text.
+		/// </summary>
+		static string Answer(string button, Action act, string fileName = null)
 		{
 			string text = null;
 			Timer timer = new Timer();
@@ -82,14 +95,15 @@ namespace AssayDesign.Tests
 			timer.Tick += delegate
 			{
 				foreach (Form form in Application.OpenForms)
-					foreach (Control c in form.Controls)
-						if (c is Button && c.Text.Replace("&", "") == button && form.GetType().Name == "MessageBoxForm")
-						{
-							timer.Stop();
-							text = (string)Field(form, "msgbox_text");
-							((Button)c).PerformClick();
-							return;
-						}
+				{
+					Control pressed = Find(form, c => c is Button && c.Text.Replace("&", "") == button);
+					if (pressed == null || (form.GetType().Name != "MessageBoxForm" && form.GetType().Name != "DialogForm")) continue;
+					timer.Stop();
+					if (fileName != null) Find(form, c => c is ComboBox && c.Text.EndsWith(".txt")).Text = fileName;
+					else text = (string)Field(form, "msgbox_text");
+					((Button)pressed).PerformClick();
+					return;
+				}
 			};
 			timer.Start();
 			try { act(); }
@@ -168,6 +182,37 @@ namespace AssayDesign.Tests
 			Assert.Equal(MeltingTemperatureMethod.GCContent, assay.ActivePrimerSet.PCRPrimers.ForwardPrimer.MeltingTemperatureMethod);
 			Assert.NotEqual(tm, assay.ActivePrimerSet.PCRPrimers.ForwardPrimer.MeltingTemperature);
 			Assert.NotEqual(score, assay.ActivePrimerSet.Score);
+		}
+
+		[Fact]
+		public void BatchDesignsEachOpenAssaySavesItUnderAFreeNameAndSavesTheLog()
+		{
+			CProject project = new CProject();
+			ImportAssay(project);
+			ImportAssay(project);
+			CAssay empty = project.AddNewAssay();
+			string dir = Path.Combine(Path.GetTempPath(), "batchtests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string log = Path.Combine(dir, "Batch Log.txt");
+			string text;
+			// The batch thread's body, without the main window: its constructor runs the licence
+			// check, so closing a designed assay's window fails here and is logged after its save.
+			using (BatchDesign batch = new BatchDesign(null))
+			{
+				batch.AssayList = project.AssayList;
+				batch.BatchDirectory = dir;
+				Answer("Save", batch.RunBatch, log);
+				text = ((Control)Field(batch, "txtStatus")).Text;
+			}
+			Assert.Equal(text, File.ReadAllText(log));
+			Assert.True(File.Exists(Path.Combine(dir, "locusA test.xml")));
+			Assert.True(File.Exists(Path.Combine(dir, "locusA test ver 1.xml")));
+			Assert.Contains("Assay saved to " + dir + "\\locusA test ver 1.xml", text);
+			PrimerSet best = ((CAssay)project.AssayList[0]).Results.FinalPrimerSet;
+			Assert.Contains("'locusA test' done.\r\n  Best primer set:\r\n    Quality: " + Scoring.GetQualityName((int)Math.Round(best.Score)), text);
+			Assert.Contains("Sequencing primer:\t\t" + best.SequencingPrimer, text);
+			Assert.Contains("Skipped empty or unintelligible assay '" + empty.AssayName + "'.", text);
+			Assert.Contains("Batch finished ", text);
 		}
 	}
 }
