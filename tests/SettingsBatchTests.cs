@@ -160,6 +160,16 @@ namespace AssayDesign.Tests
 				Assert.True(dialog.Visible);
 			}
 			Assert.Equal("18", MinPcrLength(assay.PCRPrimerDesign.Xml));
+
+			KeepingUserDefaults(delegate
+			{
+				using (AssaySettings dialog = new AssaySettings(project, false, true))
+				{
+					Edit(dialog, "PCR Primer", "MinPrimerLength", "40");
+					Assert.Contains("can not be smaller than the minimum PCR primer length (40).", Answer("OK", () => Call(dialog, "btSetDefault_Click")));
+				}
+				Assert.Equal("18", MinPcrLength(project.AddNewAssay().PCRPrimerDesign.Xml));
+			});
 		}
 
 		[Fact]

@@ -699,6 +699,8 @@ namespace GUIAssayDesign
 		{
 			try
 			{
+				if (!ValidateSettings())
+					return;
 				DialogResult dr = DialogResult.No;
 				// With no open assays, dr stays No and the default file is still written.
 				if (project.AssayList.Count > 0)
