@@ -163,12 +163,13 @@ namespace AssayDesign.Tests
 
 			KeepingUserDefaults(delegate
 			{
-				using (AssaySettings dialog = new AssaySettings(project, false, true))
+				CProject empty = new CProject();
+				using (AssaySettings dialog = new AssaySettings(empty, false, true))
 				{
 					Edit(dialog, "PCR Primer", "MinPrimerLength", "40");
 					Assert.Contains("can not be smaller than the minimum PCR primer length (40).", Answer("OK", () => Call(dialog, "btSetDefault_Click")));
 				}
-				Assert.Equal("18", MinPcrLength(project.AddNewAssay().PCRPrimerDesign.Xml));
+				Assert.Equal("18", MinPcrLength(empty.AddNewAssay().PCRPrimerDesign.Xml));
 			});
 		}
 
