@@ -4,18 +4,22 @@ using System.IO;
 namespace AssayDesign.Tests
 {
 	/// <summary>
-	/// CAssay reads XML\ beside the running exe; under dotnet test that is the test host's folder,
-	/// so the data files copied to the test output are put there too, once a run.
+	/// CAssay reads XML\ beside the running exe (the info pane and report read it as xml\ and Xml\);
+	/// under dotnet test that is the test host's folder, so the data files copied to the test output
+	/// are put there too, once a run.
 	/// </summary>
 	internal static class TestData
 	{
 		static TestData()
 		{
-			string target = Path.Combine(System.Windows.Forms.Application.StartupPath, "XML");
-			Directory.CreateDirectory(target);
-			foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XML")))
+			foreach (string name in new string[] { "XML", "xml", "Xml" })
 			{
-				File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+				string target = Path.Combine(System.Windows.Forms.Application.StartupPath, name);
+				Directory.CreateDirectory(target);
+				foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XML")))
+				{
+					File.Copy(file, Path.Combine(target, Path.GetFileName(file)), true);
+				}
 			}
 		}
 
