@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 
+// The windows the tests open measure text through libgdiplus, which crashes the test host when test
+// classes run at the same time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AssayDesign.Tests
 {
 	/// <summary>
