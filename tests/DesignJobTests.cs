@@ -13,6 +13,7 @@ using Telvonix.SequenceFramework.Analysis;
 using Telvonix.SequenceFramework.Sequence;
 using Xunit;
 using SortOrder = Telvonix.SequenceFramework.Analysis.SortOrder;
+using static AssayDesign.Tests.Private;
 
 namespace AssayDesign.Tests
 {
@@ -32,18 +33,6 @@ namespace AssayDesign.Tests
 		const string Typed = "GCTAAAGACAATTACATAACATACACGTCAGCACGAAACTTGTTGGCCCAGTGTGAATCGCTTAAGGGTTAAGTAAGTGTGATGCATACGCC" +
 			"TTTACTTGCTGTGTCCACCCCATCGGACC/TGGCATTTTTATTACACTCAGAAACAGAACTCGGGTAATTTTGACAGGTCACGCAGAGGCGCGCCCTCCTGAAG" +
 			"TGCGTGA/GACACTCGCTATGAATCTCTGATTTACCCACTCTGCCAAACTCCAGCGCG[TG]GTCAGTTCCATCACCCTAAGTAACCGAATAATGCGTTCGCTCTATTGACT";
-
-		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
-
-		static object Field(object o, string name)
-		{
-			return o.GetType().GetField(name, Any).GetValue(o);
-		}
-
-		static void Call(object o, string name, params object[] args)
-		{
-			o.GetType().GetMethod(name, Any).Invoke(o, args);
-		}
 
 		/// <summary>A new assay as MainWindow.NewAssay makes it, the sequence typed and Return pressed.</summary>
 		static AssayWindow TypedWindow()

@@ -7,6 +7,7 @@ using Telvonix.SequenceFramework.Analysis;
 using Telvonix.SequenceFramework.Exceptions;
 using Telvonix.SequenceFramework.Sequence;
 using Xunit;
+using static AssayDesign.Tests.Private;
 
 namespace AssayDesign.Tests
 {
@@ -36,16 +37,6 @@ namespace AssayDesign.Tests
 			assay.Sequence.TargetRegion = Region.Empty;
 			assay.SetTargetRegion();
 			return new AssayWindow(assay, project);
-		}
-
-		static object Call(object target, string method, params object[] args)
-		{
-			return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-		}
-
-		static object Field(object target, string name)
-		{
-			return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 		}
 
 		// What MainWindow.SetComplete*Primer does with a typed primer box.

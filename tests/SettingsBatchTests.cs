@@ -9,6 +9,7 @@ using GUIAssayDesign;
 using Telvonix.SequenceFramework.Analysis;
 using Telvonix.SequenceFramework.Sequence;
 using Xunit;
+using static AssayDesign.Tests.Private;
 
 namespace AssayDesign.Tests
 {
@@ -30,14 +31,9 @@ namespace AssayDesign.Tests
 			"CTATGAATCTCTGATTTACCCACTCTGCCAAACTCCAGCGCGGTCAGTTCCATCACCCTAAGTAACCGAA\n" +
 			"TAATGCGTTCGCTCTATTGACT\n";
 
-		static object Field(object o, string name)
+		static void Click(object o, string handler)
 		{
-			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		static void Call(object o, string handler)
-		{
-			o.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { o, EventArgs.Empty });
+			Call(o, handler, o, EventArgs.Empty);
 		}
 
 		static CAssay ImportAssay(CProject project)
@@ -132,7 +128,7 @@ namespace AssayDesign.Tests
 				using (AssaySettings dialog = new AssaySettings(project, false, true))
 				{
 					Edit(dialog, "PCR Primer", "MinPrimerLength", "22");
-					Call(dialog, "btSetDefault_Click");
+					Click(dialog, "btSetDefault_Click");
 				}
 				Assert.Equal("22", MinPcrLength(File.ReadAllText(Application.UserAppDataPath + "/AssaySetup.xml")));
 				Assert.Equal("22", MinPcrLength(project.AddNewAssay().PCRPrimerDesign.Xml));
@@ -140,8 +136,8 @@ namespace AssayDesign.Tests
 				using (AssaySettings dialog = new AssaySettings(project, false, true))
 				{
 					Assert.Equal("22", MinPcrLength(((XmlDocument)Field(dialog, "xmlDoc")).OuterXml));
-					Call(dialog, "btFactory_Click");
-					Answer("No", () => Call(dialog, "btSetDefault_Click"));
+					Click(dialog, "btFactory_Click");
+					Answer("No", () => Click(dialog, "btSetDefault_Click"));
 				}
 				Assert.Equal("18", MinPcrLength(project.AddNewAssay().PCRPrimerDesign.Xml));
 			});
@@ -155,7 +151,7 @@ namespace AssayDesign.Tests
 			using (AssaySettings dialog = new AssaySettings(assay, project, false, false))
 			{
 				Edit(dialog, "PCR Primer", "MinPrimerLength", "40");
-				string message = Answer("OK", () => Call(dialog, "btOk_Click"));
+				string message = Answer("OK", () => Click(dialog, "btOk_Click"));
 				Assert.Contains("The maximum PCR primer length (28) can not be smaller than the minimum PCR primer length (40).", message);
 				Assert.True(dialog.Visible);
 			}
@@ -167,7 +163,7 @@ namespace AssayDesign.Tests
 				using (AssaySettings dialog = new AssaySettings(empty, false, true))
 				{
 					Edit(dialog, "PCR Primer", "MinPrimerLength", "40");
-					Assert.Contains("can not be smaller than the minimum PCR primer length (40).", Answer("OK", () => Call(dialog, "btSetDefault_Click")));
+					Assert.Contains("can not be smaller than the minimum PCR primer length (40).", Answer("OK", () => Click(dialog, "btSetDefault_Click")));
 				}
 				Assert.Equal("18", MinPcrLength(empty.AddNewAssay().PCRPrimerDesign.Xml));
 			});
@@ -185,7 +181,7 @@ namespace AssayDesign.Tests
 			using (AssaySettings dialog = new AssaySettings(assay, project, true, false))
 			{
 				Edit(dialog, "PCR Primer", "Algorithm", "GCContent");
-				Assert.Contains("Do you want to proceed?", Answer("Yes", () => Call(dialog, "btOk_Click")));
+				Assert.Contains("Do you want to proceed?", Answer("Yes", () => Click(dialog, "btOk_Click")));
 			}
 			Assert.Equal(0, assay.Results.CombinationResults.Count);
 			Assert.Null(assay.Results.FinalPrimerSet);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 // The windows the tests open measure text through libgdiplus, which crashes the test host when test
 // classes run at the same time.
@@ -30,6 +31,22 @@ namespace AssayDesign.Tests
 		/// <summary>Call from a test class's static constructor.</summary>
 		public static void EnsureXmlBesideHost()
 		{
+		}
+	}
+
+	/// <summary>The windows' private fields and handlers, reached as their own events reach them.</summary>
+	internal static class Private
+	{
+		public const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+		public static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, Any).GetValue(o);
+		}
+
+		public static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, Any).Invoke(o, args);
 		}
 	}
 }
