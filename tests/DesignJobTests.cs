@@ -53,7 +53,7 @@ namespace AssayDesign.Tests
 		}
 
 		/// <summary>Handles the window's messages until done is true.</summary>
-		static void Pump(Func<bool> done)
+		internal static void Pump(Func<bool> done)
 		{
 			DateTime end = DateTime.Now.AddSeconds(60);
 			while (!done() && DateTime.Now < end)

@@ -138,12 +138,117 @@ namespace AssayDesign.Tests
 		}
 
 		[Fact]
-		public void PrimerSetSelectionChoiceClosesWithItsResult()
+		public void BiotinChoiceAndNewSetTheStrandOfTheNextDesign()
 		{
 			// lblBio reads which primer is biotinylated from this result.
 			Assert.Equal(DialogResult.Ignore, new PrimerSetSelection(1).DialogResult);
 			Assert.Equal(DialogResult.No, new PrimerSetSelection(2).DialogResult);
 			Assert.Equal(DialogResult.OK, new PrimerSetSelection(3).DialogResult);
+
+			// As Main builds it: without licence data the check posts the quit, which is let pass once.
+			MainWindow main = new MainWindow("");
+			try
+			{
+				ApplicationContext context = new ApplicationContext();
+				using (Timer quit = new Timer())
+				{
+					quit.Interval = 3000;
+					quit.Tick += delegate { context.ExitThread(); };
+					quit.Start();
+					Application.Run(context);
+				}
+				main.Show();
+				Call(main, "NewAssay");
+				Application.DoEvents();
+				CAssay assay = (CAssay)Field(main, "activeAssay");
+				assay.Sequence.SetTemplate(new Template(Seq, assay.ApplicationType));
+				assay.Sequence.TargetRegion = Region.Empty;
+				assay.SetTargetRegion();
+				Application.DoEvents();
+
+				Choose(main, 3);
+				Assert.Equal(PrimerType.ReversePCRPrimer, assay.BiotinylatedPrimer);
+				Choose(main, 1);
+				Assert.Equal(PrimerType.None, assay.BiotinylatedPrimer);
+				Assert.Equal("FR", Strands(main, assay));
+				Call(main, "lblNew_Click", null, EventArgs.Empty);
+				Choose(main, 2);
+				Assert.Equal(PrimerType.ForwardPCRPrimer, assay.BiotinylatedPrimer);
+				Assert.Equal("R", Strands(main, assay));
+				Call(main, "lblNew_Click", null, EventArgs.Empty);
+				Assert.Equal(PrimerType.None, assay.BiotinylatedPrimer);
+				Assert.Equal("FR", Strands(main, assay));
+				Call(main, "lblNew_Click", null, EventArgs.Empty);
+				Choose(main, 3);
+				Assert.Equal("F", Strands(main, assay));
+			}
+			finally
+			{
+				Forget(main);
+				main.Dispose();
+			}
+		}
+
+		// The process-wide event manager keeps the main window and its handlers; the other tests run
+		// as a program without one.
+		static void Forget(MainWindow main)
+		{
+			object manager = typeof(MainWindow).Assembly.GetType("GUIAssayDesign.SingletonEventManager").GetField("Instance").GetValue(null);
+			foreach (FieldInfo field in manager.GetType().GetFields(Any))
+			{
+				Delegate handlers = field.GetValue(manager) as Delegate;
+				if (handlers != null)
+				{
+					foreach (Delegate handler in handlers.GetInvocationList())
+					{
+						if (handler.Target == main)
+							handlers = Delegate.Remove(handlers, handler);
+					}
+					field.SetValue(manager, handlers);
+				}
+				else if (field.GetValue(manager) == main)
+					field.SetValue(manager, null);
+			}
+		}
+
+		// Clicks lblBio and, in the picker it opens, the box of the given choice.
+		static void Choose(MainWindow main, int box)
+		{
+			using (Timer click = new Timer())
+			{
+				click.Interval = 100;
+				click.Tick += delegate
+				{
+					foreach (Form form in Application.OpenForms)
+					{
+						if (form is PrimerSetSelection)
+						{
+							click.Stop();
+							((CheckBox)Field(form, "cb" + box)).Checked = true;
+							return;
+						}
+					}
+				};
+				click.Start();
+				Call(main, "lblBio_Click", null, EventArgs.Empty);
+			}
+		}
+
+		// Run Assay Design from the menu; gives the strands of the sequencing primers made: F forward, R reverse.
+		static string Strands(MainWindow main, CAssay assay)
+		{
+			object window = Field(main, "activeAssayWindow");
+			Call(main, "mnRunComplete_Click", null, EventArgs.Empty);
+			System.Threading.Thread thread = (System.Threading.Thread)Field(window, "analysisThread");
+			DesignJobTests.Pump(delegate { return !thread.IsAlive; });
+			DesignJobTests.Pump(delegate { return ((Control)Field(window, "imgBtnAnalyse")).Enabled; });
+			bool forward = false, reverse = false;
+			foreach (PrimerSet set in assay.Results.CombinationResults)
+			{
+				forward |= !set.SequencingPrimer.Reverse;
+				reverse |= set.SequencingPrimer.Reverse;
+			}
+			return (forward ? "F" : "") + (reverse ? "R" : "");
 		}
 
 		[Fact]

@@ -910,7 +910,7 @@ namespace GUIAssayDesign
 					activeAssay.SetActivePrimerSet(null);
 				}
 
-				this.activeAssay.BiotinylatedPrimer = PrimerType.SequencingPrimer;
+				this.activeAssay.BiotinylatedPrimer = PrimerType.None;
 				this.activeAssay.SequencingPrimerDesign.GenerateForwardPrimers = true;
 				this.activeAssay.SequencingPrimerDesign.GenerateReversePrimers = true;
 
@@ -942,7 +942,7 @@ namespace GUIAssayDesign
 						// sequencing, No means reverse PCR/sequencing, and OK means PCR. Yes
 						// changes nothing.
 						case DialogResult.Ignore: // Sequencing Primer
-							this.activeAssay.BiotinylatedPrimer = PrimerType.SequencingPrimer;
+							this.activeAssay.BiotinylatedPrimer = PrimerType.None;
 							this.reverseSeqPCRPrimer = false;
 							this.SetEnabledTextFields();
 							break;
@@ -952,7 +952,7 @@ namespace GUIAssayDesign
 							this.SetEnabledTextFields();
 							break;
 						case DialogResult.OK: // PCR Primer
-							this.activeAssay.BiotinylatedPrimer = PrimerType.PCRPrimer;
+							this.activeAssay.BiotinylatedPrimer = PrimerType.ReversePCRPrimer;
 							this.reverseSeqPCRPrimer = false;
 							this.SetEnabledTextFields();
 							break;
