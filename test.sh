@@ -10,8 +10,17 @@ fi
 export MONO_IOMAP=all
 dotnet build AssayDesign.slnx -nologo -v q || exit 1
 log=$(mktemp)
-xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$log"
+run() {
+  xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo --blame-hang-timeout 5min --blame-hang-dump-type none 2>&1 | tee "$log"
+}
+run
 rc=$?
+# Mono's libgdiplus/cairo at times crashes or hangs the test host natively (no test fails); run once more.
+if grep -qi "test run was aborted" "$log"; then
+  echo "The test host was aborted; running the tests once more."
+  run
+  rc=$?
+fi
 passed=$(grep -oE 'Passed: +[0-9]+' "$log" | grep -oE '[0-9]+' | tail -1)
 failed=$(grep -oE 'Failed: +[0-9]+' "$log" | grep -oE '[0-9]+' | tail -1)
 echo "${passed:-0} passed, ${failed:-0} failed"
