@@ -53,7 +53,7 @@ namespace AssayDesign.Tests
 		}
 
 		/// <summary>Handles the window's messages until done is true.</summary>
-		internal static void Pump(Func<bool> done)
+		static void Pump(Func<bool> done)
 		{
 			DateTime end = DateTime.Now.AddSeconds(60);
 			while (!done() && DateTime.Now < end)
@@ -79,7 +79,12 @@ namespace AssayDesign.Tests
 
 		static void Design(AssayWindow window)
 		{
-			Thread thread = Start(window);
+			WaitForDesign(window, Start(window));
+		}
+
+		/// <summary>Handles the messages until the analysis thread has ended and the window shows its results.</summary>
+		internal static void WaitForDesign(AssayWindow window, Thread thread)
+		{
 			Pump(delegate { return !thread.IsAlive; });
 			Pump(delegate { return ((Control)Field(window, "imgBtnAnalyse")).Enabled; });
 		}

@@ -237,11 +237,9 @@ namespace AssayDesign.Tests
 		// Run Assay Design from the menu; gives the strands of the sequencing primers made: F forward, R reverse.
 		static string Strands(MainWindow main, CAssay assay)
 		{
-			object window = Field(main, "activeAssayWindow");
+			AssayWindow window = (AssayWindow)Field(main, "activeAssayWindow");
 			Call(main, "mnRunComplete_Click", null, EventArgs.Empty);
-			System.Threading.Thread thread = (System.Threading.Thread)Field(window, "analysisThread");
-			DesignJobTests.Pump(delegate { return !thread.IsAlive; });
-			DesignJobTests.Pump(delegate { return ((Control)Field(window, "imgBtnAnalyse")).Enabled; });
+			DesignJobTests.WaitForDesign(window, (System.Threading.Thread)Field(window, "analysisThread"));
 			bool forward = false, reverse = false;
 			foreach (PrimerSet set in assay.Results.CombinationResults)
 			{
