@@ -96,7 +96,10 @@ namespace FrameworkAssayDesign
             {
                 if (value >= 0 && value < this.polymorphism.Alleles.Count)
                 {
+                    string oldAlleleString = (string)this.polymorphism.Alleles[this.polymorphism.SelectedAllele];
                     this.polymorphism.SelectedAllele = value;
+                    if (this.PreferredAlleleChanged != null)
+                        PreferredAlleleChanged(this, new PreferredAlleleChangedEventArgs((string)this.polymorphism.Alleles[value], oldAlleleString));
                 }
             }
         }
