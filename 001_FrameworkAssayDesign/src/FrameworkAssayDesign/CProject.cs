@@ -333,6 +333,18 @@ namespace FrameworkAssayDesign
             xmlDoc.XmlResolver = null;
             xmlDoc.Load(path);
 
+            // Save As writes the file before it names the project, so a first save holds the
+            // default name; the name is then taken from the file's path.
+            XmlNode nameNode = xmlDoc.SelectSingleNode("Project/ProjectName");
+            if (nameNode != null && nameNode.InnerText != DEFAULTPROJECTNAME)
+            {
+                this.name = nameNode.InnerText;
+            }
+            else
+            {
+                this.name = PathToName();
+            }
+
             // remove all assays
             this.assays.Clear();
 
