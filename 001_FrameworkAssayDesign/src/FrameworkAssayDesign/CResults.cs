@@ -116,8 +116,15 @@ namespace FrameworkAssayDesign
 			{
 				// A corresponding primer set does not already exist
 
-				// Id follows the current number of primer sets
-				int highestId = primerSetRes.Count + 1;
+				// Id is one more than the highest id in use, so ids stay unique after a removal
+				int highestId = 1;
+				foreach (PrimerSet p in primerSetRes)
+				{
+					if (p.Id >= highestId)
+					{
+						highestId = p.Id + 1;
+					}
+				}
 				ps.Id = highestId;
 
 				sequencingPrimerRes.Add(ps.SequencingPrimer);
@@ -255,7 +262,7 @@ namespace FrameworkAssayDesign
 			}
 			else
 			{
-				FinalPCRPrimer = null;
+				finalPCRPrimerPair = null;
 			}
 
 			primerSetRes = primerSets;
@@ -283,7 +290,10 @@ namespace FrameworkAssayDesign
 
 			// The filter that was last stored by SortPrimerSetResults is applied again to the new
 			// sets.
-			primerSetRes.Filter(positionFilter);
+			if (primerSetRes != null)
+			{
+				primerSetRes.Filter(positionFilter);
+			}
 
 			if (CombinationResultsChanged != null)
 			{
