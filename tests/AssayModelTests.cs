@@ -84,6 +84,26 @@ namespace AssayDesign.Tests
 			Assert.Contains("exceeds 10000 characters", e.Message);
 		}
 
+		// An allele shorter by two bases just upstream of a region moves the region by two and keeps its
+		// length, for the target and for the reverse PCR primer region.
+		[Fact]
+		public void ShorterAlleleJustUpstreamMovesTheTargetAndReverseRegionWithoutShrinkingThem()
+		{
+			CAssay assay = new CProject().AddNewAssay();
+			CSequence sequence = assay.Sequence;
+			sequence.SetTemplate(new Template("GCTAAAGACAATTACATAACATACACGTCAGCACGAAACTTGTTGGCCCAGTGTGAATCGCTTAAGGG", assay.ApplicationType));
+			sequence.AddPolymorphism(18, "[AT]", "d1");
+			sequence.AddPolymorphism(38, "[AT]", "d2");
+			sequence.TargetRegion = new Region(20, 5);
+			sequence.ReversePCRPrimerRegion = new Region(40, 10);
+			foreach (CPolymorphism p in sequence.GetPolymorphisms())
+				p.PreferredAllele = "";
+			Assert.Equal(18, sequence.TargetRegion.Start);
+			Assert.Equal(5, sequence.TargetRegion.Length);
+			Assert.Equal(36, sequence.ReversePCRPrimerRegion.Start);
+			Assert.Equal(10, sequence.ReversePCRPrimerRegion.Length);
+		}
+
 		[Fact]
 		public void CompleteDesignRanksPrimerSetsAndSignalsStartAndEnd()
 		{

@@ -500,7 +500,7 @@ namespace FrameworkAssayDesign
 				fwPrimChanged = true;
 				revPrimChanged = true;
 			} 
-			if ( polyStart >= forwardPCRPrimerRegion.Start && polyStart < forwardPCRPrimerRegion.End ){ 
+			else if ( polyStart >= forwardPCRPrimerRegion.Start && polyStart < forwardPCRPrimerRegion.End ){ 
 				// Changed polymorphism is in forward primer
 				forwardPCRPrimerRegion.Length += lengthDiff;
 				reversePCRPrimerRegion.Start += lengthDiff;
@@ -514,7 +514,7 @@ namespace FrameworkAssayDesign
 			}
 			// An edit at the target start, or inside the target, grows or shrinks the target
 			// instead of moving it.
-			if ( (polyStart == targetRegion.Start) ||  ( polyStart > targetRegion.Start && polyStart < targetRegion.End) ){
+			else if ( (polyStart == targetRegion.Start) ||  ( polyStart > targetRegion.Start && polyStart < targetRegion.End) ){
 				//Changed polymorphism is in target
 				targetRegion.Length += lengthDiff;
 				changed = true;
@@ -525,7 +525,7 @@ namespace FrameworkAssayDesign
 				reversePCRPrimerRegion.Start += lengthDiff;
 				revPrimChanged = true;
 			}
-			if ( polyStart >= reversePCRPrimerRegion.Start && polyStart < reversePCRPrimerRegion.End ) {
+			else if ( polyStart >= reversePCRPrimerRegion.Start && polyStart < reversePCRPrimerRegion.End ) {
 				//Changed polymorphism is in reverse primer
 				reversePCRPrimerRegion.Length += lengthDiff;
 				revPrimChanged = true;
