@@ -1290,7 +1290,7 @@ namespace Telvonix.Gui.Controls
 
 		protected override void OnKeyUp(KeyEventArgs e) 
 		{
-			if(e.KeyData == Keys.Shift && selectionInProgress)
+			if(e.KeyCode == Keys.ShiftKey && selectionInProgress)
 			{
 				selectionInProgress = false;
 				if(NewSelection != null)
