@@ -316,7 +316,7 @@ namespace Telvonix.Gui.Controls
 			{
 				if(selectionStart < selectionEnd)
 					return selectionEnd-selectionStart;
-				return selectionStart-selectionEnd+1;
+				return selectionStart-selectionEnd;
 			}
 			set
 			{
@@ -878,7 +878,11 @@ namespace Telvonix.Gui.Controls
 			if(mouseTarget == MouseTarget.Sequence || mouseTarget == MouseTarget.ComplementarySequence)
 			{
 				int n = Math.Max(0, Math.Min(IndexAt(x), TemplateSequence.Length-1));
-				selectionEnd = (n >= selectionStart) ? n+1 : n;
+				// The clicked base stays selected whichever way the mouse goes; a reversed
+				// selection keeps its start after its end.
+				int anchor = (selectionEnd < selectionStart) ? selectionStart-1 : selectionStart;
+				selectionStart = (n >= anchor) ? anchor : anchor+1;
+				selectionEnd = (n >= anchor) ? n+1 : n;
 				Refresh();
 				return;
 			}
@@ -1198,7 +1202,7 @@ namespace Telvonix.Gui.Controls
 		{
 			// Nothing is selected and no event is raised when the template representation is
 			// empty.
-			if(this.Template.Representation.Length > 0)
+			if(this.Template != null && this.Template.Representation.Length > 0)
 			{
 				this.Select(0, this.TemplateSequence.Length);
 				if(this.SelectionChanged != null)
@@ -1720,7 +1724,7 @@ namespace Telvonix.Gui.Controls
 						deltaG[n] = (double)deltaG[n] + maxDG/20*(rand.NextDouble()-1);
 					else if(n < deltaG.Count-1 && n< VISIBLE_CHARS-1)
 						deltaG[n] = deltaG[n+1];
-					else if(deltaG.Count > 0)
+					else if(deltaG.Count > 0 && n >= VISIBLE_CHARS-1)
 						deltaG[n] = deltaG[n-VISIBLE_CHARS+1];
 				}
 				if(n < meltingTemperatures.Count)
