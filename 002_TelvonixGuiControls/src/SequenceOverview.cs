@@ -64,8 +64,9 @@ namespace Telvonix.Gui.Controls {
             //Try to set font size to 8
             try { if (this.Font.Size != 8.0F) this.Font = new Font(this.Font.FontFamily, 8.0F); }
             catch {}
+            Bitmap       bmp       = null;
             try {
-                Bitmap       bmp       = new Bitmap(base.Width,base.Height);
+                bmp = new Bitmap(base.Width,base.Height);
                 Graphics     g         = Graphics.FromImage(bmp);
                 Pen          p         = new Pen(Color.Black,2);
                 Pen          p5        = new Pen(Color.LightGray,2);
@@ -355,6 +356,9 @@ namespace Telvonix.Gui.Controls {
             catch(Exception e) {
                 Debug.WriteLine(e);
                 args.Graphics.Clear(Color.White);
+            }
+            finally {
+                if (bmp != null) bmp.Dispose();
             }
         }
         
