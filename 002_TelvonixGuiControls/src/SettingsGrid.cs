@@ -437,6 +437,12 @@ namespace Telvonix.Gui.Controls {
 			}
 			graph.DrawRectangle(Pens.DarkGray,0,0,w-1,h-1);
 			e.Graphics.DrawImage(bmp, AutoScrollPosition.X, AutoScrollPosition.Y);
+			graph.Dispose();
+			bmp.Dispose();
+			cellBorder.Dispose();
+			focus.Dispose();
+			cellBackground.Dispose();
+			captionColor.Dispose();
 		}
 		protected override void Dispose( bool disposing ) {
 			if(disposing && components != null) {
