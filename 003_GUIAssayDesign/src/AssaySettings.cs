@@ -68,7 +68,7 @@ namespace GUIAssayDesign
             }
 			else
 			{
-				this.Text = "Current assay settings - " + assay.AssayName;
+				this.Text = "Current assay settings" + (assay != null ? " - " + assay.AssayName : string.Empty);
 			}
 			xmlDoc = new XmlDocument();			
 			LoadXMLSettings();
@@ -676,8 +676,10 @@ namespace GUIAssayDesign
 					Close();
 				}
 			}
-			catch(Exception)
-			{}
+			catch(Exception ex)
+			{
+				MessageBox.Show(this, ex.Message, "Error in settings", MessageBoxButtons.OK);
+			}
 		}
 
 		/// <summary>
