@@ -653,18 +653,18 @@ namespace GUIAssayDesign
                     this.txtFinalForwardPrimerComment.Enabled = true;
                     this.txtFinalSequencingPrimerComment.Enabled = true;
                     this.txtFinalForwardPrimerComment.Text = p.PCRPrimers.ForwardPrimer.Name.ToString();
-                    this.txtFinalReversePrimerComment.Text = p.PCRPrimers.ReversePrimer.Name.ToString();
-                    this.txtFinalSequencingPrimerComment.Text = p.SequencingPrimer.Name.ToString();
-                    lblS2A.Text = p.SequencingPrimer.S2A.Representation;
+                    this.txtFinalReversePrimerComment.Text = p.PCRPrimers.ReversePrimer != null ? p.PCRPrimers.ReversePrimer.Name.ToString() : String.Empty;
+                    this.txtFinalSequencingPrimerComment.Text = p.SequencingPrimer != null ? p.SequencingPrimer.Name.ToString() : String.Empty;
+                    lblS2A.Text = p.SequencingPrimer != null ? p.SequencingPrimer.S2A.Representation : String.Empty;
                     // The image indices pair with the sequencing direction: 0–2 are used for a
                     // reverse sequencing primer and 3–5 for a forward one.
-                    if (p.SequencingPrimer.Reverse)
+                    if (p.SequencingPrimer != null && p.SequencingPrimer.Reverse)
                     {
                         picForwardPrimer.Image = imgListPrimers.Images[0];
                         picReversePrimer.Image = imgListPrimers.Images[1];
                         picSequencingPrimer.Image = imgListPrimers.Images[2];
                     }
-                    else
+                    else if (p.SequencingPrimer != null)
                     {
                         picForwardPrimer.Image = imgListPrimers.Images[4];
                         picReversePrimer.Image = imgListPrimers.Images[3];
