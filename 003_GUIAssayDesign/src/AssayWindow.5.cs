@@ -594,7 +594,7 @@ namespace GUIAssayDesign
 			int start = this.sequenceEditor.SequenceEdit.SelectionStart; 
 			// Only text before the caret is searched, so the previous match ends before the
 			// current selection begins.
-			s = s.Substring(0, start);
+			s = s.Substring(0, Math.Min(start, s.Length));
 			int index = s.LastIndexOf(this.findString);
 			if(index >- 1)
 			{
