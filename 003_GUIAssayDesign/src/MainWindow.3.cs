@@ -334,8 +334,9 @@ namespace GUIAssayDesign
 					SaveProject(activeProjectWin);
 				}
 			}
-			catch
+			catch(Exception c)
 			{
+				MessageBox.Show(c.Message, POPUPCAPTION);
 			}
 		}
 
@@ -353,8 +354,9 @@ namespace GUIAssayDesign
 					SaveProjectAs(activeProject);
 				}
 			}
-			catch
+			catch(Exception c)
 			{
+				MessageBox.Show(c.Message, POPUPCAPTION);
 			}
 		}
 
@@ -435,8 +437,9 @@ namespace GUIAssayDesign
 					activeProjectWin.Close();
 				}
 			}
-			catch
+			catch(Exception c)
 			{
+				MessageBox.Show(c.Message, POPUPCAPTION);
 			}
 			
 		}
