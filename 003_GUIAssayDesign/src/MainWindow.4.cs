@@ -838,7 +838,7 @@ namespace GUIAssayDesign
 				{
 					plPCRandSeqPrimersList.SelectedIndex = 0;
 				}
-				else
+				else if(primers != null)
 				{
 					plPCRandSeqPrimersList.SelectedIndex = primers.IndexOf(activeAssay.ActivePrimerSet);
 				}		
