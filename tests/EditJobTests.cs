@@ -145,27 +145,10 @@ namespace AssayDesign.Tests
 			Assert.Equal(DialogResult.No, new PrimerSetSelection(2).DialogResult);
 			Assert.Equal(DialogResult.OK, new PrimerSetSelection(3).DialogResult);
 
-			// As Main builds it: without licence data the check posts the quit, which is let pass once.
 			MainWindow main = new MainWindow("");
 			try
 			{
-				ApplicationContext context = new ApplicationContext();
-				using (Timer quit = new Timer())
-				{
-					quit.Interval = 3000;
-					quit.Tick += delegate { context.ExitThread(); };
-					quit.Start();
-					Application.Run(context);
-				}
-				main.Show();
-				Call(main, "NewAssay");
-				Application.DoEvents();
-				CAssay assay = (CAssay)Field(main, "activeAssay");
-				assay.Sequence.SetTemplate(new Template(Seq, assay.ApplicationType));
-				assay.Sequence.TargetRegion = Region.Empty;
-				assay.SetTargetRegion();
-				Application.DoEvents();
-
+				CAssay assay = NewAssay(main);
 				Choose(main, 3);
 				Assert.Equal(PrimerType.ReversePCRPrimer, assay.BiotinylatedPrimer);
 				Choose(main, 1);
@@ -187,6 +170,55 @@ namespace AssayDesign.Tests
 				Forget(main);
 				main.Dispose();
 			}
+		}
+
+		// Position 120 as shown with an alignment offset of 100 is base 19 (0-based) of the sequence.
+		[Fact]
+		public void PolymorphismEnteredUnderAnAlignOffsetIsStoredAtTheBaseShown()
+		{
+			MainWindow main = new MainWindow("");
+			try
+			{
+				CAssay assay = NewAssay(main);
+				assay.AlignOffset = "100";
+				// lblSaveToList with the position, variation and name boxes filled in
+				Call(main, "CreatePolymorphism", "120", "C/T", "p1");
+				CPolymorphism added = null;
+				foreach (CPolymorphism p in assay.Sequence.GetPolymorphisms())
+				{
+					if (p.Name == "p1")
+						added = p;
+				}
+				Assert.Equal(19, added.Position);
+			}
+			finally
+			{
+				Forget(main);
+				main.Dispose();
+			}
+		}
+
+		// As Main builds it: without licence data the check posts the quit, which is let pass once. Then
+		// File > New assay, with the typed sequence and its target.
+		static CAssay NewAssay(MainWindow main)
+		{
+			ApplicationContext context = new ApplicationContext();
+			using (Timer quit = new Timer())
+			{
+				quit.Interval = 3000;
+				quit.Tick += delegate { context.ExitThread(); };
+				quit.Start();
+				Application.Run(context);
+			}
+			main.Show();
+			Call(main, "NewAssay");
+			Application.DoEvents();
+			CAssay assay = (CAssay)Field(main, "activeAssay");
+			assay.Sequence.SetTemplate(new Template(Seq, assay.ApplicationType));
+			assay.Sequence.TargetRegion = Region.Empty;
+			assay.SetTargetRegion();
+			Application.DoEvents();
+			return assay;
 		}
 
 		// The process-wide event manager keeps the main window and its handlers; the other tests run

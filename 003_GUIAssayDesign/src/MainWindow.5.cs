@@ -754,7 +754,7 @@ namespace GUIAssayDesign
 					tbPolyName.Text = polymorphism.Name;
 					// Internal positions are 0-based and relative to the alignment; the display is
 					// 1-based plus AlignOffset. For example, Position 9 with offset 100 shows 110.
-					// CreatePolymorphism reverses only the +1.
+					// CreatePolymorphism reverses both.
 					int position = polymorphism.Position + 1 + Convert.ToInt32(activeAssay.AlignOffset, 10);
 					tbPosition.Text = position.ToString();
 					
@@ -911,10 +911,10 @@ namespace GUIAssayDesign
 
 					// The position entered is 1-based and includes AlignOffset, and it must lie
 					// strictly between offset and offset + length. With offset 0 and length 50, 1
-					// through 49 are accepted, and position p is stored as p-1.
+					// through 49 are accepted, and position p is stored as p-1-offset.
 					if (position > offset && position < offset + seqLength)
 					{
-						activeAssay.Sequence.AddPolymorphism(position - 1, strPoly, strName);
+						activeAssay.Sequence.AddPolymorphism(position - 1 - offset, strPoly, strName);
 					
 						// Locking the boxes marks the entry as saved; lblSaveToList checks these
 						// flags.
