@@ -307,8 +307,8 @@ namespace GUIAssayDesign
 		#endregion
 
 		/// <summary>
-		/// Checking one box clears the other two and closes the form. The chosen set is reported
-		/// only through DialogResult: 1 gives Ignore, 2 gives No, 3 gives OK.
+		/// Checking one box clears the other two and, once the form is shown, closes it. The chosen
+		/// set is reported only through DialogResult: 1 gives Ignore, 2 gives No, 3 gives OK.
 		/// </summary>
 		private void cb1_CheckStateChanged(object sender, System.EventArgs e)
 		{
@@ -321,7 +321,7 @@ namespace GUIAssayDesign
 					cb2.Checked = false;
 					cb3.Checked = false;
 					this.DialogResult = DialogResult.Ignore;
-					Close();			
+					if (IsHandleCreated) Close();
 				}
 			}
 			catch{}
@@ -336,7 +336,7 @@ namespace GUIAssayDesign
 					cb1.Checked = false;
 					cb3.Checked = false;
 					this.DialogResult = DialogResult.No;
-					Close();			
+					if (IsHandleCreated) Close();
 				}
 			}
 			catch{}
@@ -351,7 +351,7 @@ namespace GUIAssayDesign
 					cb1.Checked = false;
 					cb2.Checked = false;
 					this.DialogResult = DialogResult.OK;
-					Close();			
+					if (IsHandleCreated) Close();
 				}
 			}
 			catch{}
