@@ -181,7 +181,7 @@ namespace GUIAssayDesign
 		}
 
 		/// <summary>
-		/// The assay is removed whether the user answers Yes or No.
+		/// The assay is removed whether the user answers Yes or No, unless a chosen save fails or is cancelled.
 		/// </summary>
 		public void RemoveAssay(FrameworkAssayDesign.CAssay assay)
 		{
@@ -190,7 +190,8 @@ namespace GUIAssayDesign
 			{
 				if(MessageBox.Show("", message, MessageBoxButtons.YesNo)==DialogResult.Yes)
 				{
-					assay.SaveAssay();
+					if(!MainWindow.SaveAssay(assay))
+						return;
 				}
 			}
 			this.project.RemoveAssay(assay);
