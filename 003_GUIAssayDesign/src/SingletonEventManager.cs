@@ -202,17 +202,20 @@ internal sealed class SingletonEventManager
             win.Closed-=new System.EventHandler(OnAssayWindowClose);
             UnRegisterControls(win); 
          }
-         // This is cleared whichever assay window closed. The active project window and project
+         // This is cleared only when the active assay window closed. The active project window and project
          // are left as they are.
-         activeAssayWindow=null;
+         if (activeAssayWindow==win)
+         {
+            activeAssayWindow=null;
             
-         if (ActiveAssayWindowChanged!=null)
-         {
-            ActiveAssayWindowChanged(null, new EventArgs());
-         }
-         if (ActiveAssayChanged!=null)
-         {
-            ActiveAssayChanged(null,new System.EventArgs());
+            if (ActiveAssayWindowChanged!=null)
+            {
+               ActiveAssayWindowChanged(null, new EventArgs());
+            }
+            if (ActiveAssayChanged!=null)
+            {
+               ActiveAssayChanged(null,new System.EventArgs());
+            }
          }
       }
    }
@@ -241,9 +244,12 @@ internal sealed class SingletonEventManager
 
    private void OnProjectWindowClose(object sender, EventArgs e)
    {
-      activeProjectWindow.Enter-=new System.EventHandler(OnProjectWindowActivated);
-      activeProjectWindow.Closed-=new System.EventHandler(OnProjectWindowClose);
-      activeProject.ActiveAssayChanged-=new AssayHandler(OnAssayChanged);
+      ((ProjectWindow)sender).Enter-=new System.EventHandler(OnProjectWindowActivated);
+      ((ProjectWindow)sender).Closed-=new System.EventHandler(OnProjectWindowClose);
+      ((ProjectWindow)sender).ProjectObject.ActiveAssayChanged-=new AssayHandler(OnAssayChanged);
+      // Closing another project window leaves the active one as it is.
+      if (activeProjectWindow!=sender)
+         return;
 
       // Both are null before the events, so listeners receive null for the project window, the
       // project and the assay.
