@@ -103,6 +103,35 @@ namespace AssayDesign.Tests
 				Assert.Contains(w, messages);
 		}
 
+		// A set whose PCR primer had its mispriming analysed earlier in the pass is compared by its
+		// score, so it is not set aside for worse ones.
+		[Fact]
+		public void SetSharingAnAnalysedPcrPrimerKeepsItsPlaceByScore()
+		{
+			int seen = 0;
+			foreach(PrimerSet set in Design(Load("default.xml")))
+			{
+				if(set.SequencingPrimer.ToString() == "CGATGGGGTGGACAC")
+				{
+					seen++;
+					Assert.True(set.Score > 37, set.Score.ToString());
+				}
+			}
+			Assert.Equal(1, seen);
+		}
+
+		[Fact]
+		public void DesignWithPcrMisprimingSwitchedOffGivesAllSets()
+		{
+			XmlDocument setup = Load("default.xml");
+			setup.SelectSingleNode("Setup/PCRPrimerDesign/PCRPrimerAnalysis/AnalysisSteps/MisprimingAnalysis/ScoreWeight").InnerText = "-1";
+			setup.SelectSingleNode("Setup/PrimerSetDesign/PrimerSetAnalysis/AnalysisSteps/MisprimingInclusionAnalysis/ScoreWeight").InnerText = "-1";
+			PrimerCollection sets = Design(setup);
+			Assert.Equal(Int(setup, "Setup/PrimerSetDesign/PrimerSetCount"), sets.Count);
+			foreach(PrimerSet set in sets)
+				Assert.Null(set.PCRPrimers.ForwardPrimer.AnalysisResult["MisprimingAnalysis"]);
+		}
+
 		[Fact]
 		public void StepWithScoreWeightMinusOneNoLongerContributes()
 		{

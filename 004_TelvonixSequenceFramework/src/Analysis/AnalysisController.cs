@@ -543,7 +543,7 @@ namespace Telvonix.SequenceFramework.Analysis
 								)
 							{
 								testSet.CalculatePenaltyWithoutSequencingPrimer();
-								if(testSet.Penalty < thresholdScore)
+								if(testSet.Score < thresholdScore)
 								{
 									bests.Add(testSet);
 									baseSets.Remove(testSet);
@@ -556,12 +556,12 @@ namespace Telvonix.SequenceFramework.Analysis
 							if(testSet.PCRPrimers.ForwardPrimer.AnalysisResult["MisprimingAnalysis"] == null)
 							{
 								MisprimingAnalyzePCRPrimer(testSet, false, template, false, alignOffset);
-								mispriFwd.Add(testSet.PCRPrimers.ForwardPrimer, null);
+								mispriFwd[testSet.PCRPrimers.ForwardPrimer] = null;
 							}
 							if(testSet.PCRPrimers.ReversePrimer.AnalysisResult["MisprimingAnalysis"] == null)
 							{
 								MisprimingAnalyzePCRPrimer(testSet, true, template, false, alignOffset);
-								mispriFwd.Add(testSet.PCRPrimers.ReversePrimer, null);
+								mispriFwd[testSet.PCRPrimers.ReversePrimer] = null;
 							}
 
 							// Here a weight of 0 still runs the analysis; only a negative weight
@@ -668,11 +668,11 @@ namespace Telvonix.SequenceFramework.Analysis
 
 									// The pool is capped near the number of sets still needed. For
 									// example, with a target of 10, 4 accepted and 7 in the pool,
-									// one set is removed at index 5, leaving 6.
+									// one set is removed at index 6, leaving 6.
 									if(lowerMaxScoreSets.Count > nrToAnalyze - retPrimerSets.Count)
 									{
 										lowerMaxScoreSets.Sort(comparer);
-										lowerMaxScoreSets.RemoveRange(nrToAnalyze - retPrimerSets.Count - 1, 
+										lowerMaxScoreSets.RemoveRange(nrToAnalyze - retPrimerSets.Count, 
 											lowerMaxScoreSets.Count - nrToAnalyze + retPrimerSets.Count);
 									}
 
