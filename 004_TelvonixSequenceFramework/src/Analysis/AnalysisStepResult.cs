@@ -5,6 +5,7 @@ namespace Telvonix.SequenceFramework.Analysis
 	using System.IO;
 	using System.Text;
 	using System.Globalization;
+	using System.Security;
 
 	using Telvonix.SequenceFramework.Exceptions;
 	using Telvonix.SequenceFramework.Interfaces;
@@ -355,9 +356,8 @@ namespace Telvonix.SequenceFramework.Analysis
 
 		public virtual void AddWarning(object aWarning, bool severeWarning)
 		{
-			// The flag is overwritten, not combined, so the last call decides whether the step
-			// counts as severe.
-			hasWarning = severeWarning;
+			// The flag is combined, so once a severe warning is added the step stays severe.
+			hasWarning = hasWarning || severeWarning;
 			verboseWarnings.Add(aWarning);
 		}
 
@@ -399,7 +399,7 @@ namespace Telvonix.SequenceFramework.Analysis
 					foreach(string warning in verboseWarnings)
 					{
 						xml.Append("<Warning>");
-						xml.Append(warning);
+						xml.Append(SecurityElement.Escape(warning));
 						xml.Append("</Warning>\n");
 					}
 				}
@@ -431,14 +431,14 @@ namespace Telvonix.SequenceFramework.Analysis
 				// write out the results
 				foreach(string key in verboseResults.Keys)
 				{
-					// Keys and values are appended without escaping, so characters such as < or &
-					// in them produce malformed XML.
+					// Keys and values are escaped, so characters such as < or & in them stay
+					// well-formed XML.
 					xml.Append("<IntermediateResult name=\"");
-					xml.Append(key);
+					xml.Append(SecurityElement.Escape(key));
 					xml.Append("\" space=\"preserve\" brief=\"");
 					xml.Append(briefResults.Contains(key).ToString());
 					xml.Append("\">");
-					xml.Append(verboseResults[key].ToString());
+					xml.Append(SecurityElement.Escape(verboseResults[key].ToString()));
 					xml.Append("</IntermediateResult>\n");
 				}
 
@@ -446,7 +446,7 @@ namespace Telvonix.SequenceFramework.Analysis
 				foreach(string warning in verboseWarnings)
 				{
 					xml.Append("<Warning>");
-					xml.Append(warning);
+					xml.Append(SecurityElement.Escape(warning));
 					xml.Append("</Warning>\n");
 				}
 
