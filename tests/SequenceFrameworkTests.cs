@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Reflection;
 using Telvonix.SequenceFramework.Analysis;
 using Telvonix.SequenceFramework.Sequence;
 using Xunit;
@@ -23,6 +25,27 @@ namespace AssayDesign.Tests
 		public void SlashAtEndOfSequenceIsRefused()
 		{
 			Assert.ThrowsAny<System.Exception>(() => Sequence.ParseSequence("ACGTACGT/"));
+		}
+
+		// AnnealingAnalysis.Weight for a 10-base annealing, a plateau of 2, maximum 10 and a 40% floor
+		// reached over 8 bases, sloping as named.
+		static double[] Weights(string slope)
+		{
+			Type slopeType = typeof(AnnealingAnalysis).GetNestedType("SlopeMaximum", BindingFlags.NonPublic);
+			MethodInfo weight = typeof(AnnealingAnalysis).GetMethod("Weight", BindingFlags.NonPublic | BindingFlags.Instance, null,
+				new Type[] { typeof(int), typeof(int), typeof(double), typeof(double), typeof(int), slopeType }, null);
+			return (double[])weight.Invoke(new PCRPrimerDuplexAnalysis(), new object[] { 10, 2, 10.0, 0.4, 8, Enum.Parse(slopeType, slope) });
+		}
+
+		[Fact]
+		public void RightAndBothSlopedWeightsMirrorTheLeftSlopedOnes()
+		{
+			double[] left = Weights("Left");
+			Assert.Equal(new double[] { 10, 10, 10, 9, 8, 7, 6, 5, 4, 4 }, left);
+			double[] mirrored = (double[])left.Clone();
+			Array.Reverse(mirrored);
+			Assert.Equal(mirrored, Weights("Right"));
+			Assert.Equal(new double[] { 10, 10, 10, 9, 8, 8, 9, 10, 10, 10 }, Weights("Both"));
 		}
 
 		[Fact]

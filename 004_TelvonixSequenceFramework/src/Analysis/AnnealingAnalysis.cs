@@ -247,7 +247,7 @@ namespace Telvonix.SequenceFramework.Analysis
 						}
 						else
 						{
-							weights[bond] = maxWeight-(annealingLen-plateau-bond)*slope;
+							weights[bond] = maxWeight-(annealingLen-plateau-1-bond)*slope;
 							if (weights[bond]<minWeight)
 							{
 								weights[bond] = minWeight;
@@ -261,7 +261,7 @@ namespace Telvonix.SequenceFramework.Analysis
 					for (int bond=0; bond<annealingLen; bond++)
 					{
 						if (   bond <= plateau 
-							|| annealingLen-bond < plateau
+							|| annealingLen-bond-1 <= plateau
 							)
 						{
 							weights[bond] = maxWeight;
