@@ -23,7 +23,7 @@ namespace Telvonix.SequenceFramework.Analysis
 				// Partial annealing means the strands are offset and the first cluster starts at
 				// index 0 or 1. That layout leaves the primer's end extendable, so it is weighted
 				// toward the ends.
-				bool partialPrimerAnnealing = (annealing.PositionShift > 0 && ((Cluster)annealing.Clusters[0]).Start <= 1);
+				bool partialPrimerAnnealing = (annealing.PositionShift > 0 && annealing.Clusters.Count > 0 && ((Cluster)annealing.Clusters[0]).Start <= 1);
 				double[] weight;
 				double addedComplementarity;
 				if (partialPrimerAnnealing)
