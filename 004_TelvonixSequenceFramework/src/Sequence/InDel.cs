@@ -213,9 +213,8 @@ namespace Telvonix.SequenceFramework.Sequence
 
 		public override string ReverseComplementarySequence
 		{
-			// The reverse complement is treated as the plain complement of the allele, without
-			// reversing it.
-			get { return ComplementarySequence; }
+			// The reverse complement of the selected allele.
+			get { return Sequence.GetReverseComplementarySequence(ToString()); }
 		}
 
 
