@@ -288,7 +288,7 @@ namespace Telvonix.SequenceFramework.Sequence
                             if (primer.Reverse == false)
                             {
                                 // The fields are set directly, bypassing the setters, so the
-                                // amplicon and the penalty are not recalculated here.
+                                // amplicon and the penalty are recalculated once the loop ends.
                                 this.forwardPrimer = primer;
                             }
                             else
@@ -298,6 +298,11 @@ namespace Telvonix.SequenceFramework.Sequence
                         }
                     }
                 }
+                if (forwardPrimer != null && reversePrimer != null)
+                {
+                    amplicon = forwardPrimer.Template.PCRAmplicon(forwardPrimer, reversePrimer);
+                }
+                this.CalculatePenalty();
             }
         }
     }
