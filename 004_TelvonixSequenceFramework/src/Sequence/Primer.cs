@@ -424,6 +424,7 @@ namespace Telvonix.SequenceFramework.Sequence
 				if (anlysioseReslut != null)
 				{
 					this.AnalysisResult.Xml = anlysioseReslut.OuterXml;
+					this.CalculatePenalty();
 				}
 
 				// The PrimingSites and MisprimingSites elements are required, and each site is
@@ -552,6 +553,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			{
 				byte[] arbuffer = binaryReader.ReadBytes(length);
 				analysisResults.ReadFromStream(arbuffer, template);
+				this.CalculatePenalty();
 			}
 			
 			binaryReader.Close();
