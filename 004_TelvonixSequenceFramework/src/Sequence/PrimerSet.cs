@@ -402,7 +402,24 @@ namespace Telvonix.SequenceFramework.Sequence
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = 17;
+				if( sequencingPrimer != null )
+				{
+					hash = hash * 31 + sequencingPrimer.ToString().GetHashCode();
+					hash = hash * 31 + sequencingPrimer.Reverse.GetHashCode();
+				}
+				if( pcrPrimers != null && pcrPrimers.ForwardPrimer != null )
+				{
+					hash = hash * 31 + pcrPrimers.ForwardPrimer.ToString().GetHashCode();
+				}
+				if( pcrPrimers != null && pcrPrimers.ReversePrimer != null )
+				{
+					hash = hash * 31 + pcrPrimers.ReversePrimer.ToString().GetHashCode();
+				}
+				return hash;
+			}
 		}
 
 		/// <summary>
