@@ -48,7 +48,7 @@ namespace Telvonix.SequenceFramework.Sequence
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode( target ) ^ offset;
 		}
 
 		public override bool Equals(object obj)
