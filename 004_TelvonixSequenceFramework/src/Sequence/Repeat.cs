@@ -259,8 +259,7 @@ namespace Telvonix.SequenceFramework.Sequence
 
 		public override void InsertBases(string bases, int start, int length, SequenceOutputNotation notation)
 		{
-			sequence.Insert( start, bases );
-			SetSequence( sequence );
+			SetSequence( CreateRepeatString( sequence.Insert( start, bases ), this.repeatCounts ) );
 		}
 
 		/// <summary>
