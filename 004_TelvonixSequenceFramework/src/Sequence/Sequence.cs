@@ -167,7 +167,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			}
 
 			// Sanity check
-			if ((snpStart < 0) || (snpStart + snpSize >= seq.Length))
+			if ((snpStart < 0) || (snpStart + snpSize > seq.Length))
 			{
 				throw new InvalidSNPException("Illegal input. Slash found at sequence termination.");
 			}
@@ -423,7 +423,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			}
 			
 			// Calcalute how far into ssStart the subsequence is:
-			int subStart = start - ssStart.Position;
+			int subStart = start - ssStart.PosInRepresentation;
 
 			// If keepPolymorphismInact flag is set, we will ignore polymorphisms in beginning of the string.
 			if(keepPolymorphismsIntact && ssStart is Polymorphism )
@@ -441,9 +441,9 @@ namespace Telvonix.SequenceFramework.Sequence
 				ssStart = ssStart.NextSubsequence;
 				subStart = 0;
 			}
-			int subEnd = preferredLength - ssStart.Position;
+			int subEnd = start + preferredLength - ssStart.PosInRepresentation;
 
-			retVal = retVal.Substring(subStart, subEnd);
+			retVal += ssStart.Representation.Substring(subStart, subEnd - subStart);
 			return retVal;
 		}
 
