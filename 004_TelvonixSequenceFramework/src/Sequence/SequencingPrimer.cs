@@ -48,7 +48,8 @@ namespace Telvonix.SequenceFramework.Sequence
 				base.PrimingPosition = value; 
 				// Changing where the primer anneals changes what gets read, so the read stretch is
 				// rebuilt from scratch.
-				CalculateSequenceToAnalyze(true);
+				if(this.Template != null)
+					CalculateSequenceToAnalyze(true);
 			}
 		
 		}
@@ -170,7 +171,8 @@ namespace Telvonix.SequenceFramework.Sequence
 				//add Primer Xml to new Xml
 				xml+=xmldoc.DocumentElement.InnerXml;
 				//add SA2 Xml to new Xml
-				xml+=s2a.Xml;
+				if(s2a != null)
+					xml+=s2a.Xml;
 				//close new XML
 				xml+="</ParsedSequence>";
 				return xml;
@@ -182,8 +184,12 @@ namespace Telvonix.SequenceFramework.Sequence
 				XmlDocument xmldoc = new XmlDocument();
 				xmldoc.LoadXml(value);
 				//add S2A if there is one
-				S2A = new SequenceToAnalyze();
-				S2A.Xml = xmldoc.DocumentElement.SelectSingleNode("SequenceToAnalyze").OuterXml;
+				XmlNode s2aNode = xmldoc.DocumentElement.SelectSingleNode("SequenceToAnalyze");
+				if(s2aNode != null)
+				{
+					S2A = new SequenceToAnalyze();
+					S2A.Xml = s2aNode.OuterXml;
+				}
 			}
 		}
 			
@@ -294,9 +300,9 @@ namespace Telvonix.SequenceFramework.Sequence
 					}
 					
 					
-					// The name is added only for a non-empty read, so that names stay aligned with
-					// the subsequences of the new S2A.
-					if(sequence.CompareTo(String.Empty)!=0)
+					// The name is added only for a non-empty read, and once for the end target, so that
+					// names stay aligned with the subsequences of the new S2A.
+					if(sequence.CompareTo(String.Empty)!=0 && primerTarget != endAt)
 					{
 						names.Add(primerTarget.Name);
 					}
