@@ -36,7 +36,7 @@ namespace Telvonix.SequenceFramework.Analysis
             {
                 // Terminal means a positive shift and a first cluster starting at 0 or 1. Only
                 // terminal formations get the slope weighting and the 3'-end mismatch surcharge.
-                bool terminalFormation = (annealing.PositionShift > 0) && !(((Cluster)annealing.Clusters[0]).Start > 1);
+                bool terminalFormation = (annealing.PositionShift > 0) && annealing.Clusters.Count > 0 && !(((Cluster)annealing.Clusters[0]).Start > 1);
                 double[] weight;
                 double complementarityValue;
 

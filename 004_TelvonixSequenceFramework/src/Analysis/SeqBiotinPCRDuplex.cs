@@ -43,7 +43,7 @@ namespace Telvonix.SequenceFramework.Analysis
 			{
 				// Only a positive position shift with the first cluster starting at 0 counts as
 				// mispriming. Every other annealing scores 0.
-				bool mispriming = (annealing.PositionShift > 0 && ((Cluster) annealing.Clusters[0]).Start == 0);
+				bool mispriming = (annealing.PositionShift > 0 && annealing.Clusters.Count > 0 && ((Cluster) annealing.Clusters[0]).Start == 0);
 
 				double[] weight;
 				double addedComplementarityLocal;
