@@ -822,10 +822,10 @@ namespace GUIAssayDesign
                 // The flag stays set while the text editor selection is copied from the primer
                 // view. This lets selection handlers that check it skip the event raised by this
                 // Select call.
-                this.supressSelEvent = true;
+                this.suppressSelectionEvent = true;
                 this.AdjustPrimerViewSelection();
                 this.sequenceEditor.SequenceEdit.Select(primerView.SelectionStart, primerView.SelectionLength);
-                this.supressSelEvent = false;
+                this.suppressSelectionEvent = false;
                 // The position is shown 1-based and includes the alignment offset. Start 0 with
                 // offset 0 shows "Position: 1".
                 int selStartInc = primerView.SelectionStart + primerView.SequenceOffset + 1;

@@ -47,18 +47,18 @@ namespace GUIAssayDesign
             {
                 if (assay.Results.FinalPrimerSet != null)
                 {
-                    string orgCommment = assay.Results.FinalPrimerSet.PCRPrimers.ForwardPrimer.Name;
-                    string newCommment = txtFinalForwardPrimerComment.Text;
+                    string oldName = assay.Results.FinalPrimerSet.PCRPrimers.ForwardPrimer.Name;
+                    string newName = txtFinalForwardPrimerComment.Text;
 
-                    if (newCommment != orgCommment)
+                    if (newName != oldName)
                     {
 
                         // Final primer names must be unique among the results. On a duplicate, the
                         // box keeps the new text while the primer keeps its old name. The empty
                         // catch also swallows any failure from the rename.
-                        if (assay.Results.IsUniquePrimerId(newCommment))
+                        if (assay.Results.IsUniquePrimerId(newName))
                         {
-                            assay.ChangeFinalPrimerSetPrimerName(assay.Results.FinalPrimerSet.PCRPrimers.ForwardPrimer, newCommment);
+                            assay.ChangeFinalPrimerSetPrimerName(assay.Results.FinalPrimerSet.PCRPrimers.ForwardPrimer, newName);
                         }
                         else
                         {
@@ -77,15 +77,15 @@ namespace GUIAssayDesign
             {
                 if (assay.Results.FinalPrimerSet != null)
                 {
-                    string orgCommment = assay.Results.FinalPrimerSet.PCRPrimers.ReversePrimer.Name;
-                    string newCommment = txtFinalReversePrimerComment.Text;
+                    string oldName = assay.Results.FinalPrimerSet.PCRPrimers.ReversePrimer.Name;
+                    string newName = txtFinalReversePrimerComment.Text;
 
-                    if (newCommment != orgCommment)
+                    if (newName != oldName)
                     {
 
-                        if (assay.Results.IsUniquePrimerId(newCommment))
+                        if (assay.Results.IsUniquePrimerId(newName))
                         {
-                            assay.ChangeFinalPrimerSetPrimerName(assay.Results.FinalPrimerSet.PCRPrimers.ReversePrimer, newCommment);
+                            assay.ChangeFinalPrimerSetPrimerName(assay.Results.FinalPrimerSet.PCRPrimers.ReversePrimer, newName);
                         }
                         else
                         {
@@ -105,15 +105,15 @@ namespace GUIAssayDesign
                 if (assay.Results.FinalPrimerSet != null)
                 {
 
-                    string orgCommment = assay.Results.FinalPrimerSet.SequencingPrimer.Name;
-                    string newCommment = txtFinalSequencingPrimerComment.Text;
+                    string oldName = assay.Results.FinalPrimerSet.SequencingPrimer.Name;
+                    string newName = txtFinalSequencingPrimerComment.Text;
 
-                    if (newCommment != orgCommment)
+                    if (newName != oldName)
                     {
 
-                        if (assay.Results.IsUniquePrimerId(newCommment))
+                        if (assay.Results.IsUniquePrimerId(newName))
                         {
-                            assay.ChangeFinalPrimerSetPrimerName(assay.Results.FinalPrimerSet.SequencingPrimer, newCommment);
+                            assay.ChangeFinalPrimerSetPrimerName(assay.Results.FinalPrimerSet.SequencingPrimer, newName);
                         }
                         else
                         {
@@ -858,7 +858,7 @@ namespace GUIAssayDesign
 		        {
 			        if (ClearAnalysisResults("Assay results will be lost if region is changed  \nDo you want to proceed?"))
 		            {
-				        this.supressSelEvent = true ;
+				        this.suppressSelectionEvent = true ;
 				        if (primerView.SelectionLength>0)
 				        {
 					        SetRegions(SequenceRegion.Target); 
@@ -870,7 +870,7 @@ namespace GUIAssayDesign
 
                         this.setParseAppearance();
 				        this.UpdatePrimerViewMenu();
-				        this.supressSelEvent = false ;
+				        this.suppressSelectionEvent = false ;
 				        // Results are dropped before re-analysis so the active primers are scored
 				        // against the new regions.
 				        assay.RemoveAnalysisResultFromActivePrimers(false);
@@ -929,14 +929,14 @@ namespace GUIAssayDesign
 			{
 				if (ClearAnalysisResults("Assay results will be lost if region is changed  \nDo you want to proceed?"))
 				{
-					this.supressSelEvent = true ;
+					this.suppressSelectionEvent = true ;
 					SetRegions(SequenceRegion.ForwardPCRRegion);
 					this.primerView.PrimerRegionState = PrimerRegionState.Visible ;
 					// Setting either PCR region marks the regions as checked and resets the primer
 					// view to no selected primer before the active primers are re-analyzed.
 					assay.PCRRegionsChecked = true ;
 					UpdatePrimerViewMenu();
-					this.supressSelEvent = false ;
+					this.suppressSelectionEvent = false ;
 					assay.RemoveAnalysisResultFromActivePrimers(false);
 					assay.ReAnalyzeActivePrimerSet();
 				}

@@ -58,12 +58,12 @@ namespace GUIAssayDesign
                 {
                     // Selection events are suppressed while the region is set and the view state
                     // changes, then re-enabled before the primers are reanalysed.
-                    supressSelEvent = true;
+                    suppressSelectionEvent = true;
                     SetRegions(SequenceRegion.ReversePCRRegion);
                     primerView.PrimerRegionState = Telvonix.Gui.Controls.PrimerRegionState.ForcedVisible;
                     assay.PCRRegionsChecked = true;
                     UpdatePrimerViewMenu();
-                    supressSelEvent = false;
+                    suppressSelectionEvent = false;
 
                     // Results are removed before reanalysis, so the active primers are evaluated
                     // against the new regions.
@@ -325,9 +325,9 @@ namespace GUIAssayDesign
         {
 			if (this.sequenceEditor.SequenceEdit.IsModified == true || forceReparse == true)
 			{
-                // When supressReParse is set nothing is parsed, but the method still reports
+                // When suppressReparse is set nothing is parsed, but the method still reports
                 // success and clears the status bar.
-                if (supressReParse == false)
+                if (suppressReparse == false)
                 {
                     Telvonix.SequenceFramework.Sequence.Template template;
                     try
@@ -478,7 +478,7 @@ namespace GUIAssayDesign
             {
                 // Selection events are suppressed while the text is replaced, so the programmatic
                 // re-selection is not treated as a user region selection.
-                supressSelEvent = true;
+                suppressSelectionEvent = true;
                 mode = Mode.Parse;
                 setParseAppearance();
                 // prevMode is set after setParseAppearance has run, because that method uses
@@ -486,7 +486,7 @@ namespace GUIAssayDesign
                 // Preferred notation.
                 prevMode = mode;
 
-                supressSelEvent = false;
+                suppressSelectionEvent = false;
             }
             else
             {

@@ -103,7 +103,7 @@ namespace GUIAssayDesign
 				{
 					if(e is MouseIdxEventArgs)
 					{
-						string oi;
+						string toolTipText;
 						int index = ((MouseIdxEventArgs)e).Index;
 						int start, stop;
 						ICollection clones = this.assay.Sequence.GetPolymorphisms();
@@ -125,13 +125,13 @@ namespace GUIAssayDesign
 								{
 									// MapPosition converts to user-interface notation, and +1
 									// turns the 0-based index into the 1-based position users see.
-									oi = pol.Name + ": NNN..NN\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.PreferredAllele) + 1).ToString() + "\nLength: " + pol.Polymorphism.Length.ToString();
+									toolTipText = pol.Name + ": NNN..NN\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.PreferredAllele) + 1).ToString() + "\nLength: " + pol.Polymorphism.Length.ToString();
 								}
 								else
 								{
-									oi = pol.Name + ": " + pol.Representation.ToString() + "\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.PreferredAllele) + 1).ToString();
+									toolTipText = pol.Name + ": " + pol.Representation.ToString() + "\nPosition: " + (sequenceEditor.SequenceEdit.MapPosition(pol.Position, SequenceOutputNotation.PreferredAllele) + 1).ToString();
 								}
-								ttPoly.SetToolTip(this.sequenceEditor.SequenceEdit, oi);
+								ttPoly.SetToolTip(this.sequenceEditor.SequenceEdit, toolTipText);
 							}
 						}
 					}
@@ -155,9 +155,9 @@ namespace GUIAssayDesign
 
 		private void OnSelectionChanged(object o, System.EventArgs e)
 		{
-			// supressSelEvent lets code change the selection without the status bar and primer
+			// suppressSelectionEvent lets code change the selection without the status bar and primer
 			// view following it.
-			if( !( supressSelEvent))
+			if( !( suppressSelectionEvent))
 			{
 				int start, stop, len;
 				if(mode == Mode.Parse)
@@ -179,8 +179,8 @@ namespace GUIAssayDesign
 				{
 					// Adds the display offset and converts to 1-based, e.g. start 4 with offset
 					// 100 shows "Position: 105".
-					int islen = start + ((int)(this.sequenceEditor.SequenceEdit.SequenceOffset)) + 1;
-					this.sbpBasePosition.Text = "Position: "+islen.ToString();
+					int displayPosition = start + ((int)(this.sequenceEditor.SequenceEdit.SequenceOffset)) + 1;
+					this.sbpBasePosition.Text = "Position: "+displayPosition.ToString();
 					// An empty selection still highlights one base in the primer view so the caret
 					// position stays visible there.
 					primerView.Select(start, (len > 0) ? len : 1);
@@ -365,8 +365,8 @@ namespace GUIAssayDesign
 				if (ret == string.Empty)
 				{
 					SingletonEventManager.Instance.MainWindowInstance.WriteSequenceInfoToAssay();
-					bool scc = MainWindow.SaveAssay(AssayObject);
-					if (scc)
+					bool saved = MainWindow.SaveAssay(AssayObject);
+					if (saved)
 					{
 						AssayObject.AssayName = AssayObject.PathToName();
 						// The window title changes only after a successful save, taking the name

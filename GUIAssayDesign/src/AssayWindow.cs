@@ -172,8 +172,8 @@ namespace GUIAssayDesign
 		Color REVAMPLIFICATIONCOLOR = Color.Blue;
 		Color ERRORCOLOR              = Color.Red;
 
-		private bool supressSelEvent  = false;
-		private bool supressReParse = false;
+		private bool suppressSelectionEvent  = false;
+		private bool suppressReparse = false;
 		private string findString = string.Empty;
 		private System.Windows.Forms.Button btnPrevious;
 		private System.Windows.Forms.Button btnClose;

@@ -346,17 +346,17 @@ namespace GUIAssayDesign
                 string fwdName = "Forward";
                 string revName = "Reverse";
 
-                Tabulator fwdTab = Tabulator.NO_TAB;
+                Tabulator biotinTab = Tabulator.NO_TAB;
 
                 if (assay.Results.FinalPrimerSet.BiotinylatedPrimer == assay.Results.FinalPrimerSet.PCRPrimers.ReversePrimer)
                 {
                     revName = "Reverse (biotinylated)";
-                    fwdTab = Tabulator.REV_TAB;
+                    biotinTab = Tabulator.REV_TAB;
                 }
                 else
                 {
                     fwdName = "Forward (biotinylated)";
-                    fwdTab = Tabulator.FWD_TAB;
+                    biotinTab = Tabulator.FWD_TAB;
                 }
 
                 // The tabs line up the primer columns. The label carrying "(biotinylated)" is
@@ -365,7 +365,7 @@ namespace GUIAssayDesign
                 string revTabs = "\t";
                 string seqTabs = "\t";
 
-                switch (fwdTab)
+                switch (biotinTab)
                 {
                     case Tabulator.FWD_TAB:
                         fwdTabs = "\t";

@@ -85,7 +85,7 @@ namespace GUIAssayDesign
 		private System.Windows.Forms.MenuItem mnClearPCRRegion;
 		private System.Windows.Forms.MenuItem mnTargetRegion;
 		private System.Windows.Forms.MenuItem mnSetTargetRegion;
-		private System.Windows.Forms.MenuItem mnClearTragetRegion;
+		private System.Windows.Forms.MenuItem mnClearTargetRegion;
 		private System.Windows.Forms.MenuItem menuItem3;
 		private System.Windows.Forms.MenuItem mnSetPCRPrimer;
 		private System.Windows.Forms.MenuItem mnBiotinPCRPrimer;
@@ -274,7 +274,7 @@ namespace GUIAssayDesign
 			this.mnClearPCRRegion = new System.Windows.Forms.MenuItem();
 			this.mnTargetRegion = new System.Windows.Forms.MenuItem();
 			this.mnSetTargetRegion = new System.Windows.Forms.MenuItem();
-			this.mnClearTragetRegion = new System.Windows.Forms.MenuItem();
+			this.mnClearTargetRegion = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
 			this.mnSetPCRPrimer = new System.Windows.Forms.MenuItem();
 			this.mnBiotinPCRPrimer = new System.Windows.Forms.MenuItem();
@@ -633,7 +633,7 @@ namespace GUIAssayDesign
 			this.mnTargetRegion.Index = 9;
 			this.mnTargetRegion.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																						   this.mnSetTargetRegion,
-																						   this.mnClearTragetRegion});
+																						   this.mnClearTargetRegion});
 			this.mnTargetRegion.Text = "&Target Region";
 			// 
 			// mnSetTargetRegion
@@ -642,10 +642,10 @@ namespace GUIAssayDesign
 			this.mnSetTargetRegion.Shortcut = System.Windows.Forms.Shortcut.CtrlT;
 			this.mnSetTargetRegion.Text = "Set &target region";
 			// 
-			// mnClearTragetRegion
+			// mnClearTargetRegion
 			// 
-			this.mnClearTragetRegion.Index = 1;
-			this.mnClearTragetRegion.Text = "&Clear target region";
+			this.mnClearTargetRegion.Index = 1;
+			this.mnClearTargetRegion.Text = "&Clear target region";
 			// 
 			// menuItem3
 			// 

@@ -849,7 +849,7 @@ namespace GUIAssayDesign
 			}
 		}
 
-		private void Mytrace()
+		private void PrintStackTrace()
 		{
 			StackTrace stackTrace = new StackTrace(false);
 

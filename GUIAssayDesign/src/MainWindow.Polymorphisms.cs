@@ -42,7 +42,7 @@ namespace GUIAssayDesign
 		
 		private string Filter(string strIn)
 		{
-			string OutChars = "";
+			string removedChars = "";
 			int i;
 			string sOut = "";
 
@@ -61,26 +61,26 @@ namespace GUIAssayDesign
 				}
 				else
 				{
-					OutChars = OutChars + strIn.Substring(i, 1) + ", ";
+					removedChars = removedChars + strIn.Substring(i, 1) + ", ";
 				}
 			}
 
 			// Every rejected character is followed by ", "; this drops the last separator, so "X,
 			// Y, " becomes "X, Y".
-			if (OutChars.Length > 1)
+			if (removedChars.Length > 1)
 			{
-				OutChars = OutChars.Substring(0, OutChars.Length - 2);
+				removedChars = removedChars.Substring(0, removedChars.Length - 2);
 			}
 
 			// After trimming, length 1 means exactly one rejected character, which picks the
 			// singular message; an empty result shows nothing.
-			if (OutChars.Length == 1)
+			if (removedChars.Length == 1)
 			{
-				MessageBox.Show(this, "Removed letter " + OutChars + ". Only letters A, C, G or T are allowed.", POPUPCAPTION);
+				MessageBox.Show(this, "Removed letter " + removedChars + ". Only letters A, C, G or T are allowed.", POPUPCAPTION);
 			}
-			if (OutChars.Length > 1)
+			if (removedChars.Length > 1)
 			{
-				MessageBox.Show(this, "Removed letters " + OutChars + ". Only letters A, C, G or T are allowed.", POPUPCAPTION);
+				MessageBox.Show(this, "Removed letters " + removedChars + ". Only letters A, C, G or T are allowed.", POPUPCAPTION);
 			}
 			return sOut;
 		}

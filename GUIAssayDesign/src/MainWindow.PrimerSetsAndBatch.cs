@@ -237,7 +237,7 @@ namespace GUIAssayDesign
 
                 this.mnTargetRegion.Enabled = this.activeAssayWindow.TargetRegionTextEditEnabled;
                 this.mnSetTargetRegion.Enabled = this.activeAssayWindow.SetTargetTextEditEnabled;
-                this.mnClearTragetRegion.Enabled = this.activeAssayWindow.ClearTargetTextEditEnabled;
+                this.mnClearTargetRegion.Enabled = this.activeAssayWindow.ClearTargetTextEditEnabled;
             }
         }
         /// <summary>
@@ -261,7 +261,7 @@ namespace GUIAssayDesign
 
                 this.mnTargetRegion.Enabled = this.activeAssayWindow.TargetRegionViewEnabled;
                 this.mnSetTargetRegion.Enabled = this.activeAssayWindow.SetTargetViewEnabled;
-                this.mnClearTragetRegion.Enabled = this.activeAssayWindow.ClearTargetViewEnabled;
+                this.mnClearTargetRegion.Enabled = this.activeAssayWindow.ClearTargetViewEnabled;
             }
         }
         /// <summary>

@@ -177,7 +177,7 @@ namespace GUIAssayDesign
 			mnSetForwardPCRRegion.Click += new System.EventHandler(mnSetForwardPCRRegion_Click);
 			mnClearPCRRegion.Click += new System.EventHandler(mnClearPCRRegions_Click);
 			mnSetTargetRegion.Click += new System.EventHandler(mnSetTargetRegion_Click);
-			mnClearTragetRegion.Click += new System.EventHandler(mnClearTargetRegion_Click);
+			mnClearTargetRegion.Click += new System.EventHandler(mnClearTargetRegion_Click);
 
 			mnSetSeqPrimer.Click += new System.EventHandler(mnSetSequencingPrimer_Click);
 			mnBiotinPCRPrimer.Click += new System.EventHandler(mnBiotinPCRPrimer_Click);

@@ -39,7 +39,7 @@ namespace Telvonix.Gui.Controls
 			meltingTemperatures = new ArrayList();
 			deltaGRects = new ArrayList();
 			tmRects = new ArrayList();
-			polymorhicPositions = new ArrayList();
+			polymorphicPositions = new ArrayList();
 			warnings = new ArrayList();
 		}
 
@@ -766,8 +766,8 @@ namespace Telvonix.Gui.Controls
 				{
 					// A left click outside primers and regions removes focus from any primer.
 					focusedControl = MouseTarget.None;
-					if(polymorhicPositions != null)
-						foreach(PolymorphicPosition polymorph in polymorhicPositions)
+					if(polymorphicPositions != null)
+						foreach(PolymorphicPosition polymorph in polymorphicPositions)
 						{
 							// A polymorphism counts as clicked only if the mouse went down inside
 							// its horizontal span and came up at the same point.
@@ -1358,7 +1358,7 @@ namespace Telvonix.Gui.Controls
 					FillColumns(g, highlightBackgroundColor, SelectionStart, SelectionStart+SelectionLength, TEMPLATE_LOCATION.Y, rows);
 
 				// Polymorphisms are kept with their place, for clicks on them (PrimerView_MouseUp).
-				polymorhicPositions = new ArrayList();
+				polymorphicPositions = new ArrayList();
 				BitArray polymorphic = new BitArray(s.Length+1);
 				if(template != null)
 				{
@@ -1373,7 +1373,7 @@ namespace Telvonix.Gui.Controls
 						float width = Math.Max(length*cw, 2);
 						if(x+width < left || x > Width)
 							continue;
-						polymorhicPositions.Add(new PolymorphicPosition(x, width, (Polymorphism)ss));
+						polymorphicPositions.Add(new PolymorphicPosition(x, width, (Polymorphism)ss));
 						// An allele with no bases (a deletion) is marked by a bar between the bases.
 						if(length == 0)
 							g.FillRectangle(polymorphismColor, x-1, TEMPLATE_LOCATION.Y, 2, rows);
@@ -1625,7 +1625,7 @@ namespace Telvonix.Gui.Controls
 		
 		int regionOfInterestStart;
 		int regionOfInterestLength;
-		ArrayList polymorhicPositions;
+		ArrayList polymorphicPositions;
 		ArrayList warnings;
 		MouseTarget focusedControl;
 		MouseTarget mouseTarget;
@@ -1649,10 +1649,10 @@ namespace Telvonix.Gui.Controls
 		private System.Windows.Forms.ToolTip toolTip1;
 		private System.Windows.Forms.HScrollBar hScrollBar;
 	#endregion Drawing
-		private string doh;
-		private System.Windows.Forms.Timer dohTimer;
-		private System.Windows.Forms.Timer dohdohTimer;
-		private int dohPos;
+		private string typedKeys;
+		private System.Windows.Forms.Timer typedKeysTimer;
+		private System.Windows.Forms.Timer animationTimer;
+		private int animationStep;
 
 		protected override void OnKeyDown(System.Windows.Forms.KeyEventArgs e)
 		{
@@ -1660,22 +1660,22 @@ namespace Telvonix.Gui.Controls
 			{
 				// Each key restarts a 500 ms timer. If it fires, the typed buffer is cleared, so
 				// only quickly typed keys build up.
-				if(dohTimer != null)
+				if(typedKeysTimer != null)
 				{
-					dohTimer.Stop();
-					dohTimer.Dispose();
+					typedKeysTimer.Stop();
+					typedKeysTimer.Dispose();
 				}
-				doh += e.KeyCode.ToString();
-				dohTimer = new Timer();
-				dohTimer.Interval = 500;
-				dohTimer.Tick += new EventHandler(dohTimer_Tick);
+				typedKeys += e.KeyCode.ToString();
+				typedKeysTimer = new Timer();
+				typedKeysTimer.Interval = 500;
+				typedKeysTimer.Tick += new EventHandler(typedKeysTimer_Tick);
 				// When the buffer matches this word, it is cleared and the animation starts.
-				if(doh.Equals("PRADA"))
+				if(typedKeys.Equals("PRADA"))
 				{
-					doh = string.Empty;
+					typedKeys = string.Empty;
 					StartPrada();
 				}
-				dohTimer.Start();
+				typedKeysTimer.Start();
 			}
 			catch{}
 			base.OnKeyDown (e);
@@ -1686,19 +1686,19 @@ namespace Telvonix.Gui.Controls
 			try
 			{
 				hScrollBar.Value = 0;
-				dohPos = 0;
+				animationStep = 0;
 				// The buffer timer is disposed here so it cannot clear state during the animation.
-				dohTimer.Dispose();
-				if(dohdohTimer != null)
+				typedKeysTimer.Dispose();
+				if(animationTimer != null)
 				{
-					dohdohTimer.Stop();
-					dohdohTimer.Dispose();
+					animationTimer.Stop();
+					animationTimer.Dispose();
 				}
-				dohdohTimer = new Timer();
+				animationTimer = new Timer();
 				// Each 150 ms tick runs one animation step.
-				dohdohTimer.Interval = 150;
-				dohdohTimer.Tick += new EventHandler(dohdohTimer_Tick);
-				dohdohTimer.Start();
+				animationTimer.Interval = 150;
+				animationTimer.Tick += new EventHandler(animationTimer_Tick);
+				animationTimer.Start();
 			}
 			catch
 			{
@@ -1709,7 +1709,7 @@ namespace Telvonix.Gui.Controls
 			}
 		}
 
-		private void DoDohStep()
+		private void DoAnimationStep()
 		{
 			// Only the visible columns are changed, clamped to the sequence length.
 			int a = Math.Max(hScrollBar.Value-1, 0);
@@ -1720,7 +1720,7 @@ namespace Telvonix.Gui.Controls
 			{
 				if(n < deltaG.Count)
 				{
-					if(dohPos > VISIBLE_CHARS)
+					if(animationStep > VISIBLE_CHARS)
 						deltaG[n] = (double)deltaG[n] + maxDG/20*(rand.NextDouble()-1);
 					else if(n < deltaG.Count-1 && n< VISIBLE_CHARS-1)
 						deltaG[n] = deltaG[n+1];
@@ -1729,16 +1729,16 @@ namespace Telvonix.Gui.Controls
 				}
 				if(n < meltingTemperatures.Count)
 				{
-					if(dohPos > VISIBLE_CHARS)
+					if(animationStep > VISIBLE_CHARS)
 						meltingTemperatures[n] = (double)meltingTemperatures[n] - minTm/100*(rand.NextDouble()-1);
 					else
 						meltingTemperatures[n] = (double)meltingTemperatures[n] + minTm/100*(rand.NextDouble()-1);
 				}
 			}
 			// After step 100, the selection blinks, on for two steps and off for two.
-			if(dohPos > 100)
+			if(animationStep > 100)
 			{
-				if(dohPos%4 < 2)
+				if(animationStep%4 < 2)
 				{
 					selectionStart = 0;
 					selectionEnd = b;
@@ -1753,31 +1753,31 @@ namespace Telvonix.Gui.Controls
 			// it across the complementary row.
 			string padding = new string(' ', a+b+1);
 			padding = padding +" JOHN DOE - JANE ROE - MAX MUSTER - ERIKA MUSTER - ALEX SAMPLE - SAM EXAMPLE"+padding;
-			padding = padding.Substring(Math.Min(dohPos, padding.Length));
+			padding = padding.Substring(Math.Min(animationStep, padding.Length));
 			complTemplSequence = padding;
 			this.Refresh();
 			// At step 180 the timer stops, and reassigning Template restores the sequences and
 			// profiles the animation overwrote.
-			if(dohPos == 180)
+			if(animationStep == 180)
 			{
-				dohdohTimer.Stop();
-				dohdohTimer.Dispose();
+				animationTimer.Stop();
+				animationTimer.Dispose();
 				Template = template;
 			}
-			dohPos++;
+			animationStep++;
 		}
 
-		private void dohTimer_Tick(object sender, EventArgs e)
+		private void typedKeysTimer_Tick(object sender, EventArgs e)
 		{
 			// The buffer timer fires only once. It is disposed here and the typed buffer is
 			// cleared.
-			dohTimer.Dispose();
-			doh = string.Empty;
+			typedKeysTimer.Dispose();
+			typedKeys = string.Empty;
 		}
 
-		private void dohdohTimer_Tick(object sender, EventArgs e)
+		private void animationTimer_Tick(object sender, EventArgs e)
 		{
-			this.DoDohStep();
+			this.DoAnimationStep();
 		}
     }
 }

@@ -88,7 +88,7 @@ namespace Telvonix.Gui.Controls {
                 float        misprimingSitesVSpan = 12;
                 float        pcrPrimerVSpan = 30;
                 // The top of the variant labels, pcrPrimerVSpan px above the axis.
-                float        miHV      = yc-pcrPrimerVSpan;
+                float        labelTop      = yc-pcrPrimerVSpan;
                 // Horizontal pixels per base across the width minus both insets. For example,
                 // width 240 and 460 bases give (240 - 10) / 460 = 0.5 px. With sequenceLength 0
                 // the float division yields infinity rather than throwing; the check below returns
@@ -166,13 +166,13 @@ namespace Telvonix.Gui.Controls {
                             SizeF  ss    = g.MeasureString(melting,this.Font);
                             // A dotted tick runs every 2 px from under the label down to just
                             // above the axis, marking the variant's position.
-                            for (int i=(int)(miHV+ss.Height);i<(yc-2);i+=2)
+                            for (int i=(int)(labelTop+ss.Height);i<(yc-2);i+=2)
                                 g.DrawLine(misprimingSitesPen,x,i,x,i+0.5f);
                             
                             // Shifting by half the measured width centres the label on the variant
                             // position.
                             x -= ss.Width/2;
-                            g.DrawString(melting,this.Font,brush,x,miHV);
+                            g.DrawString(melting,this.Font,brush,x,labelTop);
                         }
                     }
                 }

@@ -2415,8 +2415,8 @@ namespace FrameworkAssayDesign
 		{	
 			XmlDocument doc = new XmlDocument();
 			// Create TAD Xml
-			XmlElement tadXml = doc.CreateElement("pdex");
-			doc.AppendChild(tadXml);
+			XmlElement rootElement = doc.CreateElement("pdex");
+			doc.AppendChild(rootElement);
 
 			XmlElement assayName = doc.CreateElement("Name");
             string pathName = this.PathToName();
@@ -2434,9 +2434,9 @@ namespace FrameworkAssayDesign
             userName.InnerText = user;
 			doc.DocumentElement.AppendChild(userName);
 
-			XmlElement tadDescription = doc.CreateElement("Description");
-			tadDescription.InnerText = this.description;
-			doc.DocumentElement.AppendChild(tadDescription);
+			XmlElement descriptionElement = doc.CreateElement("Description");
+			descriptionElement.InnerText = this.description;
+			doc.DocumentElement.AppendChild(descriptionElement);
 
 			XmlElement createdDate = doc.CreateElement("CreatedDate");
             createdDate.InnerText = this.createdDate.ToShortDateString() + " " + this.createdDate.ToShortTimeString();
@@ -2539,8 +2539,8 @@ namespace FrameworkAssayDesign
         {
             // Create TAD Xml
             XmlDocument assayDoc = new XmlDocument();
-            XmlElement tadXml = assayDoc.CreateElement("pdex");
-            assayDoc.AppendChild(tadXml);
+            XmlElement rootElement = assayDoc.CreateElement("pdex");
+            assayDoc.AppendChild(rootElement);
 
             XmlElement nameElement = assayDoc.CreateElement("Name");
             string pathName = this.PathToName();
@@ -3365,12 +3365,12 @@ namespace FrameworkAssayDesign
 		/// Calculates te forward PCR primer region based on the "define area" (defned with the seq primer area)
 		/// </summary>
 		/// <returns></returns>
-		private Region CalculateForwardPCRRegion(int revSeqPrimer5PrimerEnd, int targetStart)
+		private Region CalculateForwardPCRRegion(int revSeqPrimer5PrimeEnd, int targetStart)
 		{
 			// The forward PCR region runs from MaxAmpliconLength before the given bound up to the
 			// target start. For example, bound 400, MaxAmpliconLength 150 and target start 300
 			// give Region(250, 50). A length below MinPrimerLength throws.
-			int start = (int)Math.Floor((double)Math.Max(0, revSeqPrimer5PrimerEnd - this.pcrPrimerDesign.MaxAmpliconLength));
+			int start = (int)Math.Floor((double)Math.Max(0, revSeqPrimer5PrimeEnd - this.pcrPrimerDesign.MaxAmpliconLength));
             int end = targetStart;
             int length = (int)Math.Floor((double)Math.Max(0, end - start));
 			if (length < PCRPrimerDesign.MinPrimerLength)

@@ -297,7 +297,7 @@ namespace Telvonix.SequenceFramework.Analysis
 			PrimerCollection mostPromisingPrimerPairsGenerated = new PrimerCollection();
 
 			double	thresholdScore		= 0;
-			double	thresholdScore2		= 0;
+			double	poolThresholdScore		= 0;
 
 			ScoreComparer comparer		= new ScoreComparer();
 
@@ -525,7 +525,7 @@ namespace Telvonix.SequenceFramework.Analysis
 						// This records the PCR primers whose mispriming was analyzed during this
 						// pass. Other sets sharing those primers now have stale scores and must be
 						// re-scored.
-						Hashtable mispriFwd = new Hashtable(60);
+						Hashtable misprimingAnalyzedPrimers = new Hashtable(60);
 
 						while(baseSets.Count > 0)
 						{
@@ -538,8 +538,8 @@ namespace Telvonix.SequenceFramework.Analysis
 							// the sequencing primer. If it now falls below the threshold, it is
 							// set aside in bests and put back after the pass, rather than paying
 							// for the full analysis now.
-							if(mispriFwd.ContainsKey(testSet.PCRPrimers.ForwardPrimer) ||
-								mispriFwd.ContainsKey(testSet.PCRPrimers.ReversePrimer)
+							if(misprimingAnalyzedPrimers.ContainsKey(testSet.PCRPrimers.ForwardPrimer) ||
+								misprimingAnalyzedPrimers.ContainsKey(testSet.PCRPrimers.ReversePrimer)
 								)
 							{
 								testSet.CalculatePenaltyWithoutSequencingPrimer();
@@ -556,12 +556,12 @@ namespace Telvonix.SequenceFramework.Analysis
 							if(testSet.PCRPrimers.ForwardPrimer.AnalysisResult["MisprimingAnalysis"] == null)
 							{
 								MisprimingAnalyzePCRPrimer(testSet, false, template, false, alignOffset);
-								mispriFwd[testSet.PCRPrimers.ForwardPrimer] = null;
+								misprimingAnalyzedPrimers[testSet.PCRPrimers.ForwardPrimer] = null;
 							}
 							if(testSet.PCRPrimers.ReversePrimer.AnalysisResult["MisprimingAnalysis"] == null)
 							{
 								MisprimingAnalyzePCRPrimer(testSet, true, template, false, alignOffset);
-								mispriFwd[testSet.PCRPrimers.ReversePrimer] = null;
+								misprimingAnalyzedPrimers[testSet.PCRPrimers.ReversePrimer] = null;
 							}
 
 							// Here a weight of 0 still runs the analysis; only a negative weight
@@ -658,10 +658,10 @@ namespace Telvonix.SequenceFramework.Analysis
 								// testSet now refers to the displaced set.
 								if(!boolean || bestPrimerSet != null)
 								{
-									// thresholdScore2 is the lowest score kept in the pool. Better
+									// poolThresholdScore is the lowest score kept in the pool. Better
 									// sets always enter, and worse ones enter only while the pool
 									// plus the accepted sets is short of the target.
-									if(testSet.Score > thresholdScore2)
+									if(testSet.Score > poolThresholdScore)
 										lowerMaxScoreSets.Add(testSet);
 									else if(lowerMaxScoreSets.Count + retPrimerSets.Count < nrToAnalyze)
 										lowerMaxScoreSets.Add(testSet);
@@ -679,11 +679,11 @@ namespace Telvonix.SequenceFramework.Analysis
 									if(lowerMaxScoreSets.Count > 0)
 									{
 										lowerMaxScoreSets.Sort(comparer);
-										thresholdScore2 = ((PrimerSet)lowerMaxScoreSets[lowerMaxScoreSets.Count - 1]).Score;
+										poolThresholdScore = ((PrimerSet)lowerMaxScoreSets[lowerMaxScoreSets.Count - 1]).Score;
 									}
 									else
 									{
-										thresholdScore2 = 0;
+										poolThresholdScore = 0;
 									}
 								}
 							}
@@ -712,8 +712,8 @@ namespace Telvonix.SequenceFramework.Analysis
 						// are re-scored so that the next sort sees current penalties.
 						foreach (PrimerSet ps in baseSets)
 						{
-							if(mispriFwd.ContainsKey(ps.PCRPrimers.ForwardPrimer) ||
-								mispriFwd.ContainsKey(ps.PCRPrimers.ReversePrimer)
+							if(misprimingAnalyzedPrimers.ContainsKey(ps.PCRPrimers.ForwardPrimer) ||
+								misprimingAnalyzedPrimers.ContainsKey(ps.PCRPrimers.ReversePrimer)
 								)
 								ps.CalculatePenaltyWithoutSequencingPrimer();
 						}
@@ -856,11 +856,11 @@ namespace Telvonix.SequenceFramework.Analysis
 								if(lowerMaxScoreSets.Count > 0)
 								{
 									lowerMaxScoreSets.Sort(comparer);
-									thresholdScore2 = ((PrimerSet)lowerMaxScoreSets[lowerMaxScoreSets.Count - 1]).Score;
+									poolThresholdScore = ((PrimerSet)lowerMaxScoreSets[lowerMaxScoreSets.Count - 1]).Score;
 								}
 								else
 								{
-									thresholdScore2 = 0;
+									poolThresholdScore = 0;
 								}
 							}
 							#endregion					

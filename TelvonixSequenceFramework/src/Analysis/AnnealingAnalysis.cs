@@ -138,17 +138,17 @@ namespace Telvonix.SequenceFramework.Analysis
 			int bondPattern;
 
 			// Cloned so the padding added below does not change the annealing's own bond list.
-			ArrayList sourroundingBonds = (ArrayList)annealing.BondTypes.Clone();
+			ArrayList surroundingBonds = (ArrayList)annealing.BondTypes.Clone();
 			// The bond list is padded with 3 before the first bond, and with 0 for a hairpin or 3
 			// otherwise after the last, so every bond has a left and right neighbour.
-			sourroundingBonds.Insert(0,3);
+			surroundingBonds.Insert(0,3);
 			if(isHairpin)
 			{
-				sourroundingBonds.Add(0);
+				surroundingBonds.Add(0);
 			}
 			else
 			{
-				sourroundingBonds.Add(3);
+				surroundingBonds.Add(3);
 			}
 
 
@@ -159,7 +159,7 @@ namespace Telvonix.SequenceFramework.Analysis
 				// The pattern packs left, own and right bond types as three decimal digits; types
 				// 3, 1 and 0 give 310. Each must be a single digit and the pattern must exist in
 				// the weight table.
-				bondPattern  = 100*(int)sourroundingBonds[bond]+10*(int)sourroundingBonds[bond+1]+(int)sourroundingBonds[bond+2];
+				bondPattern  = 100*(int)surroundingBonds[bond]+10*(int)surroundingBonds[bond+1]+(int)surroundingBonds[bond+2];
 				char upper =upperStrand[bond+i];
 				char lower =lowerStrand[bond+j];
 

@@ -16,7 +16,7 @@ namespace Telvonix.SequenceFramework.Analysis
     public class MisprimingAnalysis : AnnealingAnalysis, IPenalizing
     {
         private const int PRESENTATION_LENGTH = 80;
-        private const int MINIMUM_PENALY = -100000;
+        private const int MINIMUM_PENALTY = -100000;
 
         #region Constructors
 
@@ -415,13 +415,13 @@ namespace Telvonix.SequenceFramework.Analysis
             {
                 // Too few 3' end or total matches gives the sentinel -100000, which the callers'
                 // 0.5 and 0 thresholds exclude.
-                ps.Penalty = MINIMUM_PENALY;
+                ps.Penalty = MINIMUM_PENALTY;
                 return;
             }
 
             if (minMatches > annealing.Matches)
             {
-                ps.Penalty = MINIMUM_PENALY;
+                ps.Penalty = MINIMUM_PENALTY;
                 return; 
             }
                 

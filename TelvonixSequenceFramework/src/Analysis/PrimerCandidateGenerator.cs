@@ -150,19 +150,19 @@ namespace Telvonix.SequenceFramework.Analysis
 				template.ReverseComplementaryStrand = rTemplate;
 				rTemplate.ReverseComplementaryStrand = template;
 			}
-			int misPrime = 0;
+			int allowedSNPMargin = 0;
 			// For sequencing primers, a permitted SNP overlap gives a fixed margin of 6. Otherwise
 			// the margin is 0.
 			if (allowAnnealingOverSNP == true)
 			{
-				misPrime = 6;
+				allowedSNPMargin = 6;
 			}
 			AnalysisController ac = new AnalysisController(this.xmlDoc, this.xmlWarnings, this.assayType);
 			if (doReverse)
 			{
 				try
 				{
-					PrimerCollection reversePrimers = GenerateReversePrimers(template, reverseRegion.Start, reverseRegion.Length, misPrime, primerType, false);
+					PrimerCollection reversePrimers = GenerateReversePrimers(template, reverseRegion.Start, reverseRegion.Length, allowedSNPMargin, primerType, false);
 					progressMessage = GENERATING_SEQ_PRIMERS;
 					ac.PartiallyAnalyzeSequencingPrimers(reversePrimers, template, false, targetRegion, alignOffset, targetSequence);
 					// The candidates are reduced to one per allele-specific priming position. The
@@ -212,7 +212,7 @@ namespace Telvonix.SequenceFramework.Analysis
 				PrimerCollection forwardPrimers;
 				try
 				{
-					forwardPrimers = GenerateForwardPrimers(template, forwardRegion.Start, forwardRegion.Length, misPrime, primerType, false);
+					forwardPrimers = GenerateForwardPrimers(template, forwardRegion.Start, forwardRegion.Length, allowedSNPMargin, primerType, false);
 					progressMessage = GENERATING_SEQ_PRIMERS;
 					ac.PartiallyAnalyzeSequencingPrimers(forwardPrimers, template, false, targetRegion, alignOffset, targetSequence);
 					// The forward pass needs a fresh collection because the reverse survivors have
@@ -287,12 +287,12 @@ namespace Telvonix.SequenceFramework.Analysis
 				rTemplate.ReverseComplementaryStrand = template;
 			}
 
-			int misPrime = 0;
+			int allowedSNPMargin = 0;
 			if (allowAnnealingOverSNP == true)
 			{
 				// A margin of -1 tells the generators to allow up to half the primer length in
 				// SNPs, so for a length of 21 the margin is 10.
-				misPrime = -1;
+				allowedSNPMargin = -1;
 			}
 
 			AnalysisController ac = new AnalysisController(this.xmlDoc, this.xmlWarnings, this.assayType);
@@ -302,7 +302,7 @@ namespace Telvonix.SequenceFramework.Analysis
 			if (doReverse)
 			{
 				progressMessage = GENERATING_REVERSE_PCR_PRIMERS;
-				PrimerCollection reversePrimers = GenerateReversePrimers(template, reverseRegion.Start, reverseRegion.Length, misPrime, primerType, true);
+				PrimerCollection reversePrimers = GenerateReversePrimers(template, reverseRegion.Start, reverseRegion.Length, allowedSNPMargin, primerType, true);
 				// Each strand is sorted on its own and then appended, so the result lists all
 				// reverse primers, by score, before all forward primers.
 				reversePrimers.Sort(primerComparer);		// default is to sort it by score
@@ -313,7 +313,7 @@ namespace Telvonix.SequenceFramework.Analysis
 			if (doForward)
 			{
 				progressMessage = GENERATING_FORWARD_PCR_PRIMERS;
-				PrimerCollection forwardPrimers = GenerateForwardPrimers(template, forwardRegion.Start, forwardRegion.Length, misPrime, primerType, true);
+				PrimerCollection forwardPrimers = GenerateForwardPrimers(template, forwardRegion.Start, forwardRegion.Length, allowedSNPMargin, primerType, true);
 				forwardPrimers.Sort(primerComparer);		// default is to sort it by score
 				Console.WriteLine("Number of forward PCR Primers: " + forwardPrimers.Count);
 				newPrimers.AddRange(forwardPrimers);

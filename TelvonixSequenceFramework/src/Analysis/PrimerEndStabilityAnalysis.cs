@@ -44,7 +44,7 @@ namespace Telvonix.SequenceFramework.Analysis
 				result = new AnalysisStepResult(Type, Name, Description);
 				result.ScoreWeight = this.ScoreWeight;
 
-				System.Globalization.NumberFormatInfo nfus = new System.Globalization.CultureInfo(1033).NumberFormat;
+				System.Globalization.NumberFormatInfo usNumberFormat = new System.Globalization.CultureInfo(1033).NumberFormat;
 
 				double penalty = 0;
 					// 5' stability.
@@ -77,9 +77,9 @@ namespace Telvonix.SequenceFramework.Analysis
 
 						string message =
 							"5' end delta G: " +
-							String.Format(nfus, "{0:0.00}", minDG) +
+							String.Format(usNumberFormat, "{0:0.00}", minDG) +
 							" kcal/mol\nMean 3' end delta G: " +
-							String.Format(nfus, "{0:0.00}", endDG) +
+							String.Format(usNumberFormat, "{0:0.00}", endDG) +
 							" kcal/mol\n";
 
 						if (minDG > max_dG_5)

@@ -143,10 +143,10 @@ namespace Telvonix.SequenceFramework.Sequence
 
 		private void CalculateLoopSize()
 		{
-			int firstBond = annealing.Bonds.LastIndexOf(true) + 1;
+			int pairedArmLength = annealing.Bonds.LastIndexOf(true) + 1;
 			// Subtracts the overhang and both paired arms up to the last bond. For length 20,
 			// loopPosition 0 and last bond at index 4: 20 - 0 - 10 = 10.
-			loopSize = sequence.Length - Math.Abs(loopPosition) - 2 * firstBond;
+			loopSize = sequence.Length - Math.Abs(loopPosition) - 2 * pairedArmLength;
 		}
 
 
@@ -357,14 +357,14 @@ namespace Telvonix.SequenceFramework.Sequence
 				case 30: loopSizeDeltaG = 8.9; break;
 				case 31: loopSizeDeltaG = 9.1; break;
 				default:
-					loopSizeDeltaG = CalcHighereverseLoopSizeDeltaG(loopSize); break;
+					loopSizeDeltaG = CalcLargeLoopSizeDeltaG(loopSize); break;
 			}
 			return loopSizeDeltaG;
 		}
 
 
 
-		private double CalcHighereverseLoopSizeDeltaG(int loopSize) 
+		private double CalcLargeLoopSizeDeltaG(int loopSize) 
 		{
 			// 12.3 applies to loop sizes of 100 and above. Each band below that includes its lower
 			// bound.

@@ -91,12 +91,12 @@ namespace Telvonix.SequenceFramework.Sequence
 					// ToIUPAC is called for its exceptions only; its result is discarded.
 					SNP.ToIUPAC(seq);
 				}
-				catch (Exception eeee) 
+				catch (Exception ex) 
 				{
-					if (eeee is InvalidSNPException)
-						throw new InvalidSNPException(eeee.Message, Position);
+					if (ex is InvalidSNPException)
+						throw new InvalidSNPException(ex.Message, Position);
 					else
-						throw eeee;
+						throw ex;
 				}
 			}
 

@@ -420,10 +420,10 @@ namespace Telvonix.SequenceFramework.Sequence
 				primingPosition.Target = this.Template.SubsequenceAtPosition(pos, SequenceOutputNotation.PreferredAllele);
 				primingPosition.Offset = pos - primingPosition.Target.Position;
 				
-                XmlNode anlysioseReslut = document.DocumentElement.SelectSingleNode("AnalysisStepResults");
-				if (anlysioseReslut != null)
+                XmlNode analysisResultsNode = document.DocumentElement.SelectSingleNode("AnalysisStepResults");
+				if (analysisResultsNode != null)
 				{
-					this.AnalysisResult.Xml = anlysioseReslut.OuterXml;
+					this.AnalysisResult.Xml = analysisResultsNode.OuterXml;
 					this.CalculatePenalty();
 				}
 

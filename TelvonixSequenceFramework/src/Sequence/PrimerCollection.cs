@@ -168,15 +168,15 @@ namespace Telvonix.SequenceFramework.Sequence
         {
             if (item is PrimerSet)
             {
-                PrimerSet iPerm = (PrimerSet)item;
+                PrimerSet existing = (PrimerSet)item;
                 // Items are matched by reference equality of their primers. The enumeration covers
                 // the whole stored list, and every element must be of the searched type for the
                 // cast to succeed.
                 foreach (PrimerSet primerSet in this)
                 {
-                    if (primerSet.PCRPrimers.ForwardPrimer == iPerm.PCRPrimers.ForwardPrimer &&
-                        primerSet.PCRPrimers.ReversePrimer == iPerm.PCRPrimers.ReversePrimer &&
-                        primerSet.SequencingPrimer == iPerm.SequencingPrimer)
+                    if (primerSet.PCRPrimers.ForwardPrimer == existing.PCRPrimers.ForwardPrimer &&
+                        primerSet.PCRPrimers.ReversePrimer == existing.PCRPrimers.ReversePrimer &&
+                        primerSet.SequencingPrimer == existing.SequencingPrimer)
                     {
                         return true;
                     }
@@ -185,11 +185,11 @@ namespace Telvonix.SequenceFramework.Sequence
             }
             if (item is PCRPrimerPair)
             {
-                PCRPrimerPair iPerm = (PCRPrimerPair)item;
+                PCRPrimerPair existing = (PCRPrimerPair)item;
                 foreach (PCRPrimerPair primerSet in this)
                 {
-                    if (primerSet.ForwardPrimer == iPerm.ForwardPrimer &&
-                        primerSet.ReversePrimer == iPerm.ReversePrimer)
+                    if (primerSet.ForwardPrimer == existing.ForwardPrimer &&
+                        primerSet.ReversePrimer == existing.ReversePrimer)
                     {
                         return true;
                     }
@@ -198,10 +198,10 @@ namespace Telvonix.SequenceFramework.Sequence
             }
             if (item is Primer)
             {
-                Primer iPerm = (Primer)item;
+                Primer existing = (Primer)item;
                 foreach (Primer primer in this)
                 {
-                    if (primer == iPerm)
+                    if (primer == existing)
                     {
                         return true;
                     }

@@ -362,19 +362,19 @@ namespace Telvonix.SequenceFramework.Sequence
 					{
 						// Each subsequence applies its own SequenceNotation setting, so one output
 						// can mix typed and preferred notation.
-						sb.Append(s.GetChoosenRepresentation());
+						sb.Append(s.GetChosenRepresentation());
 					}
 				}
 				else
 				{
-					return GetChoosenRepresentation();
+					return GetChosenRepresentation();
 				}
 
 				return sb.ToString();
 			}
 		}
 
-		protected virtual string GetChoosenRepresentation()
+		protected virtual string GetChosenRepresentation()
 		{
 			if (sequenceNotation == SequenceOutputNotation.AsTyped)
 			{
@@ -1956,7 +1956,7 @@ namespace Telvonix.SequenceFramework.Sequence
 							}
 							// Each Create helper returns the index of the last character it
 							// consumed, and the loop then moves past it.
-							i = UnknownSequence.CreateUnkownSequence(result, seq, i);
+							i = UnknownSequence.CreateUnknownSequence(result, seq, i);
 							conStart = i + 1;
 							break;
 						case 'K':

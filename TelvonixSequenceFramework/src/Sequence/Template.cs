@@ -287,11 +287,11 @@ namespace Telvonix.SequenceFramework.Sequence
 			// Offset of the primer's 5' template base inside s2. Example: a primer starting at 40
 			// in a subsequence at 35 gives offset 5.
 			pos.Offset = (ampliconEnd-primerLength) - s2.Position;
-			string deepSeq = GetIUPACSubString(idx1, idx2, ampliconEnd - primerLength, primerLength);
+			string primerSequence = GetIUPACSubString(idx1, idx2, ampliconEnd - primerLength, primerLength);
 
 			// The template substring is read 5'->3' on the forward strand and returned as the
 			// reverse complement, which is the reverse primer itself.
-			return Sequence.GetReverseComplementarySequence(deepSeq);
+			return Sequence.GetReverseComplementarySequence(primerSequence);
 		}
 
 		/// <summary>
@@ -332,9 +332,9 @@ namespace Telvonix.SequenceFramework.Sequence
 			// Offset of the primer's last (3') base inside s2, hence the -1. Example: start 10,
 			// length 20 and s2 at 25 give offset 4.
 			pos.Offset = (ampliconStart + primerLength) - s2.Position - 1;
-			String deepSeq = GetIUPACSubString(idx1, idx2, ampliconStart, primerLength);
+			String primerSequence = GetIUPACSubString(idx1, idx2, ampliconStart, primerLength);
 
-			return deepSeq;
+			return primerSequence;
 		}
 		#endregion
 

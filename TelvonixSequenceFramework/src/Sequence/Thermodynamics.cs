@@ -140,10 +140,10 @@ namespace Telvonix.SequenceFramework.Sequence
 		{
 			// Celsius to kelvin, then dG = dH - T*dS using the scaled values from deltaH and
 			// deltaS.
-			double ctemp = temperature - ABSOLUTE_ZERO;
+			double kelvin = temperature - ABSOLUTE_ZERO;
 			double dH = deltaH (s);
 			double dS = deltaS (s);
-			double returner = dH - (ctemp * dS);
+			double returner = dH - (kelvin * dS);
 
 			return returner;
 		}

@@ -75,7 +75,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			this.alleles.Add(this.ToString());
 		}
 
-		public static int CreateUnkownSequence(ArrayList subSequences, string seq, int idx)
+		public static int CreateUnknownSequence(ArrayList subSequences, string seq, int idx)
 		{
 			int next;
 			int end;
