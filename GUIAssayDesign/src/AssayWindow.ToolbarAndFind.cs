@@ -179,7 +179,7 @@ namespace GUIAssayDesign
 				{
 					// Adds the display offset and converts to 1-based, e.g. start 4 with offset
 					// 100 shows "Position: 105".
-					int displayPosition = start + ((int)(this.sequenceEditor.SequenceEdit.SequenceOffset)) + 1;
+					int displayPosition = start + this.sequenceEditor.SequenceEdit.SequenceOffset + 1;
 					this.sbpBasePosition.Text = "Position: "+displayPosition.ToString();
 					// An empty selection still highlights one base in the primer view so the caret
 					// position stays visible there.
@@ -206,7 +206,7 @@ namespace GUIAssayDesign
 			{
 				if(this.sequenceEditor.SequenceEdit.Text.Length > 0)
 				{
-					s = this.sequenceEditor.SequenceEdit.SelectionStart  + ((int)(this.sequenceEditor.SequenceEdit.SequenceOffset)) + 1;
+					s = this.sequenceEditor.SequenceEdit.SelectionStart  + this.sequenceEditor.SequenceEdit.SequenceOffset + 1;
 					this.sbpBasePosition.Text = "Position: " + s.ToString();
 				}
 				else
@@ -219,7 +219,7 @@ namespace GUIAssayDesign
 			{
 				if(this.primerView.Template != null)
 				{
-					s = this.primerView.SelectionStart + ((int)(this.primerView.SequenceOffset)) + 1;
+					s = this.primerView.SelectionStart + this.primerView.SequenceOffset + 1;
 					this.sbpBasePosition.Text = "Position: " + s.ToString();
 				}
 				else

@@ -242,7 +242,7 @@ namespace GUIAssayDesign
 					{
 						if(i != selectedPolymorphismIndex - 1)
 						{
-							tempPolymorphism = (CPolymorphism) currentPolymorphisms[(int)i];
+							tempPolymorphism = (CPolymorphism) currentPolymorphisms[i];
 							
 							if(tempPolymorphism.Name == tbPolyName.Text)
 							{
@@ -889,7 +889,7 @@ namespace GUIAssayDesign
 		{
 			try
 			{
-				CPolymorphism polymorphism = (CPolymorphism) currentPolymorphisms[(int) (index - 1)];
+				CPolymorphism polymorphism = (CPolymorphism) currentPolymorphisms[index - 1];
 
 				polymorphism.Name = tbPolyName.Text;
 			}

@@ -344,7 +344,7 @@ namespace Telvonix.SequenceFramework.Analysis
 						if (seq != null && seq.Length > 0 && seq.Length + g <= template.Length)
 						{
 							if (allowedSNPMargin == -1)
-								allowedSNPMarginTmp = (int)(l / 2);
+								allowedSNPMarginTmp = l / 2;
 							else
 								allowedSNPMarginTmp = allowedSNPMargin;
 
@@ -417,7 +417,7 @@ namespace Telvonix.SequenceFramework.Analysis
 						if (seq != null && seq.Length > 0)
 						{
 							if (allowedSNPMargin == -1)
-								allowedSNPMarginTmp = (int)(l / 2);
+								allowedSNPMarginTmp = l / 2;
 							else
 								allowedSNPMarginTmp = allowedSNPMargin;
 

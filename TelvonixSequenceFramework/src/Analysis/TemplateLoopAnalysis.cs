@@ -480,7 +480,7 @@ namespace Telvonix.SequenceFramework.Analysis
 			{
 				// Requires more than 2*min+3 bases after the priming position, e.g. min 4 needs
 				// over 11, to leave room for a stem on both sides and a loop.
-				if(((int) sequence.Length - primingPosition) > 2 * minAnnealingLength + 3)
+				if((sequence.Length - primingPosition) > 2 * minAnnealingLength + 3)
 				{
 					HairpinLoop hairpinLoop = new HairpinLoop (
 						sequence, primingPosition, maxAnnealingLength, this);

@@ -123,7 +123,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			{
 				String repeatBit = "";
 				for (int j=(int)(this.repeatCounts[i-1]); j<(int)(this.repeatCounts[i]); j++)
-					repeatBit += (string)repeatString;
+					repeatBit += repeatString;
 				wholeAlleleString += ("[" + repeatBit + "]");
 			}
 			return wholeAlleleString;

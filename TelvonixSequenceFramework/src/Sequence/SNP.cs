@@ -225,7 +225,7 @@ namespace Telvonix.SequenceFramework.Sequence
 		
 		public override void ConcatenateSubsequences(Subsequence s2)
 		{
-			this.SetSequence((string)this.sequence + (string)s2.Representation);
+			this.SetSequence(this.sequence + s2.Representation);
 		}
 		
 		public override void InsertBases(string bases, int start, int length, SequenceOutputNotation notation)

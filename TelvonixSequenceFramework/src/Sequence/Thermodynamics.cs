@@ -143,9 +143,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			double kelvin = temperature - ABSOLUTE_ZERO;
 			double dH = deltaH (s);
 			double dS = deltaS (s);
-			double returner = dH - (kelvin * dS);
-
-			return returner;
+			return dH - (kelvin * dS);
 		}
 	}
 }
