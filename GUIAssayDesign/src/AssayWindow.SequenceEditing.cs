@@ -864,7 +864,7 @@ namespace GUIAssayDesign
 
 
 
-        #region - Method : WriteSequneceInfoToAssay - 
+        #region - Method : WriteSequenceInfoToAssay - 
         /// <summary>
         /// Returns an empty string on success, or an error message when the edited sequence cannot
         /// be parsed. Final primer names are copied from the comment boxes before any parse is

@@ -330,7 +330,7 @@ namespace GUIAssayDesign
 
 			///////////////// Editor Control
 			sequenceEditor.SequenceEdit.ContextMenu = this.cmTextEditOptions;
-			sequenceEditor.Font = new Font(BASEFONT, 10);
+			sequenceEditor.Font = new Font(BASEFONT, EMSIZE);
 			sequenceEditor.SequenceEdit.AutoWordSelection = false;
 			// With KeyPreview set, the form sees key events before the focused control does.
 			this.KeyPreview = true;

@@ -255,7 +255,7 @@ namespace GUIAssayDesign
 
                         // Sets scoring below 40 stay open for the user, and the index moves past
                         // them.
-                        if (assay.ActivePrimerSet.Score >= 40.0)
+                        if (assay.ActivePrimerSet.Score >= Scoring.QLowMin)
                         {
                             // Closing the window takes the assay out of assaylist, so the next one
                             // slides into index n. Under Mono no window closes while this one is

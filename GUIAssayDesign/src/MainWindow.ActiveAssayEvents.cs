@@ -232,11 +232,11 @@ namespace GUIAssayDesign
 					// is low, and anything else, including exactly 40, is discard. The label shows
 					// the score converted to int, which rounds it, so the text can read 89 while
 					// the color is medium for a score such as 88.6.
-					if (activeAssay.ActivePrimerSet.Score > 88)
+					if (activeAssay.ActivePrimerSet.Score > Scoring.QHighMin)
 						lblCompleteScore.BackColor = PrimerListPanel.HighQualityColor;
-					else if (activeAssay.ActivePrimerSet.Score > 60)	
+					else if (activeAssay.ActivePrimerSet.Score > Scoring.QMediumMin)	
 						lblCompleteScore.BackColor = PrimerListPanel.MediumQualityColor;
-					else if (activeAssay.ActivePrimerSet.Score > 40)
+					else if (activeAssay.ActivePrimerSet.Score > Scoring.QLowMin)
 						lblCompleteScore.BackColor = PrimerListPanel.LowQualityColor;
 					else
 						lblCompleteScore.BackColor = PrimerListPanel.DiscardQualityColor;

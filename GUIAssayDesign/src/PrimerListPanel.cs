@@ -830,11 +830,11 @@ namespace GUIAssayDesign
 			SolidBrush brush;
 			// Colour bands on the score rounded to an integer: 88 and above high, 60–87 medium,
 			// 40–59 low, below 40 discard.
-			if(System.Convert.ToInt32(ps.Score) >= 88)
+			if(System.Convert.ToInt32(ps.Score) >= Telvonix.SequenceFramework.Analysis.Scoring.QHighMin)
 				brush = new SolidBrush(HighQualityColor);
-			else if(System.Convert.ToInt32(ps.Score) >= 60)
+			else if(System.Convert.ToInt32(ps.Score) >= Telvonix.SequenceFramework.Analysis.Scoring.QMediumMin)
 				brush = new SolidBrush(MediumQualityColor);
-			else if(System.Convert.ToInt32(ps.Score) >= 40)
+			else if(System.Convert.ToInt32(ps.Score) >= Telvonix.SequenceFramework.Analysis.Scoring.QLowMin)
 				brush = new SolidBrush(LowQualityColor);
 			else
 				brush = new SolidBrush(DiscardQualityColor);

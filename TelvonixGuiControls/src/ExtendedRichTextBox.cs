@@ -665,7 +665,7 @@ namespace Telvonix.Gui.Controls
             // multiple of 10 so that lines end on group boundaries. The result is never below 1,
             // because both layouts divide by it.
             int requiredSpace = (int)Math.Floor(maxChars - (Math.Floor((double)(maxChars/SPACING))) + 1);
-            int rounded = (int)Math.Floor((double)requiredSpace/10) * 10;
+            int rounded = (int)Math.Floor((double)requiredSpace/SPACING) * SPACING;
             return (rounded > 0 ? rounded : 1);
 		}
 
@@ -776,7 +776,7 @@ namespace Telvonix.Gui.Controls
 					// ignoreSelection suppresses the scrolling and caret-tracking logic in
 					// OnSelectionChanged while the Rtf is replaced.
 					ignoreSelection = true;
-					base.Rtf = SetAsPreferred(buffer, 10, GetMaxLength());
+					base.Rtf = SetAsPreferred(buffer, SPACING, GetMaxLength());
 					ignoreSelection = false;
 					// Select takes buffer coordinates, so the selection captured before the redraw
 					// is restored at its new displayed place.

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace Telvonix.Gui.Controls {
 	/// <summary>
-	/// RichTextControl-derived class that handles displaying line numbers in a text area.
+	/// RichTextBox-derived class that handles displaying line numbers in a text area.
 	/// </summary>
     public class LineNumberDisplay : RichTextBox
     {

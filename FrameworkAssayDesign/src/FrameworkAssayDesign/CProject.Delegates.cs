@@ -4,7 +4,7 @@ namespace FrameworkAssayDesign
 		using System;
 	#endregion
 
-	#region delegats
+	#region delegates
 		/// <summary>
 		/// Handler signature used to report changes to a project.
 		/// </summary>

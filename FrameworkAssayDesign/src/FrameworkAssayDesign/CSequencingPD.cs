@@ -59,7 +59,7 @@ namespace FrameworkAssayDesign
 			}
 			set 
 			{
-				//Create XMLNodes
+				//Create XmlNodes
 				try 
 				{
 					XmlDocument d = new XmlDocument();

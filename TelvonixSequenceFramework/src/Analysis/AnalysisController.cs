@@ -442,7 +442,7 @@ namespace Telvonix.SequenceFramework.Analysis
 				}
 				else
 				{
-					#region Combines pcr primers until threshold reached, where it allows addtional primers
+					#region Combines pcr primers until threshold reached, where it allows additional primers
 					#region Combine pcr primers
 					allPrimerPairsGenerated = CombinePCRPrimersAuto(forwardPCRPrimers.GetRange(0,Math.Min(iterator,forwardPCRPrimers.Count)),
 						reversePCRPrimers.GetRange(0,Math.Min(iterator,reversePCRPrimers.Count)), thresholdScore);
@@ -1461,7 +1461,7 @@ namespace Telvonix.SequenceFramework.Analysis
 			else
 				primer = p.PCRPrimers.ForwardPrimer;
 
-			#region Misspriming
+			#region Mispriming
 			// The result is added to the primer so that later calls see it and skip the work.
 			AnalyzeMisPriming(primer, t, autoPosition, pcrMPA, true, alignOffset);
 			#endregion

@@ -142,7 +142,7 @@ namespace Telvonix.SequenceFramework.Analysis
 			{
 				// Loop size 11 with a factor of 0.5 scales the penalty by 1 - 0.5 * 4 / 8 = 0.75.
 				// The result never goes below 0.
-				hairpin.Penalty = Math.Max(0d, hairpin.Penalty*(1-(this.largeLoopPenaltyFactor*((hairpin.LoopSize-7)/interval))));	
+				hairpin.Penalty = Math.Max(0d, hairpin.Penalty*(1-(this.largeLoopPenaltyFactor*((hairpin.LoopSize-START_LOOP_SIZE_INTERVAL)/interval))));	
 			}
 		}
 

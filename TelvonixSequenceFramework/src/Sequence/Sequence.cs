@@ -412,7 +412,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			Subsequence ssStart = SubsequenceAtPosition(start, SequenceOutputNotation.AsTyped, IncludeAdjacent.Right);
 			Subsequence ssEnd = SubsequenceAtPosition(start + preferredLength - 1, SequenceOutputNotation.AsTyped, IncludeAdjacent.Right);
 
-			// Special case - if both ends are in the same polymorphism return null if the keepPolymorphismInact flag is set.
+			// Special case - if both ends are in the same polymorphism return null if the keepPolymorphismsIntact flag is set.
 
 			if((ssStart == ssEnd) && keepPolymorphismsIntact )
 			{
@@ -425,7 +425,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			// Calcalute how far into ssStart the subsequence is:
 			int subStart = start - ssStart.PosInRepresentation;
 
-			// If keepPolymorphismInact flag is set, we will ignore polymorphisms in beginning of the string.
+			// If keepPolymorphismsIntact flag is set, we will ignore polymorphisms in beginning of the string.
 			if(keepPolymorphismsIntact && ssStart is Polymorphism )
 			{
 				ssStart = ssStart.NextSubsequence;

@@ -100,7 +100,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			// template's text, so edits to this template are picked up on the next read.
 			get
 			{
-				// can't check of the sequence is identical, StringBuild may re-arrange the sequence, but the actual
+				// can't check of the sequence is identical, StringBuilder may re-arrange the sequence, but the actual
 				// representation stays the same
 				if ((complementary == null)
 					|| (!complementary.ReverseComplementarySequence.Equals(ToString())))
