@@ -107,9 +107,9 @@ namespace Telvonix.Gui.Controls {
                 // both PCR regions, from the forward region start to the reverse region end.
                 if ((forwardPCRRegion!=null) && (reversePCRRegion!=null) && (forwardPCRRegion.Length>0) && (reversePCRRegion.Length>0)) {
                     g.FillRectangle(new SolidBrush(Color.FromArgb(249,248,243)),
-                        (float)SequenceOverview.sequenceInset+wNucleotide*forwardPCRRegion.Start,
+                        SequenceOverview.sequenceInset+wNucleotide*forwardPCRRegion.Start,
                         0f,
-                        (float)SequenceOverview.sequenceInset+wNucleotide*(reversePCRRegion.Start+reversePCRRegion.Length-forwardPCRRegion.Start-1),
+                        SequenceOverview.sequenceInset+wNucleotide*(reversePCRRegion.Start+reversePCRRegion.Length-forwardPCRRegion.Start-1),
                         (float)this.Height
                     );
                 }
@@ -117,9 +117,9 @@ namespace Telvonix.Gui.Controls {
                 // full length of the reverse primer.
                 if ((forwardPCRPrimer!=null) && (reversePCRPrimer!=null)) {
                     g.FillRectangle(new SolidBrush(Color.FromArgb(240,238,225)),
-                        (float)SequenceOverview.sequenceInset+wNucleotide*(forwardPCRPrimer.GlobalPrimingPosition),
+                        SequenceOverview.sequenceInset+wNucleotide*(forwardPCRPrimer.GlobalPrimingPosition),
                         0f,
-                        (float)SequenceOverview.sequenceInset+wNucleotide*((reversePCRPrimer.GlobalPrimingPosition-forwardPCRPrimer.GlobalPrimingPosition)+reversePCRPrimer.Length),
+                        SequenceOverview.sequenceInset+wNucleotide*((reversePCRPrimer.GlobalPrimingPosition-forwardPCRPrimer.GlobalPrimingPosition)+reversePCRPrimer.Length),
                         (float)this.Height
                     );
                 }
@@ -128,16 +128,16 @@ namespace Telvonix.Gui.Controls {
                 // primer case shades the span after its 3' end instead.
                 if ((forwardPCRPrimer!=null) && (sequencingPrimer!=null) && (sequencingPrimer.Reverse)) {
                     g.FillRectangle(new SolidBrush(Color.FromArgb(233,231,213)),
-                        (float)SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.GlobalPrimingPosition-sequencingPrimer.S2A.Length-1),
+                        SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.GlobalPrimingPosition-sequencingPrimer.S2A.Length-1),
                         0f,
-                        (float)SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.S2A.Length),
+                        SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.S2A.Length),
                         (float)this.Height
                     );
                 } else if ((reversePCRPrimer!=null) && (sequencingPrimer!=null) && (sequencingPrimer.Reverse==false)) {
                     g.FillRectangle(new SolidBrush(Color.FromArgb(233,231,213)),
-                        (float)SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.GlobalPrimingPosition+sequencingPrimer.Length),
+                        SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.GlobalPrimingPosition+sequencingPrimer.Length),
                         0f,
-                        (float)SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.S2A.Length-1),
+                        SequenceOverview.sequenceInset+wNucleotide*(sequencingPrimer.S2A.Length-1),
                         (float)this.Height
                     );
                 
@@ -145,7 +145,7 @@ namespace Telvonix.Gui.Controls {
                 if ((template!=null) && (template.Subsequences!=null)) {
                     foreach (Subsequence p3 in template.Subsequences) {
                         Debug.WriteLine(p3.Position + ", " + p3.GetType().Name+" ("+base.Height+")");
-                        float   x = ((float)SequenceOverview.sequenceInset+(float)p3.Position*wNucleotide);
+                        float   x = (SequenceOverview.sequenceInset+(float)p3.Position*wNucleotide);
                         if (p3 is Polymorphism) {
                             string melting="";
                             switch(p3.Type) {
@@ -187,19 +187,19 @@ namespace Telvonix.Gui.Controls {
                 // A single region is drawn as a blue double line only when the other region is
                 // absent. When both exist they are shown by the band above instead.
                 if ((forwardPCRRegion!=null) && (reversePCRRegion==null)) {
-                    g.DrawLine(p1,(float)SequenceOverview.sequenceInset+wNucleotide*forwardPCRRegion.Start,yc-1,(float)SequenceOverview.sequenceInset+wNucleotide*(forwardPCRRegion.Start+forwardPCRRegion.Length),yc-1);
-                    g.DrawLine(p1,(float)SequenceOverview.sequenceInset+wNucleotide*forwardPCRRegion.Start,yc+1,(float)SequenceOverview.sequenceInset+wNucleotide*(forwardPCRRegion.Start+forwardPCRRegion.Length),yc+1);
+                    g.DrawLine(p1,SequenceOverview.sequenceInset+wNucleotide*forwardPCRRegion.Start,yc-1,SequenceOverview.sequenceInset+wNucleotide*(forwardPCRRegion.Start+forwardPCRRegion.Length),yc-1);
+                    g.DrawLine(p1,SequenceOverview.sequenceInset+wNucleotide*forwardPCRRegion.Start,yc+1,SequenceOverview.sequenceInset+wNucleotide*(forwardPCRRegion.Start+forwardPCRRegion.Length),yc+1);
                 }
                 if ((reversePCRRegion!=null) && (forwardPCRRegion == null)) {
-                    g.DrawLine(p1,(float)SequenceOverview.sequenceInset+wNucleotide*reversePCRRegion.Start,yc-1,(float)SequenceOverview.sequenceInset+wNucleotide*(reversePCRRegion.Start+reversePCRRegion.Length),yc-1);
-                    g.DrawLine(p1,(float)SequenceOverview.sequenceInset+wNucleotide*reversePCRRegion.Start,yc+1,(float)SequenceOverview.sequenceInset+wNucleotide*(reversePCRRegion.Start+reversePCRRegion.Length),yc+1);
+                    g.DrawLine(p1,SequenceOverview.sequenceInset+wNucleotide*reversePCRRegion.Start,yc-1,SequenceOverview.sequenceInset+wNucleotide*(reversePCRRegion.Start+reversePCRRegion.Length),yc-1);
+                    g.DrawLine(p1,SequenceOverview.sequenceInset+wNucleotide*reversePCRRegion.Start,yc+1,SequenceOverview.sequenceInset+wNucleotide*(reversePCRRegion.Start+reversePCRRegion.Length),yc+1);
                 }
 
                 // The target is drawn after the region lines so its red double line covers them
                 // where they overlap.
                 if (this.TargetLength>0) {
-                    g.DrawLine(p6,(float)SequenceOverview.sequenceInset+wNucleotide*TargetStart,yc-1,(float)SequenceOverview.sequenceInset+wNucleotide*(TargetStart+TargetLength),yc-1);
-                    g.DrawLine(p6,(float)SequenceOverview.sequenceInset+wNucleotide*TargetStart,yc+1,(float)SequenceOverview.sequenceInset+wNucleotide*(TargetStart+TargetLength),yc+1);
+                    g.DrawLine(p6,SequenceOverview.sequenceInset+wNucleotide*TargetStart,yc-1,SequenceOverview.sequenceInset+wNucleotide*(TargetStart+TargetLength),yc-1);
+                    g.DrawLine(p6,SequenceOverview.sequenceInset+wNucleotide*TargetStart,yc+1,SequenceOverview.sequenceInset+wNucleotide*(TargetStart+TargetLength),yc+1);
                 }
             
                 if ((this.ForwardPCRPrimer!=null)&&(this.ForwardPCRPrimer.Length>0)) {
@@ -213,7 +213,7 @@ namespace Telvonix.Gui.Controls {
                             // template's allele specificity profile. Their X comes from the
                             // allele-specific position of the site's right (3') end.
                             if (ps.ValidAlleleSpecificity(this.Template.AlleleSpecificityProfile)) {
-                                x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.RightPrimingPosition)*wNucleotide);
+                                x = (float)Math.Round(SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.RightPrimingPosition)*wNucleotide);
                                 x0 = x-misprimingSitesVSpan;
                                 g.DrawLine(p5,x0-1,y,x,y);
                                 g.DrawLine(op1,x,y,x-1,y);
@@ -226,7 +226,7 @@ namespace Telvonix.Gui.Controls {
 
                     // The forward arrowhead sits at the primer's 3' end, GlobalPrimingPosition +
                     // Length, and its tail extends misprimingSitesVSpan px to the left.
-                    x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)(this.ForwardPCRPrimer.GlobalPrimingPosition+this.ForwardPCRPrimer.Length)*wNucleotide);
+                    x = (float)Math.Round(SequenceOverview.sequenceInset+(float)(this.ForwardPCRPrimer.GlobalPrimingPosition+this.ForwardPCRPrimer.Length)*wNucleotide);
                     x0 = x-misprimingSitesVSpan;
                     g.DrawLine(p,x0-1,y,x,y);
                     g.DrawLine(p2,x,y,x-1,y);
@@ -253,7 +253,7 @@ namespace Telvonix.Gui.Controls {
                             // Unlike the forward sites, reverse mispriming sites are not filtered
                             // by allele specificity. They are placed at the left priming position,
                             // where a reverse primer's 3' end lies.
-                            x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.LeftPrimingPosition)*wNucleotide);
+                            x = (float)Math.Round(SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.LeftPrimingPosition)*wNucleotide);
                             x0 = x+misprimingSitesVSpan;
                             g.DrawLine(p5,x+1,y-1,x0,y-1);
                             g.DrawLine(op1,x,y-2,x+3,y-2);
@@ -264,7 +264,7 @@ namespace Telvonix.Gui.Controls {
                     }
                     // The reverse primer's 3' end is its GlobalPrimingPosition, so its arrow
                     // points left from there and its tail extends to the right.
-                    x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)this.ReversePCRPrimer.GlobalPrimingPosition*wNucleotide);
+                    x = (float)Math.Round(SequenceOverview.sequenceInset+(float)this.ReversePCRPrimer.GlobalPrimingPosition*wNucleotide);
                     x0 = x+misprimingSitesVSpan;
                     // The same marker on the reverse PCR primer, used when the sequencing primer
                     // reads forward.
@@ -299,7 +299,7 @@ namespace Telvonix.Gui.Controls {
                                         if ((ps.ValidAlleleSpecificity(this.Template.AlleleSpecificityProfile))&&
                                             (this.ForwardPCRPrimer.GlobalPrimingPosition < ps.LeftPosition) &&
                                             (this.ReversePCRPrimer.GlobalPrimingPosition > ps.RightPosition)) {
-                                            x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.PrimingPosition)*wNucleotide);
+                                            x = (float)Math.Round(SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.PrimingPosition)*wNucleotide);
                                             x0 = x+misprimingSitesVSpan;
                             
                                             g.DrawLine(pa,x+1,y,x0,y);
@@ -310,7 +310,7 @@ namespace Telvonix.Gui.Controls {
                                 }
                             }
     
-                            x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)this.SequencingPrimer.GlobalPrimingPosition*wNucleotide);
+                            x = (float)Math.Round(SequenceOverview.sequenceInset+(float)this.SequencingPrimer.GlobalPrimingPosition*wNucleotide);
                             x0 = x+misprimingSitesVSpan;
                             g.DrawLine(pb,x+1,y,x0,y);
                             g.DrawLine(p2,x,y,x+1,y);
@@ -324,7 +324,7 @@ namespace Telvonix.Gui.Controls {
                                         if ((ps.ValidAlleleSpecificity(this.Template.AlleleSpecificityProfile))&&
                                             (this.ForwardPCRPrimer.GlobalPrimingPosition < ps.LeftPosition) &&
                                             (this.ReversePCRPrimer.GlobalPrimingPosition > ps.RightPosition)) {
-                                            x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.PrimingPosition)*wNucleotide);
+                                            x = (float)Math.Round(SequenceOverview.sequenceInset+(float)this.Template.AlleleSpecificPosition(ps.PrimingPosition)*wNucleotide);
                                             x0 = x-misprimingSitesVSpan;
     
                                             g.DrawLine(p5,x0,y,x,y);
@@ -335,7 +335,7 @@ namespace Telvonix.Gui.Controls {
                                 }
                             }
     
-                            x = (float)Math.Round((float)SequenceOverview.sequenceInset+(float)(this.SequencingPrimer.GlobalPrimingPosition+this.SequencingPrimer.Length)*wNucleotide);
+                            x = (float)Math.Round(SequenceOverview.sequenceInset+(float)(this.SequencingPrimer.GlobalPrimingPosition+this.SequencingPrimer.Length)*wNucleotide);
                             x0 = x-misprimingSitesVSpan;
                             g.DrawLine(pb,x0,y,x,y);
                             g.DrawLine(p2,x,y,x-1,y);

@@ -3370,9 +3370,9 @@ namespace FrameworkAssayDesign
 			// The forward PCR region runs from MaxAmpliconLength before the given bound up to the
 			// target start. For example, bound 400, MaxAmpliconLength 150 and target start 300
 			// give Region(250, 50). A length below MinPrimerLength throws.
-			int start = (int)Math.Floor((double)Math.Max(0, revSeqPrimer5PrimeEnd - this.pcrPrimerDesign.MaxAmpliconLength));
+			int start = Math.Max(0, revSeqPrimer5PrimeEnd - this.pcrPrimerDesign.MaxAmpliconLength);
             int end = targetStart;
-            int length = (int)Math.Floor((double)Math.Max(0, end - start));
+            int length = Math.Max(0, end - start);
 			if (length < PCRPrimerDesign.MinPrimerLength)
 			{
 				throw new NorlaroException("Could not generate primer pairs with current amplicon length settings (max amplicon length = " + pcrPrimerDesign.MaxAmpliconLength.ToString() + ").");
@@ -3389,10 +3389,10 @@ namespace FrameworkAssayDesign
 			// The reverse PCR region runs from just after the target end to MaxAmpliconLength past
 			// the given bound, clamped to the sequence. For example, target end 200, bound 100,
 			// MaxAmpliconLength 150 and length 400 give Region(201, 49).
-			int start = (int)Math.Floor((double)Math.Min(length - 1, targetEnd + 1));
-			int end = (int)Math.Floor((double)Math.Min(length, fwdSeqPrimer5PrimeEnd + this.pcrPrimerDesign.MaxAmpliconLength));
+			int start = Math.Min(length - 1, targetEnd + 1);
+			int end = Math.Min(length, fwdSeqPrimer5PrimeEnd + this.pcrPrimerDesign.MaxAmpliconLength);
             // The length parameter is reused for the region length after the clamps above.
-            length = (int)Math.Floor((double)Math.Max(0, end - start));
+            length = Math.Max(0, end - start);
 			if (length < PCRPrimerDesign.MinPrimerLength)
 			{
 				throw new NorlaroException("Could not generate primer pairs with current amplicon length settings (max amplicon length = " + pcrPrimerDesign.MaxAmpliconLength.ToString() + ").");
