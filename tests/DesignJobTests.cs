@@ -164,7 +164,7 @@ namespace AssayDesign.Tests
 				Assert.Same(first.SequencingPrimer, window.PrimerView.SequencingPrimer);
 				Assert.Same(first.PCRPrimers.ForwardPrimer, window.PrimerView.ForwardPCRPrimer);
 				Assert.StartsWith("Primer set #" + first.Id + ",", InfoPane(window));
-				Assert.True(((ProgressBar)Field(window, "pbAnalys")).Maximum > 0);
+				Assert.True(((ProgressBar)Field(window, "pbAnalysis")).Maximum > 0);
 			}
 		}
 

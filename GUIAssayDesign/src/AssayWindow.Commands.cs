@@ -483,7 +483,7 @@ namespace GUIAssayDesign
 				{
 					BeginInvoke(new MethodInvoker(delegate
 					{
-					pbAnalys.Value = 0;
+					pbAnalysis.Value = 0;
 					DisableControls();
 					sbpErrorText.Text="Analysis queued, waiting for my turn";
 					}));
@@ -540,7 +540,7 @@ namespace GUIAssayDesign
 
 		private void DisableControls()
 		{
-			pbAnalys.Value = 0;
+			pbAnalysis.Value = 0;
 			this.Cursor = Cursors.AppStarting;
 			imgBtnAnalyse.AnimateImage();
 			imgBtnAnalyse.Enabled=false; 
@@ -559,7 +559,7 @@ namespace GUIAssayDesign
 
 		private void EnableControls()
 		{
-			pbAnalys.Value=0;
+			pbAnalysis.Value=0;
 			this.Cursor = Cursors.Default;
 			imgBtnAnalyse.Enabled=true;
 			imgBtnAnalyse.stopAnimation();

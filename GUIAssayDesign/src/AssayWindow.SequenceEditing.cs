@@ -1079,8 +1079,8 @@ namespace GUIAssayDesign
             if (SingletonEventManager.PostToOwnThread(this, new CAssay.AnalysisProgress_(OnAnalysisProgress), assay, ac, currentAnalysis, e)) return;
             if (assay == this.assay)
             {
-                this.pbAnalys.Maximum = ac.Count;
-                this.pbAnalys.Value = ac.Index;
+                this.pbAnalysis.Maximum = ac.Count;
+                this.pbAnalysis.Value = ac.Index;
                 this.sbpErrorText.Text = currentAnalysis;
             }
         }

@@ -84,7 +84,7 @@ namespace GUIAssayDesign
 		private System.Windows.Forms.Label lbName;
 		private System.Windows.Forms.Label label5;
 		private System.Windows.Forms.ComboBox cbAssayType;
-		private System.Windows.Forms.ProgressBar pbAnalys;
+		private System.Windows.Forms.ProgressBar pbAnalysis;
 		private System.Windows.Forms.StatusBarPanel sbpErrorText;
 		private System.Windows.Forms.ImageList imgListBig;
 		private System.Windows.Forms.ImageList imgListMedium;
@@ -387,15 +387,15 @@ namespace GUIAssayDesign
 			// The progress bar is hosted on the status bar itself. BringToFront keeps it drawn
 			// above the panels, and its width follows the progress panel. Minimum and maximum are
 			// both zero, so the bar shows nothing until a range is set.
-			sbPCRPrimers.Controls.Add(pbAnalys);
-			pbAnalys.Parent = sbPCRPrimers;
-			pbAnalys.BringToFront();
-			pbAnalys.Left   = 2;
-			pbAnalys.Top    = 2;
-			pbAnalys.Width  = sbpProgress.Width;	
-			pbAnalys.Height = 16;
-			pbAnalys.Minimum = 0;
-			pbAnalys.Maximum = 0;
+			sbPCRPrimers.Controls.Add(pbAnalysis);
+			pbAnalysis.Parent = sbPCRPrimers;
+			pbAnalysis.BringToFront();
+			pbAnalysis.Left   = 2;
+			pbAnalysis.Top    = 2;
+			pbAnalysis.Width  = sbpProgress.Width;	
+			pbAnalysis.Height = 16;
+			pbAnalysis.Minimum = 0;
+			pbAnalysis.Maximum = 0;
 
 			EnableControls();
 			// The Report button is turned off only when the combination list exists and is empty.
@@ -567,7 +567,7 @@ namespace GUIAssayDesign
 			this.sbpProgress = new System.Windows.Forms.StatusBarPanel();
 			this.sbpErrorText = new System.Windows.Forms.StatusBarPanel();
 			this.sbpBasePosition = new System.Windows.Forms.StatusBarPanel();
-			this.pbAnalys = new System.Windows.Forms.ProgressBar();
+			this.pbAnalysis = new System.Windows.Forms.ProgressBar();
 			this.pnlWizard.SuspendLayout();
 			this.panel1.SuspendLayout();
 			this.pnlFind.SuspendLayout();
@@ -1593,12 +1593,12 @@ namespace GUIAssayDesign
 			// 
 			this.sbpBasePosition.Width = 100;
 			// 
-			// pbAnalys
+			// pbAnalysis
 			// 
-			this.pbAnalys.Location = new System.Drawing.Point(2, 2);
-			this.pbAnalys.Name = "pbAnalys";
-			this.pbAnalys.Size = new System.Drawing.Size(120, 16);
-			this.pbAnalys.TabIndex = 0;
+			this.pbAnalysis.Location = new System.Drawing.Point(2, 2);
+			this.pbAnalysis.Name = "pbAnalysis";
+			this.pbAnalysis.Size = new System.Drawing.Size(120, 16);
+			this.pbAnalysis.TabIndex = 0;
 			// 
 			// AssayWindow
 			// 

@@ -815,16 +815,16 @@ namespace GUIAssayDesign
 			if(System.Threading.Thread.CurrentThread.Name != null && System.Threading.Thread.CurrentThread.Name.Equals("analysisThread"))
 			{
 				object[] args = new Object[] { primers };
-				ShowAnalysisResults temp = new ShowAnalysisResults(ShowPrimerSets_);
+				ShowAnalysisResults temp = new ShowAnalysisResults(ShowPrimerSetsOnUiThread);
 				this.EndInvoke(this.BeginInvoke(temp, args));
 			}
 			else
 			{
-				this.ShowPrimerSets_(primers);
+				this.ShowPrimerSetsOnUiThread(primers);
 			}
 		}
 
-		public void ShowPrimerSets_(PrimerCollection primers)
+		public void ShowPrimerSetsOnUiThread(PrimerCollection primers)
 		{
 			plPCRandSeqPrimersList.PrimerSets = primers;
 			if(primers != null)

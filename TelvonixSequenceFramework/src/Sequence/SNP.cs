@@ -13,9 +13,9 @@ namespace Telvonix.SequenceFramework.Sequence
 	{
 		private static string typeName = "SNP";
 		// IUPAC codes for all possible SNP combinations.
-		public static string SNPIUPACodes = "BDHKMNRSVWY";
+		public static string SNPIUPACCodes = "BDHKMNRSVWY";
 		/// <summary>
-		/// The complement table is aligned index by index with SNPIUPACodes.
+		/// The complement table is aligned index by index with SNPIUPACCodes.
 		/// </summary>
 		public static string ComplementarySNPIUPACCodes = "VHDMKNYSBWR";
 
@@ -90,7 +90,7 @@ namespace Telvonix.SequenceFramework.Sequence
 			get 
 			{ 
 				if(Representation.Length==1)
-					return ComplementarySNPIUPACCodes[SNPIUPACodes.IndexOf(Representation[0])].ToString();
+					return ComplementarySNPIUPACCodes[SNPIUPACCodes.IndexOf(Representation[0])].ToString();
 				else
 				{
 					string reverseComplement = Sequence.GetComplementarySequence(alleles[0].ToString());
@@ -130,7 +130,7 @@ namespace Telvonix.SequenceFramework.Sequence
 				{
     
 					//allow IUPAC codes
-					if(SNPIUPACodes.IndexOf(c) != -1 && c != '/')
+					if(SNPIUPACCodes.IndexOf(c) != -1 && c != '/')
 					{
 						string slSNP = ToSlashed(c.ToString());
 						ArrayList alSNP = new ArrayList(slSNP.Split(new Char[] {'/'}));

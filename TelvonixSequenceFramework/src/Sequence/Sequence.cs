@@ -2145,7 +2145,7 @@ namespace Telvonix.SequenceFramework.Sequence
 					default:
 						// IUPAC ambiguity codes are complemented through the SNP code tables. Any
 						// other character is copied unchanged.
-						int SNPSequenceIndex = SNP.SNPIUPACodes.IndexOf(seq[i]);
+						int SNPSequenceIndex = SNP.SNPIUPACCodes.IndexOf(seq[i]);
 						if (SNPSequenceIndex == -1)
 						{
 							ch = seq[i];
@@ -2618,7 +2618,7 @@ namespace Telvonix.SequenceFramework.Sequence
 					compSeq = 'A';
 					break;
 				default:
-					int SNPSequenceIndex = SNP.SNPIUPACodes.IndexOf(seq);
+					int SNPSequenceIndex = SNP.SNPIUPACCodes.IndexOf(seq);
 					if (SNPSequenceIndex == -1)
 					{
 						compSeq = seq;
