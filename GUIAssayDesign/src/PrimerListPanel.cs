@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
+using Telvonix.SequenceFramework.Analysis;
 using Telvonix.SequenceFramework.Sequence;
 
 namespace GUIAssayDesign
@@ -830,11 +831,11 @@ namespace GUIAssayDesign
 			SolidBrush brush;
 			// Colour bands on the score rounded to an integer: 88 and above high, 60–87 medium,
 			// 40–59 low, below 40 discard.
-			if(System.Convert.ToInt32(ps.Score) >= Telvonix.SequenceFramework.Analysis.Scoring.QHighMin)
+			if(System.Convert.ToInt32(ps.Score) >= Scoring.QHighMin)
 				brush = new SolidBrush(HighQualityColor);
-			else if(System.Convert.ToInt32(ps.Score) >= Telvonix.SequenceFramework.Analysis.Scoring.QMediumMin)
+			else if(System.Convert.ToInt32(ps.Score) >= Scoring.QMediumMin)
 				brush = new SolidBrush(MediumQualityColor);
-			else if(System.Convert.ToInt32(ps.Score) >= Telvonix.SequenceFramework.Analysis.Scoring.QLowMin)
+			else if(System.Convert.ToInt32(ps.Score) >= Scoring.QLowMin)
 				brush = new SolidBrush(LowQualityColor);
 			else
 				brush = new SolidBrush(DiscardQualityColor);
