@@ -4,11 +4,6 @@ using System.Collections;
 
 namespace FrameworkAssayDesign
 {
-	/// <summary>
-	/// The first parameter is the polymorphism that raised the event, despite its name.
-	/// </summary>
-	public delegate void PolymorphismHandler(CPolymorphism assay, EventArgs e);
-
     /// <summary>
     /// Thin wrapper over a Polymorphism; reads go to the wrapped object and setters write through
     /// to it.

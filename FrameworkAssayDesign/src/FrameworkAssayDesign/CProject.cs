@@ -10,7 +10,6 @@ using Telvonix.SequenceFramework.Sequence;
 namespace FrameworkAssayDesign
 {
 	public delegate void AssayHandler(CAssay assay, EventArgs e);
-    public delegate void ProjectHandler(CProject project, EventArgs e);
 
     /// <summary>
     /// A CProject is the representation of a 
