@@ -49,6 +49,27 @@ namespace AssayDesign.Tests
 		}
 
 		[Fact]
+		public void RepeatTakesAFollowingStretchIntoItsUnitAsInsertingAtItsEndDoes()
+		{
+			Repeat repeat = new Repeat("(GGA)2,3");
+			repeat.ConcatenateSubsequences(new ConservedSequence("T"));
+			Assert.Equal("(GGAT)2,3", repeat.Representation);
+			Assert.Equal("GGATGGAT", repeat.ToString());
+		}
+
+		[Fact]
+		public void PlainPrimersSortByTheirDistanceFromTheOptimalTm()
+		{
+			Primer farOff = new Primer("GCGCGCGCGCGCGCGCGCGC", false), close = new Primer("ATATATATATATATATATAT", false);
+			farOff.MeltingTemperature = 70;
+			close.MeltingTemperature = 61;
+			farOff.OptimalMeltingTemperature = close.OptimalMeltingTemperature = 60;
+			ArrayList primers = new ArrayList { farOff, close };
+			primers.Sort();
+			Assert.Same(close, primers[0]);
+		}
+
+		[Fact]
 		public void NearestNeighbourThermodynamicsFavourGcRichDuplexes()
 		{
 			Assert.True(Thermodynamics.deltaG("GCGCGCGC", 37) < Thermodynamics.deltaG("ATATATAT", 37));

@@ -121,10 +121,10 @@ namespace Telvonix.SequenceFramework.Sequence
 
 		public override int CompareTo(object o)
 		{
-			return (this.CompareTo((PCRPrimer)o));
+			return (this.CompareTo((Primer)o));
 		}
 
-		public virtual int CompareTo(PCRPrimer primer)
+		public virtual int CompareTo(Primer primer)
 		{
 			// Primers are ranked by how far their melting temperature is from the optimum. The
 			// difference is rounded to an int, so 2.3 against 1.9 gives 0.4, which rounds to 0,

@@ -254,7 +254,7 @@ namespace Telvonix.SequenceFramework.Sequence
 
 		public override void ConcatenateSubsequences(Subsequence s2)
 		{
-			SetSequence( ToString()+s2.ToString() );
+			SetSequence( CreateRepeatString( sequence+s2.ToString(), this.repeatCounts ) );
 		}
 
 		public override void InsertBases(string bases, int start, int length, SequenceOutputNotation notation)
