@@ -74,6 +74,9 @@ namespace AssayDesign.Tests
 			Assert.False(assay.AssayEdited);
 			Assert.Equal("saved", assay.PathToName());
 			Assert.Contains("edited after the first save", File.ReadAllText(file));
+
+			assay.Path = @"C:\assays\moved.xml";
+			Assert.Equal("moved", assay.PathToName());
 		}
 
 		[Fact]

@@ -1872,13 +1872,11 @@ namespace FrameworkAssayDesign
 			get { return path; }
 			set
 			{
-                // Backslashes and colons are replaced like the other characters. For example,
-                // "C:\a\b.xml" is stored as "C  a b.xml". LoadAssay and SaveAssayAs write the
-                // field directly and keep the separators.
+                // Characters that no file name may hold become spaces. The directory separators
+                // and the drive colon stay, as LoadAssay and SaveAssayAs keep them. For example,
+                // "C:\a\b?.xml" is stored as "C:\a\b .xml".
                 path = value.Replace('|', ' ');
-                path = path.Replace('\\', ' ');
                 path = path.Replace('"', ' ');
-                path = path.Replace(':', ' ');
                 path = path.Replace('*', ' ');
                 path = path.Replace('?', ' ');
                 path = path.Replace('<', ' ');
