@@ -138,6 +138,32 @@ namespace AssayDesign.Tests
 		}
 
 		[Fact]
+		public void RegionsRefusedOverTheTargetLeaveTheEditorSelectionFollowedInThePrimerView()
+		{
+			using (AssayWindow window = Window())
+			{
+				window.Show();
+				TabControl tabs = (TabControl)Field(window, "tcSequence");
+				tabs.SelectedIndex = 1;
+				window.PrimerView.Select(80, 20);
+				string refused = SettingsBatchTests.Answer("OK", () => Call(window, "mnSetForwardPCRRegionView_Click", null, EventArgs.Empty));
+				Assert.Contains("upstream of target", refused);
+				tabs.SelectedIndex = 0;
+				window.SequenceEditTextBox.Select(10, 5);
+				Assert.Equal(10, window.PrimerView.SelectionStart);
+
+				TypePrimers(window.AssayObject);
+				tabs.SelectedIndex = 1;
+				window.PrimerView.Select(30, 20);
+				SettingsBatchTests.Answer("Yes", () => refused = SettingsBatchTests.Answer("OK", () => Call(window, "mnSetTargetView_Click", null, EventArgs.Empty)));
+				Assert.Contains("Could not set target region", refused);
+				tabs.SelectedIndex = 0;
+				window.SequenceEditTextBox.Select(12, 5);
+				Assert.Equal(12, window.PrimerView.SelectionStart);
+			}
+		}
+
+		[Fact]
 		public void BiotinChoiceAndNewSetTheStrandOfTheNextDesign()
 		{
 			// lblBio reads which primer is biotinylated from this result.

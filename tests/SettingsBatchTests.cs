@@ -83,7 +83,7 @@ namespace AssayDesign.Tests
 		/// Runs act and presses the named button of the message box or file dialog it shows, a file
 		/// dialog given fileName first; returns the message box's text.
 		/// </summary>
-		static string Answer(string button, Action act, string fileName = null)
+		internal static string Answer(string button, Action act, string fileName = null)
 		{
 			string text = null;
 			Timer timer = new Timer();

@@ -879,6 +879,7 @@ namespace GUIAssayDesign
 		        }
 		        catch (NorlaroException ex)
 		        {
+                    this.suppressSelectionEvent = false ;
                     MessageBox.Show(this, "Could not set target region.\n" + ex.Message, POPUPCAPTION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 		        }
     	}
@@ -943,6 +944,7 @@ namespace GUIAssayDesign
 			}
 			catch (NorlaroException ex)
 			{
+				this.suppressSelectionEvent = false ;
 				MessageBox.Show(this,ex.Message,POPUPCAPTION);
 			}
 		}

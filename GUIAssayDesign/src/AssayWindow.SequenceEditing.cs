@@ -73,6 +73,7 @@ namespace GUIAssayDesign
             }
             catch (NorlaroException pe)
             {
+                suppressSelectionEvent = false;
                 System.Windows.Forms.MessageBox.Show(this, pe.Message, POPUPCAPTION);
             }	
         }
