@@ -67,9 +67,10 @@ namespace Telvonix.SequenceFramework.Analysis
 		/// 5' end can form hairpins on either of the ends: a product copied
 		/// in the 3' direction, or a complimentary product, copied in the
 		/// 5' direction (on the reverse strand).<p>
-		/// This means: a biotinylated forward primer will have a loop analysis
-		/// of a reverse strand of the amplicon. A biotinylated reverse primer
-		/// will have a loop analysis of the amplicon itself.</remarks>
+		/// This means: the loops are searched on the biotinylated strand, which is
+		/// the template that is sequenced. A biotinylated forward primer will have a
+		/// loop analysis of the amplicon itself. A biotinylated reverse primer will
+		/// have a loop analysis of the reverse strand of the amplicon.</remarks>
 		/// <param name="primerSet">Primer set that contains primers to be analyzed.</param>
 		/// <returns><code>AnalysisStepResults</code></returns>
 		public AnalysisStepResult Analyze (PrimerSet primerSet)
